@@ -1,0 +1,90 @@
+using RenveTec.Logic.Grouping;
+using RenveTecCommon.Enum;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+
+namespace RenveTec.Logic.EntityCreation
+{
+    public class DocumentForm : BaseForm
+    {
+        public ObservableCollection<FolderByAreaGroup> FolderByAreaGroup { get; set; } = new ObservableCollection<FolderByAreaGroup>();
+        public Action CanCreateCallback { get; set; }
+        /// <summary>
+        /// ID keeps -1 until a caller assigns it.
+        /// </summary>
+        public int FolderID { get; set; } = -1;
+        public int ID { get; set; } = -1;
+
+        /// <summary>
+        /// Needs at least one media, and the first failing item returns false. Images need a file
+        /// path, vectors a name, and other types need Media plus a valid storage check.
+        /// </summary>
+        public bool CanCreate
+        {
+            get
+            {
+                if (MediaInfoList.Count == 0)
+                {
+                    return false;
+                }
+
+                foreach (var media in MediaInfoList)
+                {
+                    if (media is null)
+                    {
+                        return false;
+                    }
+
+                    switch (media.FileType)
+                    {
+                        case MobileFileType.Image:
+                            string mediaPath = media.GetFilePath();
+                            if (string.IsNullOrEmpty(mediaPath))
+                            {
+                                return false;
+                            }
+                            break;
+                        case MobileFileType.Vector:
+                            if (string.IsNullOrEmpty(media.Name))
+                            {
+                                return false;
+                            }
+                            break;
+                        default:
+                            // The storage check runs again for each such item.
+                            if (media.Media is null || !StorageChecking.CheckValidity())
+                            {
+                                return false;
+                            }
+                            break;
+                    }
+                }
+                return true;
+            }
+        }
+
+        public DocumentForm(int folderID)
+        {
+            FolderID = folderID;
+            // CanCreate is computed, so nothing notifies on its own. Owners call this after media
+            // changes to refresh bindings.
+            CanCreateCallback = () => OnPropertyChanged(nameof(CanCreate));
+        }
+
+        public List<int> GetPinnedAreas()
+        {
+            List<int> pinnedAreaIDs = new List<int>();
+            foreach (var area in FolderByAreaGroup)
+            {
+                // Each group must enumerate SelectedItemObject<MobileDocumentPinVM>, or the cast
+                // throws InvalidCastException. IDs selected in more than one group are kept twice.
+                pinnedAreaIDs.AddRange(((IEnumerable<SelectionComponents.SelectedItemObject<RenveTecCommon.Models.MobileDocumentPinVM>>)area)
+                                                .Where(g => g.IsSelected)
+                                                .Select(g => g.ObjectItem.ID));
+            }
+            return pinnedAreaIDs;
+        }
+    }
+}

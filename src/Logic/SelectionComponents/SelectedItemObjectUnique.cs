@@ -1,0 +1,64 @@
+using System.Reflection;
+using System.Windows.Input;
+
+namespace RenveTec.Logic.SelectionComponents
+{
+    /// <summary>
+    /// Only one can be selected at the same time
+    /// </summary>
+    public class SelectedItemObjectUnique<T> : SelectedItem
+    {
+        public T ObjectItem { get; set; }
+        public Action Callback { get; set; }
+        public ICommand Command { get; }
+        public string CompareProperty { get; set; }
+        public Dictionary<string, SelectedItemObjectUnique<T>> DictionaryReference { get; set; }
+
+        /// <summary>
+        /// DictionaryReference has to be the collection that holds this item, so that selecting it
+        /// can unselect the others.
+        /// </summary>
+        public SelectedItemObjectUnique(T objectItem, Color textColor, Color backgroundColor, Dictionary<string, SelectedItemObjectUnique<T>> dictionaryReference = null,  Action callback = null, string compareProperty = "Name") : base(textColor, backgroundColor)
+        {
+            ObjectItem = objectItem;
+            Command = new Command(() => SetSelectionUnique());
+            IsSelected = false;
+            Callback = callback;
+            CompareProperty = compareProperty;
+            DictionaryReference = dictionaryReference;
+        }
+
+        /// <summary>
+        /// Change Selection and launch callback, unselect others if DictionaryReference is not null
+        /// </summary>
+        public void SetSelectionUnique()
+        {
+            SetSelection(true);
+            Callback?.Invoke();
+            if (DictionaryReference is  null) return;
+            string property;
+            var type = ObjectItem.GetType();
+            if (type == typeof(string))
+                property = (string)(object)ObjectItem;
+            else if (type.IsEnum)
+                property = System.Enum.GetName(typeof(T), ObjectItem);
+            else
+                property = type.GetProperty(CompareProperty).GetValue(ObjectItem).ToString();
+            foreach (var i in DictionaryReference)
+                if (i.Key != property)
+                    i.Value.SetSelection(false);
+        }
+
+        /// <summary>
+        /// Change Selection without callback
+        /// </summary>
+        public void SetSelection(bool nextState)
+        {
+            IsSelected = nextState;
+            if (IsSelected)
+                BackgroundColor = Constants.GetColor("BlueTheme");
+            else
+                BackgroundColor = Color.White;
+        }
+    }
+}

@@ -1,0 +1,27 @@
+namespace RenveTec.Logic.Services
+{
+    internal class UserService
+    {
+        public async Task<UserInfo> GetUserInfo()
+        {
+            UserAPICaller api = new UserAPICaller();
+            UserInfo result = await api.GetUserInfo();
+            if (result is not null)
+            {
+                return result;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The running platform name is sent so the latest version is looked up for this platform
+        /// only.
+        /// </summary>
+        public async Task<MobileLatestVersion> GetLastVersion()
+        {
+            UserAPICaller api = new UserAPICaller();
+            string platform = Device.RuntimePlatform;
+            return await api.GetLastVersion(platform);
+        }
+    }
+}

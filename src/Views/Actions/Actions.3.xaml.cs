@@ -1,0 +1,199 @@
+using System.Linq;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Xaml;
+using RenveTec.ViewModels.GlobalUser;
+using RenveTec.Models.Loading;
+using RenveTec.GlobalData;
+using RenveTec.ViewModels.Actions;
+using Rg.Plugins.Popup.Extensions;
+using Expander = Xamarin.CommunityToolkit.UI.Views.Expander;
+
+namespace RenveTec.Views.Actions
+{
+    public partial class Actions : ContentPage
+    {
+        private sealed partial class cb
+        {
+            internal object LoadDataTemplate()
+            {
+                var view = new Expander();
+                view.SetBinding(Expander.IsExpandedProperty, new Binding("Value.IsExpanded"));
+
+                var frm = new Frame();
+                // Binding to "." hands the whole item to the converter, and the collection view
+                // goes in as the parameter. This lets the converter choose a row colour from the
+                // item's place in the list.
+                frm.SetBinding(VisualElement.BackgroundColorProperty, new Binding(
+                    ".",
+                    converter: (IValueConverter)FindResource("AlternativeRowColorConverter"),
+                    converterParameter: root.FindByName<object>("ActionCollection")));
+                frm.CornerRadius = 5f;
+                frm.Padding = new Thickness(0);
+                frm.HeightRequest = 35;
+                frm.HasShadow = false;
+
+                var layout = new FlexLayout
+                {
+                    JustifyContent = FlexJustify.SpaceBetween,
+                    AlignItems = FlexAlignItems.Center,
+                    Padding = new Thickness(0, 0, 10, 0),
+                    VerticalOptions = LayoutOptions.Center
+                };
+
+                var box = new BoxView();
+                // The flex bases are fractions of the row width: 0.02 bar + 0.58 icons + 0.3 text
+                // + 0.1 chevron = 1.0. Changing one means rebalancing the others.
+                FlexLayout.SetBasis(box, new FlexBasis(0.02f, true));
+                box.SetBinding(VisualElement.BackgroundColorProperty, new Binding("Value.StatusColor"));
+                // This matches the frame's HeightRequest, so the status bar spans the full header
+                // height.
+                box.HeightRequest = 35;
+                layout.Children.Add(box);
+
+                var stack = new StackLayout { Orientation = StackOrientation.Horizontal };
+                FlexLayout.SetBasis(stack, new FlexBasis(0.58f, true));
+
+                var date = new Label();
+                date.SetBinding(Label.TextProperty, new Binding("Value.FormattedDate"));
+                date.SetBinding(Label.TextColorProperty, new Binding("Value.TextColor"));
+                date.SetBinding(Label.TextDecorationsProperty, new Binding("Value.TextDecoration"));
+                date.FontSize = 10;
+                date.Padding = new Thickness(5, 0, 5, 0);
+                stack.Children.Add(date);
+
+                var icon = new Label();
+                icon.SetBinding(Label.TextProperty, new Binding("Value.Domain.Icon"));
+                icon.FontFamily = "FontAwesomeSolid";
+                icon.SetBinding(Label.TextColorProperty, new Binding("Value.Domain.HexColor"));
+                icon.HorizontalTextAlignment = TextAlignment.Center;
+                icon.FontSize = 15;
+                icon.Padding = new Thickness(5, 0, 5, 0);
+                stack.Children.Add(icon);
+
+                // The font family switches with subscription state, so the same glyph renders in a
+                // different style when subscribed.
+                var bell = new Label { Text = "\uF0F3" };
+                bell.SetBinding(Label.FontFamilyProperty, new Binding(
+                    "Value.VM.IsSubscribe",
+                    converter: (IValueConverter)FindResource("FontFamilyForBellConverter")));
+                bell.HorizontalTextAlignment = TextAlignment.Center;
+                bell.SetBinding(Label.TextColorProperty, new Binding("Value.TextColor"));
+                bell.FontSize = 15;
+                bell.Padding = new Thickness(5, 0, 5, 0);
+                stack.Children.Add(bell);
+
+                var notification = new Label
+                {
+                    Text = "\uF08D",
+                    FontFamily = "FontAwesomeLight"
+                };
+                notification.SetBinding(Label.TextColorProperty, new Binding("Value.TextColor"));
+                notification.SetBinding(Label.TextDecorationsProperty, new Binding("Value.TextDecoration"));
+                notification.HorizontalTextAlignment = TextAlignment.Center;
+                // This is the resting state that the multi-trigger overrides. Setting it to true
+                // would show the pin on every row.
+                notification.IsVisible = false;
+                notification.FontSize = 15;
+                notification.Padding = new Thickness(5, 0, 5, 0);
+
+                // The condition values are the string "True" compared against bound values. The
+                // pin shows only while both conditions hold.
+                var attachedCondition = new BindingCondition
+                {
+                    Binding = new Binding("Value.VM.IsAttached"),
+                    Value = "True"
+                };
+                var expandedCondition = new BindingCondition
+                {
+                    Binding = new Binding("Value.IsExpanded"),
+                    Value = "True"
+                };
+                // When either condition stops holding, the setter is withdrawn and IsVisible goes
+                // back to the false set above. So the pin shows only on expanded rows with an
+                // attachment.
+                var multitrigger = new MultiTrigger(typeof(Label));
+                multitrigger.Conditions.Add(attachedCondition);
+                multitrigger.Conditions.Add(expandedCondition);
+                multitrigger.Setters.Add(new Setter { Property = VisualElement.IsVisibleProperty, Value = true });
+                notification.Triggers.Add(multitrigger);
+                stack.Children.Add(notification);
+
+                var attention = new Label
+                {
+                    Text = "\uF15B",
+                    FontFamily = "FontAwesomeSolid"
+                };
+                attention.TextColor = (Color)FindResource("BlueTheme");
+                attention.HorizontalTextAlignment = TextAlignment.Center;
+                attention.SetBinding(VisualElement.IsVisibleProperty, new Binding("Value.VM.HasDocument"));
+                attention.FontSize = 15;
+                attention.Padding = new Thickness(5, 0, 5, 0);
+                stack.Children.Add(attention);
+                layout.Children.Add(stack);
+
+                // Only one of title and hideExpanded is visible at a time, because their
+                // IsExpanded bindings are inverses. The visible bases therefore still sum to 1.0.
+                var title = new Label();
+                FlexLayout.SetBasis(title, new FlexBasis(0.3f, true));
+                title.LineBreakMode = LineBreakMode.TailTruncation;
+                title.SetBinding(Label.TextProperty, new Binding("Value.VM.ProblemDescription"));
+                title.SetBinding(Label.TextColorProperty, new Binding("Value.TextColor"));
+                title.SetBinding(Label.TextDecorationsProperty, new Binding("Value.TextDecoration"));
+                title.SetBinding(VisualElement.IsVisibleProperty, new Binding(
+                    "Value.IsExpanded",
+                    converter: (IValueConverter)FindResource("InverseBoolConverter")));
+                layout.Children.Add(title);
+
+                // This empty placeholder fills the text slot while the row is expanded. Without
+                // it, the chevron would shift left when the title hides.
+                var hideExpanded = new Label();
+                FlexLayout.SetBasis(hideExpanded, new FlexBasis(0.3f, true));
+                hideExpanded.LineBreakMode = LineBreakMode.TailTruncation;
+                hideExpanded.Text = "";
+                hideExpanded.SetBinding(VisualElement.IsVisibleProperty, new Binding("Value.IsExpanded"));
+                layout.Children.Add(hideExpanded);
+
+                var chevron = new Label();
+                FlexLayout.SetBasis(chevron, new FlexBasis(0.1f, true));
+                chevron.Text = "\uF077";
+                chevron.FontFamily = "FontAwesomeSolid";
+                chevron.FontSize = 10;
+                chevron.TextColor = Color.White;
+                chevron.VerticalOptions = LayoutOptions.CenterAndExpand;
+                chevron.HorizontalTextAlignment = TextAlignment.Center;
+                chevron.VerticalTextAlignment = TextAlignment.Center;
+                // The rotation comes from the item, so the chevron follows IsExpanded only if the
+                // item updates ChevronRotation along with it.
+                chevron.SetBinding(VisualElement.RotationProperty, new Binding("Value.ChevronRotation"));
+                layout.Children.Add(chevron);
+
+                frm.Content = layout;
+                view.Header = frm;
+
+                var datatemplate1 = new DataTemplate();
+                // The new template and this expander go in front of the inherited parentValues, so
+                // the content template sees its nearest ancestors first. Keep this order.
+                var content = new cc
+                {
+                    parentValues = new object[] { datatemplate1, view }.Concat(parentValues).ToArray(),
+                    root = root,
+                };
+                ((IDataTemplate)datatemplate1).LoadTemplate = content.LoadDataTemplate;
+                view.ContentTemplate = datatemplate1;
+                return view;
+            }
+
+            private object FindResource(string key)
+            {
+                // Resources on the page take priority. Otherwise the application dictionary is
+                // used, and its indexer throws KeyNotFoundException if the key exists in neither
+                // place.
+                if (root.Resources != null && root.Resources.TryGetValue(key, out var value))
+                    return value;
+                return Application.Current.Resources[key];
+            }
+        }
+    }
+}

@@ -1,0 +1,73 @@
+using System;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
+using RenveTec.ViewModels.Comments;
+using RenveTec.ViewModels.MyIXRORIO;
+using RenveTec.ViewModels.Main;
+using RenveTec.ViewModels.Filters;
+using RenveTec.Views.Main;
+using RenveTec.Logic.Data;
+using RenveTec.Logic.Enum;
+using RenveTec.Logic.Objects.Main.QueryObjects;
+using RenveTec.Views.ListChoice;
+using RenveTec.ViewModels.Common;
+using RenveTec.Views.Common;
+
+namespace RenveTec.Views.Comments
+{	
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class CommentFiltersPopup : PopupPage
+	{
+        CommentFetchFiltersVM FetchFiltersContext;
+        CommentFiltersVM FiltersContext;
+
+        public CommentFiltersPopup (CommentFetchFiltersVM fetchFiltersContext, CommentFiltersVM filtersContext)
+		{
+			InitializeComponent ();
+            FetchFiltersContext = fetchFiltersContext;
+            FiltersContext = filtersContext;
+            // Area settings and filter settings are separate view models, so each XAML root is
+            // bound to its own context; the bottom stack also reads the filter model.
+            fetchFiltersRoot.BindingContext = fetchFiltersContext;
+            filtersRoot.BindingContext = filtersContext;
+            filtersBottomStack.BindingContext = filtersContext;
+		}
+
+        public void OpenAreaListChoice(object sender, EventArgs args)
+        {
+            Constants.OpenPopup(new ListChoicePopup(FetchFiltersContext.CurrentChoiceList, true, true));
+        }
+
+        public void OpenFilterListChoice(object sender, EventArgs args)
+        {
+            // Parameter is the CommandParameter set on the tapped gesture; a missing or
+            // non-CommentFilterType value throws on the cast.
+            CommentFilterType Type = (CommentFilterType)((TappedEventArgs)args).Parameter;
+            // Must run before building the popup, since CurrentChoiceList is read right after and
+            // reflects the category just selected.
+            FiltersContext.ChoiceListChange(Type);
+            Constants.OpenPopup(new ListChoicePopup(FiltersContext.CurrentChoiceList, true, true));
+        }
+
+        public void ClosePopup(object sender, EventArgs args)
+        {
+            Constants.ClosePopup();
+        }
+
+        public void SubAreaIncludeChange(object sender, EventArgs args)
+        {
+            // Assumes the handler is wired to a CheckBox CheckedChanged event; any other args type
+            // throws on the cast.
+            bool Value = ((CheckedChangedEventArgs)args).Value;
+            FetchFiltersContext.IsSubAreasInclude = Value;
+        }
+
+        public void WithDocumentOnlyChange(object sender, EventArgs args)
+        {
+            bool Value = ((CheckedChangedEventArgs)args).Value;
+            FiltersContext.WithDocumentOnly = Value;
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using RenveTec.GlobalViewModels;
+using RenveTec.ViewModels.Comments;
+using RenveTec.Windows.Media;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace RenveTec.Views.Comments
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class CommentFormView : ContentPage
+    {
+        /// <summary>
+        /// Builds the page from its compiled XAML; the XAML itself creates the CommentFormVM
+        /// binding context.
+        /// </summary>
+        public CommentFormView()
+        {
+            // Must run first so the named elements and the view model exist before any use.
+            InitializeComponent();
+        }
+    }
+}

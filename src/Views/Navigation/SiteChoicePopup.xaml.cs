@@ -1,0 +1,29 @@
+using System.Runtime;
+using RenveTec.Helpers;
+using RenveTec.ViewModels.GlobalNavigation;
+using Rg.Plugins.Popup.Animations;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace RenveTec.Views.Navigation
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class SiteChoicePopup : PopupBase
+    {
+	    /// <summary>
+	    /// Shared by the close icon, each site button and the area around the card, so every path
+	    /// closes the same way.
+	    /// </summary>
+	    public void ClosePopup(object sender, System.EventArgs args)
+	    {
+		    Constants.ClosePopup();
+        }
+        public SiteChoicePopup ()
+		{
+			InitializeComponent ();
+			
+			// Must follow InitializeComponent, which creates the view model from the XAML.
+			BindingContext = this.BindingContext as SiteChoicePopupVM;
+		}
+	}
+}
