@@ -1,5 +1,4 @@
 using RenveTecCommon.Enum;
-using Language = RenveTec.Resources.StringResources;
 
 namespace RenveTec.Models
 {
@@ -14,7 +13,7 @@ namespace RenveTec.Models
         /// </summary>
         public AggregateSettings()
         {
-            AggregateMode = MobileAggregationMode.Cumulative;
+            AggregateMode = MobileAggregationMode.Cumul;
             AggregatePeriod = MobileAggregationScale.Weekly;
             IsCalendar = true;
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using RenveTec.Logic;
+using RenveTec.ViewModels.Dashboard;
 using RenveTecCommon.Enum;
 using RenveTecCommon.Models;
 using Xamarin.Forms;
@@ -19,7 +20,7 @@ namespace RenveTec.Models
         public DomainObject Domain { get; set; }
         public ObservableCollection<IndicatorValue> Values { get; set; } = new ObservableCollection<IndicatorValue>();
 
-        public IndicatorDimensions Dimensions { get; set; }
+        public IndicatorCardVM Dimensions { get; set; }
 
         public string TargetText
         {
@@ -69,8 +70,7 @@ namespace RenveTec.Models
         {
             get
             {
-                // Stays null only when a percentage indicator has no values, and then 0 is
-                // returned.
+                // Stays null only when a percentage indicator has no value at all, and then 0 is returned.
                 double? value = null;
                 if(VM.Format == MobileIndicatorFormat.Percentage)
                 {
@@ -81,19 +81,17 @@ namespace RenveTec.Models
                             value = indValue.DisplayedValue;
                         } else
                         {
-                            // This is a running pairwise mean, not an arithmetic mean: values 10,
-                            // 20 and 30 give ((10+20)/2+30)/2 = 22.5, not 20, because later values
-                            // weigh more.
-                            value = (value + indValue.DisplayedValue) / 2;
+                            value = value + (indValue.DisplayedValue ?? 0);
                         }
                     }
+                    value /= Values.Count(v => v.DisplayedValue.HasValue);
                 } else
                 {
                     value = 0;
                     foreach (var indValue in Values)
                     {
-                        // A null DisplayedValue makes the sum null, and the result is then 0.
-                        value = value + indValue.DisplayedValue;
+                        // Shifts without a value add nothing.
+                        value = value + (indValue.DisplayedValue ?? 0);
                     }
                 }
                 return value.HasValue ? Math.Round((double)value, 2, MidpointRounding.AwayFromZero) : 0;
@@ -108,7 +106,7 @@ namespace RenveTec.Models
             this.VM = vm;
             this.Domain = new DomainObject(vm.Domain.ToString());
             this.Values = values;
-            this.Dimensions = new IndicatorDimensions(vm.DisplayMode);
+            this.Dimensions = new IndicatorCardVM();
         }
 
         public bool AssociateValues(Dictionary<int, Dictionary<MobilePoste, IndicatorValue>> values, bool isCumulEnable, AggregateSettings aggregate)

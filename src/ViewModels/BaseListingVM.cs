@@ -1,4 +1,3 @@
-using PCSComUtils.Common;
 using RenveTec.Logic;
 using System.Windows.Input;
 

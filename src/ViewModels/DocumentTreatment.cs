@@ -1,5 +1,4 @@
 using RenveTec.Logic;
-using RenveTec.Logic.Helpers;
 using RenveTec.Media.Helpers;
 using RenveTec.Models;
 using System.Collections.Generic;

@@ -16,7 +16,6 @@ namespace RenveTec.ViewModels
     using Helpers;
     using RenveTec.Logic.Services;
     using RenveTec.Logic.Enum;
-    using IXRORIOConnect;
     using Media.Helpers;
 
     /// <summary>
@@ -136,7 +135,7 @@ namespace RenveTec.ViewModels
                                 // without the extension.
                                 documentUploadTreatment.MediaInfo.Name = Path.GetFileNameWithoutExtension(returnedDocument.VM.Name);
 
-                                HttpResponseConverted<bool?> httpResponse1 = await DocumentService.UploadDocument(Area, documentUploadTreatment.MediaInfo, treatment.Logic.ProgressByCallback);
+                                HttpResponseConverted<bool?> httpResponse1 = await DocumentService.UploadDocument(treatment.Area, documentUploadTreatment.MediaInfo, treatment.Logic.ProgressByCallback);
                                 if (httpResponse1 == null || httpResponse1.Status != System.Net.HttpStatusCode.OK)
                                 {
                                     treatment.Logic.Error($"{httpResponse1?.Error} {httpResponse1?.Status}");
@@ -150,7 +149,7 @@ namespace RenveTec.ViewModels
                                 bool isComment = documentUploadTreatment.CommentID != null;
                                 bool isInAction = documentUploadTreatment.ActionID != null;
 
-                                NavigateToScopeInfo scopeInfo = new NavigateToScopeInfo(MobileNotificationOrigin.IXRORIODesktopToSelf, treatment.Area.VM.ID, returnedDocument.VM.ID, false, isComment, isInAction);
+                                NavigateToScopeInfo scopeInfo = new NavigateToScopeInfo(MobileNotificationOrigin.Document, treatment.Area.VM.ID, returnedDocument.VM.ID, false, isComment, isInAction);
                                 GlobalUserVM.Instance.NavigateToScope(scopeInfo);
                             };
                             // The result command receives the fetched document only after the job
@@ -171,7 +170,7 @@ namespace RenveTec.ViewModels
                             treatment.Logic.Success();
                             treatment.Logic.NotificationToggledCallback = (object sender, EventArgs e) =>
                             {
-                                NavigateToScopeInfo scopeInfo = new NavigateToScopeInfo(MobileNotificationOrigin.IXRORIODesktopToSelf, treatment.Area.VM.ID, documentDownloadTreatment.Document.VM.ID, documentDownloadTreatment.Document.IsCommentFolder, documentDownloadTreatment.Document.IsInActionFolder, false);
+                                NavigateToScopeInfo scopeInfo = new NavigateToScopeInfo(MobileNotificationOrigin.Document, treatment.Area.VM.ID, documentDownloadTreatment.Document.VM.ID, false, documentDownloadTreatment.Document.IsInCommentFolder, documentDownloadTreatment.Document.IsInActionFolder);
                                 GlobalUserVM.Instance.NavigateToScope(scopeInfo);
 
                                 // A tap navigates to the document's scope first, then opens the

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using RenveTecCommon.Models;
-using RenveTecCommon.Models.ApiReturn;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 

@@ -1,6 +1,5 @@
 using RenveTecCommon.Enum;
 using RenveTecCommon.Models;
-using RenveTecCommon.Models.ApiReturn;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 

@@ -20,6 +20,9 @@ namespace RenveTec.Logic.API
     {
         protected readonly HttpClient _HttpClient;
         protected System.Resources.ResourceManager TranslateManager = new System.Resources.ResourceManager(typeof(Translate.Lang));
+        // Optional base URL (e.g. http://127.0.0.1:5080) replacing scheme, host and port of every request; unset = production hosts.
+        public static Uri ApiBaseOverride = Uri.TryCreate(Environment.GetEnvironmentVariable("RENVETEC_API_BASE"), UriKind.Absolute, out Uri apiBase) ? apiBase : null;
+        public static Uri Rebase(Uri uri) => ApiBaseOverride == null ? uri : new UriBuilder(uri) { Scheme = ApiBaseOverride.Scheme, Host = ApiBaseOverride.Host, Port = ApiBaseOverride.Port }.Uri;
 
         public BaseAPICaller()
         {
@@ -313,6 +316,7 @@ namespace RenveTec.Logic.API
         /// </summary>
         public async Task<HttpResponse> SendRequestAsync(HttpRequestMessage req, CancellationTokenSource externalTokenSource = null, int timeout = 6000)
         {
+            req.RequestUri = Rebase(req.RequestUri);
             string currentError = "";
             bool canceled = false;
             int attempt = 1;

@@ -19,7 +19,7 @@ namespace RenveTec.Logic.EntityCreation
 
         /// <summary>
         /// Needs at least one media, and the first failing item returns false. Images need a file
-        /// path, vectors a name, and other types need Media plus a valid storage check.
+        /// path, vectors, folders and links a name, and other types need Media plus a valid storage check.
         /// </summary>
         public bool CanCreate
         {
@@ -47,6 +47,8 @@ namespace RenveTec.Logic.EntityCreation
                             }
                             break;
                         case MobileFileType.Vector:
+                        case MobileFileType.Folder:
+                        case MobileFileType.Link:
                             if (string.IsNullOrEmpty(media.Name))
                             {
                                 return false;

@@ -77,6 +77,7 @@ namespace RenveTec.Logic.Grouping
             {
                 indicator.SetDisplayedValues(isCumulEnable, aggregate);
             }
+            CountShiftSummary();
         }
 
         /// <summary>

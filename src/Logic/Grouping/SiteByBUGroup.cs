@@ -1,4 +1,3 @@
-using RenveTec.Pages.SelectPages.AreasPages;
 using System.Collections.ObjectModel;
 
 namespace RenveTec.Logic.Grouping

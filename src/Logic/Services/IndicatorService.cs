@@ -93,10 +93,8 @@ namespace RenveTec.Logic.Services
                 {
                     foreach (MobilePoste poste in resultDico[indicatorID].Keys)
                     {
-                        // The divisor counts every value of the indicator and shift, null values
-                        // included, so values 4, null and 8 give a sum of 12 and an average of 12
-                        // / 3 = 4.
-                        int nbValuesPoste = result.Values.Where(v => v.IndicatorID == indicatorID && v.Poste == poste).Count();
+                        // Only non-null values count, as in the sum.
+                        int nbValuesPoste = result.Values.Where(v => v.IndicatorID == indicatorID && v.Poste == poste && v.Value != null).Count();
                         resultDico[indicatorID][poste].AverageValue = resultDico[indicatorID][poste].SumValue / nbValuesPoste;
                     }
                 }

@@ -1,5 +1,4 @@
-using PCSApi.Models;
-using RenveTec.EntityCreation.Logic;
+using RenveTec.Logic.EntityCreation;
 using RenveTec.Helpers;
 using RenveTec.Logic;
 using RenveTec.Logic.Enum;

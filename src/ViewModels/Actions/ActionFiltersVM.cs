@@ -45,7 +45,7 @@ namespace RenveTec.ViewModels.Actions
             }
         }
 
-        public void GenerateFiltersFromActions(List<IXRORIOAction> actions)
+        public void GenerateFiltersFromActions(List<PCSAction> actions)
         {
             // One de-duplicated item map per filter type, keyed by the displayed value, so two
             // actions with the same status produce one entry.
@@ -57,7 +57,7 @@ namespace RenveTec.ViewModels.Actions
 
             Dictionary<string, SelectedItemObject<DomainObject>> domains = new();
 
-            foreach (IXRORIOAction action in actions)
+            foreach (PCSAction action in actions)
             {
                 foreach (ActionFilterType type in FilterTypes)
                 {
@@ -93,9 +93,9 @@ namespace RenveTec.ViewModels.Actions
             IsLoading = false;
         }
 
-        public Predicate<IXRORIOAction> GetPredicate()
+        public Predicate<PCSAction> GetPredicate()
         {
-            Predicate<IXRORIOAction> isFiltersValid = (action) =>
+            Predicate<PCSAction> isFiltersValid = (action) =>
             {
                 foreach (ActionFilterType type in FilterTypes)
                 {
@@ -120,7 +120,7 @@ namespace RenveTec.ViewModels.Actions
         /// Returns the string this filter matches on, or null when the action has none. The filter
         /// argument is the enum name and doubles as the property name read by reflection.
         /// </summary>
-        private string GetKey(ActionFilterType filterType, string filter, IXRORIOAction action)
+        private string GetKey(ActionFilterType filterType, string filter, PCSAction action)
         {
             switch (filterType)
             {

@@ -1,11 +1,10 @@
-using RenveTec.EntityCreation.Logic;
+using RenveTec.Logic.EntityCreation;
 using RenveTec.Helpers;
 using RenveTec.Logic;
 using RenveTec.Logic.Enum;
 using RenveTec.Logic.SelectionComponents;
 using RenveTec.Logic.Services;
 using RenveTec.Models;
-using RenveTec.Resources.Strings;
 using RenveTec.ViewModels.GlobalUser;
 using RenveTecCommon.Enum;
 using RenveTecCommon.Models;
@@ -154,7 +153,7 @@ namespace RenveTec.ViewModels.Actions
         /// Async void: callers cannot await it. The callback and expander hook run only after
         /// loading finishes.
         /// </summary>
-        public async void Init(Expander expander, IXRORIOAction actionToEdit = null)
+        public async void Init(Expander expander, PCSAction actionToEdit = null)
         {
             IsLoading = true;
             await Load(actionToEdit);
@@ -220,7 +219,7 @@ namespace RenveTec.ViewModels.Actions
         }
 
         #region Loading
-        protected async Task Load(IXRORIOAction? actionToEdit)
+        protected async Task Load(PCSAction actionToEdit)
         {
             // Load available values LOCALISATIONS / MANAGER / STATUSES
             int userAreaID = Area.VM.ID;
@@ -263,10 +262,7 @@ namespace RenveTec.ViewModels.Actions
                     );
                 if (area.Children != null)
                 {
-                    // Reverse() changes area.Children itself, so each Load flips the stored order
-                    // of every visited node.
-                    area.Children.Reverse();
-                    foreach (Area childArea in area.Children)
+                    foreach (Area childArea in Enumerable.Reverse(area.Children))
                     {
                         stack.Push(childArea);
                     }
@@ -446,7 +442,7 @@ namespace RenveTec.ViewModels.Actions
                 {
                     // An OK response is assumed to carry a value; Value throws if it is null.
                     int actionID = response.DeserializedContent.Value;
-                    IXRORIOAction action = await ActionService.GetAction(Area, actionID);
+                    PCSAction action = await ActionService.GetAction(Area, actionID);
                     if (action != null)
                     {
                         foreach (DocumentUploadTreatment treatment in mediaTreatments)
@@ -457,10 +453,13 @@ namespace RenveTec.ViewModels.Actions
                             treatment.Logic.Ready();
                         }
                         
-                        if (FormCallbackCommand.CanExecute(action))
+                        Device.BeginInvokeOnMainThread(() =>
                         {
-                            FormCallbackCommand.Execute(action);
-                        }
+                            if (FormCallbackCommand.CanExecute(action))
+                            {
+                                FormCallbackCommand.Execute(action);
+                            }
+                        });
 
                         return new NavigateToScopeInfo(MobileNotificationOrigin.Action, action.VM.AreaID, action.VM.ID, false, false, false);
                     }

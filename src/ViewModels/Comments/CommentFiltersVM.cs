@@ -18,16 +18,14 @@ namespace RenveTec.ViewModels.Comments
 		public DateTime StartDate { get => _startDate; set { Set(ref _startDate, value); TriggerSomethingChanged(); } }
 		private DateTime _endDate;
 		/// <summary>
-		/// The getter pushes the stored date to 23:59:59 so the whole end day is included; the
-		/// constructor value is already extended, so its time can go past midnight into the next
-		/// day.
+		/// The getter pushes the stored date to 23:59:59 so the whole end day is included.
 		/// </summary>
 		public DateTime EndDate { get => _endDate.AddHours(23).AddMinutes(59).AddSeconds(59); set { Set(ref _endDate, value); TriggerSomethingChanged(); } }
 
 		public CommentFetchFiltersVM() : base()
 		{
 			_startDate = DateTime.Now.AddDays(-7);
-			_endDate = DateTime.Now.AddHours(23).AddMinutes(59).AddSeconds(59);
+			_endDate = DateTime.Today;
 		}
     }
 	public class CommentFiltersVM : BaseFiltersVM

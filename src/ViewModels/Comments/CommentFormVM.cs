@@ -1,6 +1,4 @@
-using PCSApi.Models;
-using PCSApi.Utils;
-using RenveTec.EntityCreation.Logic;
+using RenveTec.Logic.EntityCreation;
 using RenveTec.Helpers;
 using RenveTec.Logic;
 using RenveTec.Logic.Enum;
@@ -43,9 +41,9 @@ namespace RenveTec.ViewModels.Comments
         public ICommand DownloadLinkedDocumentCommand { get; private set; }
         public ICommand ManageLinkedDocumentCommand { get; private set; }
         /// <summary>
-        /// IsCreate is derived from TreatmentType, so the setter raises its change notice by hand.
+        /// IsCreate and Title are derived from TreatmentType, so the setter raises their change notices by hand.
         /// </summary>
-        public TreatmentType TreatmentType { get => _treatmentType; set { Set(ref _treatmentType, value); OnPropertyChanged(nameof(IsCreate)); } }
+        public TreatmentType TreatmentType { get => _treatmentType; set { Set(ref _treatmentType, value); OnPropertyChanged(nameof(IsCreate)); OnPropertyChanged(nameof(Title)); } }
         public bool IsCreate => TreatmentType == TreatmentType.Create;
         public string Title => TreatmentType == TreatmentType.Create ? TranslateManager.GetString("CreateComment") : TranslateManager.GetString("EditComment");
         public CommentForm CommentForm { get => _commentForm; set => Set(ref _commentForm, value); }
@@ -91,7 +89,7 @@ namespace RenveTec.ViewModels.Comments
             {
                 // The -1 is passed as given, and the lookup is narrowed to documents linked to
                 // this comment's ID.
-                var documents = await DocumentService.GetDocumentsOf(Area, -1, linkedCommentID: commentToEdit.VM.ID);
+                var documents = await DocumentService.GetDocumentsOf(Area, -1, commentID: commentToEdit.VM.ID);
                 LinkedDocuments = new ObservableCollection<Document>(documents);
             }
         }

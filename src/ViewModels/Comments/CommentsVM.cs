@@ -10,10 +10,8 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
 using RenveTec.Logic.Enum;
-using PCSApi.Utils;
 using RenveTec.Logic;
 using RenveTec.Views.Comments;
-using ModifyDocument.TextReader;
 
 namespace RenveTec.ViewModels.Comments
 {

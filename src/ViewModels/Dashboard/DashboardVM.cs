@@ -102,9 +102,7 @@ namespace RenveTec.ViewModels.Dashboard
         {
             get
             {
-                // ZoomRatioSlider / 100 is integer division, so the result moves only in whole
-                // hundreds: 150 still gives 4 and 200 gives 6.
-                return BasicRatioFontSize + BasicRatioFontSize*(ZoomRatioSlider/100);
+                return BasicRatioFontSize + BasicRatioFontSize*(ZoomRatioSlider/100.0);
             }
         }
 
@@ -274,7 +272,7 @@ namespace RenveTec.ViewModels.Dashboard
             }
             List<string> domainList = IndicatorByDomainGroup.Keys.ToList();
 
-            string currentIndicatorDomain = VisualizedIndicator.Domain.Name;
+            string currentIndicatorDomain = IsSortedByDomain ? VisualizedIndicator.Domain.Name : "All";
             if (IndicatorByDomainGroup.TryGetValue(currentIndicatorDomain, out IndicatorByDomainGroup domainGroup))
             {
                 ObservableCollection<Indicator> indicatorList = domainGroup.AssociatedIndicators;
@@ -375,14 +373,12 @@ namespace RenveTec.ViewModels.Dashboard
             foreach (Indicator ind in indicatorWatchList)
             {
                 ind.AssociateValues(AllIndicatorValues, IsCumulEnable, CurrentAggregateSettings);
-                string domainName = ind.Domain.Name;
+                string domainName = IsSortedByDomain ? ind.Domain.Name : "All";
                 if (!indicatorByDomainGroupCopy.TryGetValue(domainName, out IndicatorByDomainGroup groupIndic))
                 {
                     groupIndic = new IndicatorByDomainGroup(domainName);
                     indicatorByDomainGroupCopy.Add(domainName, groupIndic);
                 }
-                // Indicators are always grouped by domain here, even when IsSortedByDomain is
-                // false.
                 groupIndic.AssociatedIndicators.Add(ind);
 
                 // The visualised indicator is pointed at the freshly loaded instance with the same
@@ -421,7 +417,7 @@ namespace RenveTec.ViewModels.Dashboard
             ObservableDictionary<string, IndicatorByDomainGroup> indicatorByDomainGroupCopy = new ObservableDictionary<string, IndicatorByDomainGroup>(IndicatorByDomainGroup);
             foreach (KeyValuePair<int, Dictionary<MobilePoste, IndicatorValue>> kvp in updatedIndicatorValues)
             {
-                string domain = AllIndicatorsOfArea.Where(i => i.VM.ID == kvp.Key).FirstOrDefault().Domain.Name;
+                string domain = IsSortedByDomain ? AllIndicatorsOfArea.Where(i => i.VM.ID == kvp.Key).FirstOrDefault().Domain.Name : "All";
                 if (indicatorByDomainGroupCopy.TryGetValue(domain, out IndicatorByDomainGroup unit))
                 {
                     Indicator ind = unit.AssociatedIndicators.Where(i => i.VM.ID == kvp.Key).FirstOrDefault();

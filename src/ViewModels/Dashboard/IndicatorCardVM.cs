@@ -3,7 +3,7 @@ namespace RenveTec.ViewModels.Dashboard
     /// <summary>
     /// Holds the card size and the font sizes used to render one indicator card.
     /// </summary>
-    class IndicatorCardVM : BaseVM
+    public class IndicatorCardVM : BaseVM
     {
         private int _widthSet;
         private int _heightSet;
@@ -39,12 +39,23 @@ namespace RenveTec.ViewModels.Dashboard
         /// </summary>
         private int basicBigTextFontSize = 30;
         private int basicSmallTextFontSize = 15;
+        private int basicWidth = 160;
+        private int basicHeight = 120;
         #endregion
 
         public IndicatorCardVM()
         {
             BigFontSize = basicBigTextFontSize;
             SmallFontSize= basicSmallTextFontSize;
+        }
+
+        /// <summary>
+        /// Scales the card to zoomRatio percent of its base size: 150 gives 240 x 180.
+        /// </summary>
+        public void SetSize(int zoomRatio)
+        {
+            WidthSet = basicWidth * zoomRatio / 100;
+            HeightSet = basicHeight * zoomRatio / 100;
         }
     }
 }

@@ -8,7 +8,6 @@ using RenveTec.Logic;
 using RenveTec.Logic.Enum;
 using RenveTec.Logic.Services;
 using RenveTec.Logic.SelectionComponents;
-using RenveTec.Logic.Task;
 using RenveTec.Models;
 using RenveTec.ViewModels.GlobalUser;
 using RenveTec.Views;

@@ -5,7 +5,6 @@ using RenveTec.Logic.Services;
 using RenveTec.Logic.SelectionComponents;
 using RenveTec.Media.Helpers;
 using RenveTec.Models;
-using RenveTec.Services.UI.Helpers;
 using RenveTecCommon.Enum;
 using RenveTecCommon.Models;
 using System;

@@ -99,8 +99,8 @@ namespace RenveTec.ViewModels.Documents
             {
                 // Pseudo-folders use negative IDs -1 and -2 so they cannot match a real document
                 // ID. They are listed before the server results.
-                var actions = new Document(ID: -1, isActionFolder: true, isCommentFolder: false);
-                var comments = new Document(ID: -2, isActionFolder: false, isCommentFolder: true);
+                var actions = new Document(id: -1, isActionFolder: true, isCommentFolder: false);
+                var comments = new Document(id: -2, isActionFolder: false, isCommentFolder: true);
                 documents.Add(actions);
                 documents.Add(comments);
             }
@@ -110,8 +110,8 @@ namespace RenveTec.ViewModels.Documents
                 isActionFolder = Folder.IsActionFolder;
                 isCommentFolder = Folder.IsCommentFolder;
             }
-            // start and limit of -1 are passed to fetch the full list in one call.
-            var docsFromWS = await DocumentService.GetDocumentsOf(Area, folderID, isActionFolder: isActionFolder, isCommentFolder: isCommentFolder, start: -1, limit: -1);
+            // The service returns the full list in one call.
+            var docsFromWS = await DocumentService.GetDocumentsOf(Area, folderID, isActionsFolder: isActionFolder, isCommentsFolder: isCommentFolder);
             if(docsFromWS is not null)
             {
                 documents.AddRange(docsFromWS);

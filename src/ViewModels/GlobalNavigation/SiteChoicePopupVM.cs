@@ -77,12 +77,12 @@ namespace RenveTec.ViewModels.GlobalNavigation
                     sitesGroupInList.Add(new SiteByBUGroup(nameOfGroup));
 
                 SelectedItemObjectUnique<MobileSiteVM> itemSiteSelected = new SelectedItemObjectUnique<MobileSiteVM>(
-                    item: site,
-                    colorForeground: Color.Black,
-                    colorSelectedForeground: Color.White,
-                    selectedTextTransformation: null,
-                    selectedAction: () => SetCurrentSite(site),
-                    propertyDisplayed: "Name");
+                    objectItem: site,
+                    textColor: Color.Black,
+                    backgroundColor: Color.White,
+                    dictionaryReference: null,
+                    callback: () => SetCurrentSite(site),
+                    compareProperty: "Name");
 
                 if(currentSiteID == site.ID)
                 {

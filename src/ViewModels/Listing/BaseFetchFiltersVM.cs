@@ -1,7 +1,6 @@
 using RenveTec.Logic.Filter;
 using RenveTec.Logic.SelectionComponents;
 using RenveTec.Models;
-using RenveTec.Views.Site.Popup;
 using Xamarin.Forms;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using RenveTec.Logic.Filter;
-using RenveTec.Logic.PagesPopupNavigation;
 using RenveTec.Logic.SelectionComponents;
 using RenveTec.Models;
 using RenveTecCommon.Models;

@@ -14,11 +14,11 @@ public partial class ActionChatPopup : PopupBase {
         private ActionChatVM CurrBindingContext;
         
         protected void ScrollToLastMessage () {
-            int lastItemIndex = CurrBindingContext.Messages.Count;
+            int lastItemIndex = Math.Max(0, CurrBindingContext.Messages.Count - 1);
             MessageCollection.ScrollTo(lastItemIndex, -1, ScrollToPosition.End, true);
         }
 
-        public ActionChatPopup(IXRORIOAction action) {
+        public ActionChatPopup(PCSAction action) {
             InitializeComponent();
 
             // The view model is the instance declared in the XAML, so it exists only after
@@ -39,7 +39,7 @@ public partial class ActionChatPopup : PopupBase {
             {
                 if (FirstLoad)
                 {
-                    int lastItemIndex = CurrBindingContext.Messages.Count;
+                    int lastItemIndex = Math.Max(0, CurrBindingContext.Messages.Count - 1);
                     MessageCollection.ScrollTo(lastItemIndex, -1, ScrollToPosition.End, true);
                     FirstLoad = false;
                 }

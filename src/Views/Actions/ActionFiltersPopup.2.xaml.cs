@@ -2,7 +2,6 @@ using RenveTec.Logic;
 using RenveTec.Logic.Enum;
 using RenveTec.Translate;
 using RenveTecCommon.Models;
-using RenveTecCommon.Models.AuxModels;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

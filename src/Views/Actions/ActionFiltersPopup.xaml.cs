@@ -17,6 +17,7 @@ namespace RenveTec.Views.Actions
         public ActionFiltersPopup(ActionFetchFiltersVM fetchFiltersContext, ActionFiltersVM filtersContext  )
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(domainLayout, CreateFilterIconTemplate());
             FetchFiltersContext = fetchFiltersContext;
             FiltersContext = filtersContext;
             fetchFiltersRoot.BindingContext = fetchFiltersContext;

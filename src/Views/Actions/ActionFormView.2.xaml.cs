@@ -1,17 +1,13 @@
-using RenveTec.Virtual;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using RenveTec.ViewModels.Actions;
 using Xamarin.Essentials;
 using RenveTec.Helpers;
-using RenveTecCommon.Services;
-using RenveTecCommon.Services.OAuth;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 
 namespace RenveTec.Views.Actions
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ActionFormView : ContentPage
     {
         public ActionFormView()

@@ -1,4 +1,3 @@
-using RenveTec.Messages.Actions;
 using RenveTec.Translate;
 using RenveTec.ViewModels.Actions;
 using Xamarin.CommunityToolkit.Effects;
@@ -7,19 +6,8 @@ using Xamarin.Forms.Xaml;
 
 namespace RenveTec.Views.Actions
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ActionFormView : ContentPage
     {
-        public ActionFormView()
-        {
-            InitializeComponent();
-
-            // The subscription target differs by platform: on Android the page itself is the
-            // subscriber, elsewhere Shell.Current is, so the matching unsubscribe must pass the
-            // same object.
-            MessagingCenter.Subscribe<ActionFormViewModel>(Device.RuntimePlatform == Device.Android ? this : (object)Shell.Current, "Show_Action_Details", UpdateFormVisibility);
-        }
-
         private DataTemplate CreateLinkedDocumentTemplate()
         {
             // The factory runs once per row, so every row gets its own labels and tap recognizers.

@@ -4,7 +4,6 @@ using Rg.Plugins.Popup.Services;
 using RenveTec.Helpers;
 using RenveTec.ViewModels.Actions;
 using RenveTec.ViewModels.GlobalUser;
-using RenveTec.Views.Base;
 using RenveTec.Views.ListChoice;
 using RenveTec.Models;
 using Plugin.LatestVersion;
@@ -12,7 +11,6 @@ using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using RenveTecCommon.Services;
 
 namespace RenveTec.Views.Actions
 {
@@ -22,7 +20,10 @@ namespace RenveTec.Views.Actions
         public ActionFormView(ICommand formConfirmCommand, PCSAction actionToEdit = null)
         {
             InitializeComponent();
-            BindingContext = new ActionFormVM();
+            BindableLayout.SetItemTemplate(domainLayout, CreateIconItemTemplate());
+            BindableLayout.SetItemTemplate(mediaLayout, CreateMediaItemTemplate());
+            BindableLayout.SetItemTemplate(linkedDocumentLayout, CreateLinkedDocumentTemplate());
+            BindableLayout.SetItemTemplate(pinnedAreaLayout, CreateDocumentItemTemplate());
             CurrBindingContext = BindingContext as ActionFormVM;
             CurrBindingContext.FormCallbackCommand = formConfirmCommand;
             // SIDEEFFECT of the command is expand the required items header, that is the last one, hence the click is done at the end of initialization

@@ -1,19 +1,14 @@
 using RenveTec.Helpers;
 using RenveTec.Helpers.Converters;
 using RenveTec.ViewModels.Actions;
-using RenveTec.ViewModels.GlobalCurrentUser;
-using RenveTec.ViewModels.GroupPopup;
-using Rg.Plugins.Popup.Extensions;
 using System;
 using System.Linq;
 using Xamarin.CommunityToolkit.Effects;
-using Xamarin.CommunityToolkit.UI.Views.Options;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace RenveTec.Views.Actions
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Actions : ContentPage
     {
         private FlexLayout viewHeader;
@@ -21,11 +16,6 @@ namespace RenveTec.Views.Actions
         private ActionsVM RootContext;
         private SearchBar searchBar;
         private CollectionView ActionCollection;
-
-        public Actions()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// Throws if the key is missing from the application resources or the value is not a Color.
@@ -96,7 +86,7 @@ namespace RenveTec.Views.Actions
                 FontSize = 25
             };
             treatmentsButton.Clicked += OpenTreatments;
-            treatmentsLayout.Children.Add(treatmentsButton);
+            ((System.Collections.Generic.ICollection<View>)treatmentsLayout.Children).Add(treatmentsButton);
 
             var treatmentsBadge = new Frame
             {
@@ -124,7 +114,7 @@ namespace RenveTec.Views.Actions
             RelativeLayout.SetWidthConstraint(treatmentsCountLabel, Constraint.Constant(17));
             treatmentsBadgeStack.Children.Add(treatmentsCountLabel);
             treatmentsBadge.Content = treatmentsBadgeStack;
-            treatmentsLayout.Children.Add(treatmentsBadge);
+            ((System.Collections.Generic.ICollection<View>)treatmentsLayout.Children).Add(treatmentsBadge);
             viewHeader.Children.Add(treatmentsLayout);
 
             // Notifications button with badge
@@ -147,7 +137,7 @@ namespace RenveTec.Views.Actions
                 BackgroundColor = Color.Transparent
             };
             notificationsButton.Clicked += OpenNotifications;
-            notificationsLayout.Children.Add(notificationsButton);
+            ((System.Collections.Generic.ICollection<View>)notificationsLayout.Children).Add(notificationsButton);
 
             var notificationsBadge = new Frame
             {
@@ -175,7 +165,7 @@ namespace RenveTec.Views.Actions
             RelativeLayout.SetWidthConstraint(notificationsCountLabel, Constraint.Constant(17));
             notificationsBadgeStack.Children.Add(notificationsCountLabel);
             notificationsBadge.Content = notificationsBadgeStack;
-            notificationsLayout.Children.Add(notificationsBadge);
+            ((System.Collections.Generic.ICollection<View>)notificationsLayout.Children).Add(notificationsBadge);
             viewHeader.Children.Add(notificationsLayout);
 
             // Logout
@@ -364,67 +354,6 @@ namespace RenveTec.Views.Actions
             rootStack.Children.Add(footerStack);
 
             Content = rootStack;
-        }
-
-        private async void OpenAreaNavigation(object sender, EventArgs e)
-        {
-            // Taps are ignored while global loading is in progress. The same guard is used on
-            // every navigation handler on this page.
-            if (GlobalResourcesVM.Instance.IsLoading == false)
-                await Helper.GoTo($"{nameof(AreaNavigation.AreaNavigation)}");
-        }
-
-        private async void OpenNotifications(object sender, EventArgs e)
-        {
-            if (GlobalResourcesVM.Instance.IsLoading == false)
-                await Helper.GoTo($"{nameof(Notifications.Notifications)}");
-        }
-
-        private async void OpenTreatments(object sender, EventArgs e)
-        {
-            if (GlobalResourcesVM.Instance.IsLoading == false)
-                await Helper.GoTo($"{nameof(Treatments.TreatmentAllInList)}");
-        }
-
-        private async void Logout(object sender, EventArgs e)
-        {
-            var popup = new PopupOptions
-            {
-                Title = RenveTec.Translate.Lang.Logout,
-                Message = RenveTec.Translate.Lang.AreYouSure2,
-                SecondaryOptionText = RenveTec.Translate.Lang.Yes,
-                PrimaryOptionText = RenveTec.Translate.Lang.No
-            };
-            var check = await Helper.RootViewModel.ShowPopupOptions(popup);
-            // Primary is "No" and secondary is "Yes", so a false result means the user confirmed
-            // logout.
-            if (!check)
-            {
-                GlobalCurrentUserVM.Instance.Logout();
-                // MainPage is only replaced while an application with an open window exists.
-                // Otherwise the user is still logged out, but the page stays.
-                if (Application.Current != null && Application.Current.Windows.Any())
-                {
-                    // The title-bar header is hidden before this page is swapped out for the login
-                    // page.
-                    NavigationPage.SetHasNavigationBar(this, false);
-                    Application.Current.MainPage = new NavigationPage(new Views.Login.Login());
-                }
-            }
-        }
-
-        private async void OpenActionCreation(object sender, EventArgs e)
-        {
-            if (GlobalResourcesVM.Instance.IsLoading == false)
-                await Helper.GoTo($"{nameof(ActionCreation.ActionCreation)}");
-        }
-
-        private async void OpenFilters(object sender, EventArgs e)
-        {
-            // The popup gets null if BindingContext has been replaced by something other than an
-            // ActionsVM.
-            var popup = new GroupPopup(this.BindingContext as ActionsVM);
-            await Navigation.PushPopupAsync(popup, true);
         }
     }
 }

@@ -4,8 +4,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 using RenveTec.ViewModels.GlobalUser;
-using RenveTec.Models.Loading;
-using RenveTec.GlobalData;
 using RenveTec.ViewModels.Actions;
 using Rg.Plugins.Popup.Extensions;
 using Expander = Xamarin.CommunityToolkit.UI.Views.Expander;
@@ -14,8 +12,20 @@ namespace RenveTec.Views.Actions
 {
     public partial class Actions : ContentPage
     {
+        private object LoadActionTemplate() => new cb { parentValues = new object[0], root = this }.LoadDataTemplate();
+
+        private sealed class cc
+        {
+            internal object[] parentValues;
+            internal Actions root;
+            internal object LoadDataTemplate() => root.LoadDataTemplate();
+        }
+
         private sealed partial class cb
         {
+            internal object[] parentValues;
+            internal Actions root;
+
             internal object LoadDataTemplate()
             {
                 var view = new Expander();
@@ -28,7 +38,7 @@ namespace RenveTec.Views.Actions
                 frm.SetBinding(VisualElement.BackgroundColorProperty, new Binding(
                     ".",
                     converter: (IValueConverter)FindResource("AlternativeRowColorConverter"),
-                    converterParameter: root.FindByName<object>("ActionCollection")));
+                    converterParameter: root.ActionCollection));
                 frm.CornerRadius = 5f;
                 frm.Padding = new Thickness(0);
                 frm.HeightRequest = 35;

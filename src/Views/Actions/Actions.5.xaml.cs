@@ -7,9 +7,9 @@ namespace RenveTec.Views.Actions
     public partial class Actions : ContentPage
     {      
         /// <summary>
-        /// Builds the visual tree for one action card. It reads Resources["TranslateConverter"] and
-        /// Resources["AlternativeRowColorConverter"] by key, so both must be in the page resources
-        /// before this runs, or the cast fails with a null converter or the lookup throws.
+        /// Builds the visual tree for one action card. It reads the application's "TranslateConverter" and
+        /// the page's "AlternativeRowColorConverter" by key, so both must be in those resources
+        /// before this runs, or the lookup throws.
         /// </summary>
         object LoadDataTemplate()
         {
@@ -107,7 +107,7 @@ namespace RenveTec.Views.Actions
                                                 },
                                                 {
                                                     new Label()
-                                                    .WithBinding(Label.TextProperty, "Value.VM.Status.Name", (IValueConverter)Resources["TranslateConverter"])
+                                                    .WithBinding(Label.TextProperty, "Value.VM.Status.Name", (IValueConverter)Application.Current.Resources["TranslateConverter"])
                                                     .WithBinding(Label.TextColorProperty, "Value.StatusColor")
                                                     .WithBinding(Label.TextDecorationsProperty, "Value.TextDecoration"),
                                                     2, 3
@@ -253,7 +253,7 @@ namespace RenveTec.Views.Actions
                                 .WithBinding(TapGestureRecognizer.CommandParameterProperty, "Value"),
 							},
 					}
-					.WithBinding(VisualElement.BackgroundColorProperty, ".", (IValueConverter)Resources["AlternativeRowColorConverter"], FindByName("ActionCollection"));
+					.WithBinding(VisualElement.BackgroundColorProperty, ".", (IValueConverter)Resources["AlternativeRowColorConverter"], ActionCollection);
 		}
     }
 

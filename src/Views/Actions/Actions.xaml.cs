@@ -2,10 +2,8 @@ using System;
 using RenveTec.Logic.Enum;
 using RenveTec.Models;
 using RenveTec.Translate;
-using RenveTec.Views.Popup;
 using RenveTec.ViewModels.Actions;
 using RenveTec.ViewModels.GlobalUser;
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -70,7 +68,7 @@ namespace RenveTec.Views.Actions
 
         public async void OpenActionChat(object sender, EventArgs args)
         {
-            await RenveTec.Constants.OpenPopup(new Popup.ActionChatPopup((args as TappedEventArgs).Parameter as IXRORIOAction));
+            await RenveTec.Constants.OpenPopup(new ActionChatPopup((args as TappedEventArgs).Parameter as PCSAction));
         }
 
         public void OpenActionCreation(object sender, EventArgs args)
@@ -83,9 +81,9 @@ namespace RenveTec.Views.Actions
 
         public void OpenActionEdit(object sender, EventArgs args)
         {
-            // A tap parameter that is not a IXRORIOAction makes action null, and the CanEdit
+            // A tap parameter that is not a PCSAction makes action null, and the CanEdit
             // check throws.
-            IXRORIOAction action = (args as TappedEventArgs).Parameter as IXRORIOAction;
+            PCSAction action = (args as TappedEventArgs).Parameter as PCSAction;
             if(action.VM.CanEdit)
             {
                 this.Navigation.PushAsync

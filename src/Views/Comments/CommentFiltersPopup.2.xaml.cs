@@ -1,9 +1,6 @@
 using RenveTec.Logic.Enum;
 using RenveTec.Translate;
 using RenveTec.ViewModels.Comments;
-using RenveTecCommon.Logic.Constant;
-using RenveTecCommon.Shared.Model;
-using RenveTecCommon.Shared.Model.Entity;
 using Rg.Plugins.Popup.Animations;
 using Rg.Plugins.Popup.Enums;
 using Rg.Plugins.Popup.Pages;
@@ -15,9 +12,13 @@ using Xamarin.Forms.Xaml;
 
 namespace RenveTec.Views.Comments
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CommentFiltersPopup : PopupPage
     {
+        private StackLayout PopupLayout;
+        private StackLayout fetchFiltersRoot;
+        private AbsoluteLayout filtersRoot;
+        private Grid filtersBottomStack;
+
         public CommentFiltersPopup()
         {
             InitializeComponent();

@@ -2,8 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using RenveTec.Translate;
 using Rg.Plugins.Popup.Pages;
-using RenveTecCommon.Model;
-using RenveTecCommon.Model.DisplayFilters;
 
 namespace RenveTec.Views.Comments
 {
@@ -38,6 +36,13 @@ namespace RenveTec.Views.Comments
 
 				return iconLabel;
 			});
+		}
+
+		private sealed class DomainItemTemplate
+		{
+			internal object[] parentValues;
+			internal CommentFiltersPopup root;
+			internal object LoadDataTemplate() => root.CreateFilterIconTemplate().CreateContent();
 		}
 	}
 }

@@ -4,16 +4,8 @@ using Xamarin.Forms.Xaml;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using RenveTec.ViewModels.Comments;
-using RenveTec.ViewModels.MyIXRORIO;
-using RenveTec.ViewModels.Main;
-using RenveTec.ViewModels.Filters;
-using RenveTec.Views.Main;
-using RenveTec.Logic.Data;
 using RenveTec.Logic.Enum;
-using RenveTec.Logic.Objects.Main.QueryObjects;
 using RenveTec.Views.ListChoice;
-using RenveTec.ViewModels.Common;
-using RenveTec.Views.Common;
 
 namespace RenveTec.Views.Comments
 {	

@@ -1,9 +1,6 @@
 using Newtonsoft.Json;
-using RenveTec.Services.Interfaces;
 using RenveTec.Translate;
 using RenveTec.ViewModels.Comments;
-using RenveTecCommon.Model.Comments.Detail;
-using RenveTecCommon.Model.Medias;
 using Rg.Plugins.Popup.Contracts;
 using System;
 using System.Collections.Generic;
@@ -14,34 +11,24 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Xamarin.Forms.Internals;
 
 namespace RenveTec.Views.Comments
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CommentFormView : ContentPage
     {
-        private readonly IPopupNavigation _popupNavigation;
-        private readonly INotificationService _notificationService;
-        private readonly ISpeechService _speechService;
-
         private CommentFormVM RootContext;
         private StackLayout EditorContainer;
         private StackLayout MediaInfoCollection;
         private StackLayout LinkedDocumentsCollection;
 
-        [ExcludeFromCodeCoverage]
-        public CommentFormView()
-        {
-            _popupNavigation = DependencyService.Resolve<IPopupNavigation>();
-            _notificationService = DependencyService.Resolve<INotificationService>();
-            _speechService = DependencyService.Resolve<ISpeechService>();
-            InitializeComponent();
-        }
-
         private void InitializeComponent()
         {
             RootContext = new CommentFormVM();
-            SetBinding(TitleProperty, "Title");
+            // The row templates find the view model by this name.
+            NameScope.SetNameScope(this, new NameScope());
+            NameScope.GetNameScope(this).RegisterName("RootContext", RootContext);
+            this.SetBinding(TitleProperty, "Title");
             BindingContext = RootContext;
 
             var formLayout = new StackLayout
@@ -200,7 +187,7 @@ namespace RenveTec.Views.Comments
 
             MediaInfoCollection = new StackLayout();
             MediaInfoCollection.SetBinding(BindableLayout.ItemsSourceProperty, "CommentForm.MediaInfoList");
-            BindableLayout.SetItemTemplate(MediaInfoCollection, new DataTemplate(new MediaInfoItemTemplate { Root = this }.LoadDataTemplate));
+            BindableLayout.SetItemTemplate(MediaInfoCollection, new DataTemplate(new AttachmentItemTemplate { Root = this }.LoadDataTemplate));
             formLayout.Children.Add(MediaInfoCollection);
 
             var linkedDocumentsLabel = new Label
@@ -215,7 +202,7 @@ namespace RenveTec.Views.Comments
 
             LinkedDocumentsCollection = new StackLayout();
             LinkedDocumentsCollection.SetBinding(BindableLayout.ItemsSourceProperty, "LinkedDocuments");
-            BindableLayout.SetItemTemplate(LinkedDocumentsCollection, new DataTemplate(new LinkedDocumentItemTemplate { Root = this }.LoadDataTemplate));
+            BindableLayout.SetItemTemplate(LinkedDocumentsCollection, LinkedDocumentTemplate);
             formLayout.Children.Add(LinkedDocumentsCollection);
 
             var scrollView = new ScrollView
@@ -278,153 +265,44 @@ namespace RenveTec.Views.Comments
             Content = rootLayout;
         }
 
-        [ExcludeFromCodeCoverage]
-        protected override void OnAppearing()
+        private sealed partial class AttachmentItemTemplate
         {
-            base.OnAppearing();
-            RootContext.OnAppearing();
+            internal CommentFormView Root;
+            private object[] parentValues => new object[] { Root };
         }
 
-        [ExcludeFromCodeCoverage]
-        protected override bool OnBackButtonPressed()
+        /// <summary>
+        /// Icon of one domain (or poste) to pick; the tap selects it.
+        /// </summary>
+        private class DomainItemTemplate
         {
-            // Returning true keeps the page open, so the hardware back button can only close it
-            // through the confirmation.
-            RootContext.ConfirmBeforeClosing();
-            return true;
-        }
+            internal CommentFormView Root;
+            protected virtual float Basis => 1f / 6;
 
-        [ExcludeFromCodeCoverage]
-        private async void Close(object sender, EventArgs e) => await RootContext.ConfirmBeforeClosing();
-
-        [ExcludeFromCodeCoverage]
-        private async void PublishComment(object sender, EventArgs e)
-        {
-            // Only a dictionary-shaped ExtendedObject can carry the flags below; any other value
-            // publishes directly, with no confirmation popup.
-            if (RootContext.ExtendedObject is IDictionary<string, object> v)
+            internal object LoadDataTemplate()
             {
-                // These flags are keyed by presence alone; their stored values are never read.
-                bool requireLinkedDocument = v.Keys.Contains("RequireLinkedDocument");
-                bool isBordereau = v.Keys.Contains("IsBordereau");
-                // A bordereau always counts as technical, even when IsTechnical is absent.
-                bool isTechnical = isBordereau || v.Keys.Contains("IsTechnical");
-                bool isIframe = v.Keys.Contains("IsIframe");
-
-                // The popup opens only when a "Media" entry exists and holds
-                // HasInternetConnection. That value must be a bool, or the cast below throws.
-                if (v.FirstOrDefault(o => o.Key == "Media").Value is IDictionary<string, object> media && media.Keys.Contains("HasInternetConnection"))
+                var label = new Label
                 {
-                    bool hasInternetConnection = (bool)media["HasInternetConnection"];
-                    // The popup's confirmed station and date are written back into the same
-                    // dictionary the view model reads.
-                    void onSucceed(ChangeValuesEventArgs e)
-                    {
-                        v["PosteSelectedId"] = e.PosteSelectedId;
-                        v["CommentDateTime"] = e.CommentDateTime;
-                    }
-
-                    // A bordereau always passes false for the connection flag, whatever the device
-                    // reports.
-                    await _popupNavigation.PushAsync(new CommentCounterView(hasInternetConnection && !isBordereau, requireLinkedDocument, isTechnical, isIframe, onSucceed));
-                }
-                else
-                    await RootContext.PublishComment();
+                    HorizontalTextAlignment = TextAlignment.Center,
+                    VerticalTextAlignment = TextAlignment.Center,
+                    WidthRequest = 50,
+                    FontFamily = "FontAwesomeSolid",
+                    FontSize = 12
+                };
+                FlexLayout.SetBasis(label, new FlexBasis(Basis, true));
+                label.SetBinding(Label.TextProperty, "Value.ObjectItem.Icon");
+                label.SetBinding(Label.TextColorProperty, "Value.ObjectItem.HexColor");
+                label.SetBinding(BackgroundColorProperty, "Value.BackgroundColor");
+                var tap = new TapGestureRecognizer();
+                tap.SetBinding(TapGestureRecognizer.CommandProperty, "Value.Command");
+                label.GestureRecognizers.Add(tap);
+                return label;
             }
-            else
-                await RootContext.PublishComment();
         }
 
-        [ExcludeFromCodeCoverage]
-        private async void SpeechToggled(object sender, EventArgs e)
+        private class PosteItemTemplate : DomainItemTemplate
         {
-            // This is a snapshot taken at tap time. The handlers below capture these locals, so
-            // ToggleFinish restores this text and this running state.
-            bool _toggle = RootContext.SpeechToggleRunning;
-            // Null content becomes empty so that later concatenation never yields "null".
-            string _textContent = RootContext.CommentForm.Content == null ? "" : RootContext.CommentForm.Content;
-            bool _awaitComment = false;
-            bool _working = false;
-            bool _playSound = false;
-
-            if(!_toggle)
-            {
-                _speechService.ToggleFinish += (sender, e) => 
-                {
-                    _playSound = false;
-                    RootContext.CommentForm.Content = _textContent;
-                    RootContext.SpeechToggleRunning = _toggle;
-                };
-
-                _speechService.SoundFinish += async (sender, e) =>
-                {
-                    // The first SoundFinish after the start sound begins capture. A later one
-                    // while capture is still working plays the error sound instead.
-                    if (_awaitComment)
-                    {
-                        _awaitComment = false;
-                        _working = true;
-
-                        bool speechToggleRunning = false;
-                        // This loop calls ToggleListening until the service reports it is no
-                        // longer listening. Each pass grows the editor by 5 up to 150, e.g. 140 →
-                        // 145 → 150.
-                        _ = Task.Factory.StartNew(() =>
-                        {
-                            while (!speechToggleRunning)
-                            {
-                                if (!_speechService.IsListening)
-                                {
-                                    speechToggleRunning = true;
-                                    _playSound = true;
-                                }
-                                else
-                                    _speechService.ToggleListening();
-
-                                if (EditorContainer.Height >= 150)
-                                    EditorContainer.HeightRequest = 150;
-                                else
-                                    EditorContainer.HeightRequest = EditorContainer.Height + 5;
-                            }
-                        });
-
-                        // The success sound repeats every 500 ms until a result or ToggleFinish
-                        // clears _playSound.
-                        _ = Task.Factory.StartNew(async () =>
-                        {
-                            while (_playSound)
-                            {
-                                _speechService.ToggledSuccessSound();
-                                await Task.Delay(500);
-                            }
-                        });
-
-                        _speechService.CaptureCommentReceive += (sender, e) =>
-                        {
-                            // Dictated text is appended after one space to the snapshot, not to
-                            // the current text. For example, "abc" plus "def" gives "abc def".
-                            RootContext.CommentForm.Content = _textContent + " " + e.Comment;
-
-                            if (_playSound)
-                                _playSound = false;
-
-                            if (_working)
-                                _working = false;
-                        };
-                    }
-                    else if(_working)
-                        _speechService.ToggledErrorSound();
-                };
-
-                _speechService.PlayStartFinishSound();
-                // This is set right after the start sound is requested, so the SoundFinish that
-                // follows starts the capture.
-                _awaitComment = true;
-            }
-            else if(_working)
-                _speechService.ToggleListening();
-            else
-                _speechService.ToggleFinishedSound();
+            protected override float Basis => 0.25f;
         }
     }
 }

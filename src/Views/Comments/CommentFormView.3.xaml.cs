@@ -1,13 +1,10 @@
-using RenveTec.GlobalViewModels;
 using RenveTec.ViewModels.Comments;
-using RenveTec.Windows.Media;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace RenveTec.Views.Comments
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CommentFormView : ContentPage
     {
         /// <summary>

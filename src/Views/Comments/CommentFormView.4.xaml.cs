@@ -57,9 +57,9 @@ namespace RenveTec.Views.Comments {
                     LineBreakMode = LineBreakMode.TailTruncation
                 };
                 linkLabel.SetBinding(Label.TextProperty, new Binding("Link"));
-                // The link line appears only when FileType equals MobileFileType.Doc. Other
+                // The link line appears only when FileType equals MobileFileType.Link. Other
                 // attachment types show just the name.
-                linkLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("FileType", converter: (IValueConverter)FindResource("EnumEqualConverter"), converterParameter: MobileFileType.Doc));
+                linkLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("FileType", converter: (IValueConverter)FindResource("EnumEqualConverter"), converterParameter: MobileFileType.Link));
                 infoStack.Children.Add(linkLabel);
                 grid.Children.Add(infoStack);
 
@@ -125,7 +125,7 @@ namespace RenveTec.Views.Comments {
                     PlaceholderColor = Color.White,
                     VerticalTextAlignment = TextAlignment.Center
                 };
-                linkEntry.SetBinding(VisualElement.IsVisibleProperty, new Binding("FileType", converter: (IValueConverter)FindResource("EnumEqualConverter"), converterParameter: MobileFileType.Doc));
+                linkEntry.SetBinding(VisualElement.IsVisibleProperty, new Binding("FileType", converter: (IValueConverter)FindResource("EnumEqualConverter"), converterParameter: MobileFileType.Link));
                 linkEntry.SetBinding(Entry.TextProperty, new Binding("Link"));
                 editStack.Children.Add(linkEntry);
                 grid.Children.Add(editStack);

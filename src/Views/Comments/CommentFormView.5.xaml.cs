@@ -1,14 +1,9 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using RenveTec.Models.PCS;
-using RenveTec.Services;
-using RenveTec.Presenters;
-using RenveTec.Controls;
-using RenveTec.Resources;
+using RenveTec.Logic.EntityCreation;
 
 namespace RenveTec.Views.Comments
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CommentFormView : ContentPage
     {
         /// <summary>

@@ -4,12 +4,9 @@ using Xamarin.Forms.Xaml;
 using RenveTec.Translate;
 using RenveTec.ViewModels.Comments;
 using RenveTecCommon.Enum;
-using RenveTecCommon.Models.Functionalities;
-using RenveTecCommon.Models.Document;
 
 namespace RenveTec.Views.Comments
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CommentFormView : ContentPage
     {
         public CommentFormView(object comment)
@@ -17,7 +14,7 @@ namespace RenveTec.Views.Comments
             InitializeComponent();
             // The view model is created after InitializeComponent, so XAML bindings resolve
             // against it once it is set.
-            BindingContext = new CommentFormViewModel(comment);
+            RootContext.Init(comment as Comment);
         }
 
         /// <summary>

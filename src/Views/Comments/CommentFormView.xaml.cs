@@ -1,13 +1,9 @@
 using RenveTec.Helpers;
-using RenveTec.Helpers.CustomAttribute;
 using RenveTec.Logic.Enum;
 using RenveTec.Models;
-using RenveTec.Models.SWMRI;
 using RenveTec.ViewModels;
 using RenveTec.ViewModels.Comments;
-using RenveTec.ViewModels.Comments.CommentItems;
 using RenveTec.ViewModels.GlobalUser;
-using RenveTec.ViewModels.Media;
 using System;
 using System.Windows.Input;
 using Xamarin.Forms;

@@ -2,13 +2,9 @@ using Xamarin.Forms;
 using Xamarin.CommunityToolkit.Effects;
 using RenveTec.ViewModels.Comments;
 using RenveTec.Logic;
-using RenveTec.Logic.AdvancedSearch;
 using RenveTec.Logic.Behavior;
 using RenveTec.Helpers.Converters;
 using RenveTec.Translate;
-using RenveTec.Views.Area;
-using RenveTec.Views.CommentCreation;
-using RenveTec.ViewModels.Treatments;
 
 namespace RenveTec.Views.Comments
 {
@@ -19,11 +15,6 @@ namespace RenveTec.Views.Comments
         private CommentsVM RootContext;
         private SearchBar searchBar;
         private CollectionView CommentCollection;
-
-        public Comments()
-        {
-            InitializeComponent();
-        }
 
         private void InitializeComponent()
         {
@@ -67,7 +58,7 @@ namespace RenveTec.Views.Comments
             var treatmentsLayout = new RelativeLayout();
             FlexLayout.SetBasis(treatmentsLayout, new FlexBasis(0.15f, true));
             var treatmentsTap = new TapGestureRecognizer();
-            treatmentsTap.Tapped += OpenNotifications;
+            treatmentsTap.Tapped += OpenTreatments;
             treatmentsLayout.GestureRecognizers.Add(treatmentsTap);
             var treatmentsButton = new Button
             {
@@ -81,8 +72,8 @@ namespace RenveTec.Views.Comments
                 FontSize = 25
             };
             treatmentsButton.Clicked += OpenTreatments;
-            treatmentsLayout.Children.Add(treatmentsButton);
-            treatmentsLayout.Children.Add(CreateBadge("TreatmentNumberLabel"));
+            ((ICollection<View>)treatmentsLayout.Children).Add(treatmentsButton);
+            ((ICollection<View>)treatmentsLayout.Children).Add(CreateBadge("TreatmentNumberLabel"));
             viewHeader.Children.Add(treatmentsLayout);
 
             var notificationsLayout = new RelativeLayout();
@@ -103,8 +94,8 @@ namespace RenveTec.Views.Comments
                 BackgroundColor = Color.Transparent
             };
             notificationsButton.Clicked += OpenNotifications;
-            notificationsLayout.Children.Add(notificationsButton);
-            notificationsLayout.Children.Add(CreateBadge("NotificationNumberLabel"));
+            ((ICollection<View>)notificationsLayout.Children).Add(notificationsButton);
+            ((ICollection<View>)notificationsLayout.Children).Add(CreateBadge("NotificationNumberLabel"));
             viewHeader.Children.Add(notificationsLayout);
 
             var logoutButton = new Button
@@ -213,7 +204,7 @@ namespace RenveTec.Views.Comments
             {
                 VerticalScrollBarVisibility = ScrollBarVisibility.Always,
                 ItemsLayout = new GridItemsLayout(ItemsLayoutOrientation.Vertical) { VerticalItemSpacing = 3 },
-                ItemTemplate = new DataTemplate(LoadCommentTemplate)
+                ItemTemplate = new DataTemplate(CreateCommentExpander)
             };
             CommentCollection.SetBinding(ItemsView.ItemsSourceProperty, "Comments");
             refreshView.Content = CommentCollection;
@@ -328,48 +319,7 @@ namespace RenveTec.Views.Comments
             // Logout runs only while the page is bound to a CommentsVM.
             if(BindingContext is CommentsVM)
             {
-                ToolsApp.Logout();
-            }
-        }
-
-        public void OpenAreaNavigation(object sender, System.EventArgs e)
-        {
-            Navigation.PushAsync(new Areas());
-        }
-
-        public void OpenNotifications(object sender, System.EventArgs e)
-        {
-            Navigation.PushAsync(new Notifications.Notifications());
-        }
-
-        public void OpenCommentCreation(object sender, System.EventArgs e)
-        {
-            Navigation.PushAsync(new View_CommentCreation(), true);
-        }
-
-        private void CommentCollection_Scrolled(object sender, ItemsViewScrolledEventArgs e)
-        {
-            // The span of visible rows is used to skip the update when more than MaxRegs rows are
-            // visible at once, for example first 2, last 30 with MaxRegs 25.
-            var visAreaCount = e.LastVisibleItemIndex - e.FirstVisibleItemIndex;
-            if (visAreaCount > DataToConst.PaginationInstance.MaxRegs) return;
-            // The index is stored only when the last visible row is exactly MaxRegs, so with
-            // MaxRegs 25 it is recorded once row 25 reaches the bottom edge.
-            if (e.LastVisibleItemIndex == DataToConst.PaginationInstance.MaxRegs)
-            {
-                DataToConst.PaginationInstance.LastVisibleItemIndex = e.LastVisibleItemIndex;
-            }
-        }
-
-        private void OpenFilters(object sender, System.EventArgs e)
-        {
-            if (BindingContext is CommentsVM)
-            {
-                CommentsVM vm = (CommentsVM)BindingContext;
-                // The filter helper gets a new bindable property named after SearchBarText, with
-                // an empty string as default.
-                AdvancedSearchHelper.ControllerInstance.FilerByViewModel(vm, BindableProperty.Create(nameof(vm.SearchBarText), typeof(string), typeof(string), string.Empty));
-                AdvancedSearchHelper.ControllerInstance.NavigateToSrch();
+                App.Logout();
             }
         }
     }

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using RenveTec.Models;
-using RenveTecCommon.ViewModels;
 using System;
 using System.Net.Http;
 using Xamarin.CommunityToolkit.UI.Views;
@@ -9,35 +8,8 @@ using Xamarin.Forms.Xaml;
 
 namespace RenveTec.Views.Comments
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Comments : ContentPage
     {
-        /// <summary>
-        /// Constructor
-        /// </summary>
-        public Comments()
-        {
-            InitializeComponent();
-        }
-
-        /// <summary>
-        /// Ajout d'un commentaire dans la liste au retour de la page ajout
-        /// </summary>
-        /// <param name="parameters"></param>
-        private async void AddCommentAndUpdateCurrentList(NavigationParameters parameters)
-        {
-            // Runs only when the returning navigation carries this key; any other return leaves
-            // the current list untouched.
-            if (parameters.ContainsKey("AddCommentToList"))
-            {
-                // Replaces the whole binding context with the stored view model rather than
-                // inserting one row, so every binding on the page re-evaluates against the new
-                // object.
-                var res = (CommentsViewModel)await Mobile_ModuleFileManager.GetFile("Body.ret");
-                BindingContext = res;
-            }
-        }
-
         /// <summary>
         /// Construction d'une ligne de commentaire dépliable
         /// </summary>
@@ -163,7 +135,7 @@ namespace RenveTec.Views.Comments
             expander.Header = header;
             // The detail view is built from a template, so it is created by the expander when
             // needed rather than up front with the header.
-            expander.ContentTemplate = new DataTemplate(CreateCommentDetail);
+            expander.ContentTemplate = LoadDataTemplate();
 
             return expander;
         }

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace RenveTec.Views.Comments
 {
-  [XamlCompilation(compilationOptions: XamlCompilationOptions.Compile)]
     public partial class Comments : ContentPage
     {
         /// <summary>
@@ -21,15 +20,15 @@ namespace RenveTec.Views.Comments
                     Padding = new Thickness(10, 5, 10, 5),
                     ColumnDefinitions =
                     {
-                        new ColumnDefinition { Width = GridLength.Parse("0.3*") },
-                        new ColumnDefinition { Width = GridLength.Parse("0.7*") }
+                        new ColumnDefinition { Width = new GridLength(0.3, GridUnitType.Star) },
+                        new ColumnDefinition { Width = new GridLength(0.7, GridUnitType.Star) }
                     },
                     RowDefinitions =
                     {
-                        new RowDefinition{Height = GridLength.Parse("20") },
-                        new RowDefinition{Height = GridLength.Parse("20") },
-                        new RowDefinition{Height = GridLength.Parse("20") },
-                        new RowDefinition{Height = GridLength.Parse("*") }
+                        new RowDefinition{Height = new GridLength(20) },
+                        new RowDefinition{Height = new GridLength(20) },
+                        new RowDefinition{Height = new GridLength(20) },
+                        new RowDefinition{Height = GridLength.Star }
                     }
                 };
 

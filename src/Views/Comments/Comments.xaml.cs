@@ -47,11 +47,6 @@ namespace RenveTec.Views.Comments
             Constants.OpenPopup(GlobalUserVM.Instance.NotificationsPopup);
         }
 
-        private void Logout(Object sender, EventArgs args)
-        {
-            App.Logout();
-        }
-
 
         public void OpenFilters(Object sender, EventArgs args)
         {

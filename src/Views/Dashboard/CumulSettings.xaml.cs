@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 using RenveTec.Views.Dashboard;
 using RenveTec.Translate;
 using Rg.Plugins.Popup.Pages;
-using Xamarin.CommunityToolkit.Extensions;
 
 namespace RenveTec.Views.Dashboard
 {

@@ -15,6 +15,8 @@ namespace RenveTec.Views.Dashboard {
             // with that name.
             RootContext = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::RenveTec.ViewModels.Dashboard.DashboardVM>(this, "RootContext");
             zoomRatioSlider = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Slider>(this, "zoomRatioSlider");
+            DomainsLayout = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.StackLayout>(this, "DomainsLayout");
+            VisualizedValuesLayout = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.FlexLayout>(this, "VisualizedValuesLayout");
         }
     }
 }

@@ -4,8 +4,6 @@ namespace RenveTec.Views.Dashboard
     using Xamarin.Forms.Xaml;
 
     
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Views\\Dashboard\\Dashboard.xaml")]
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class Dashboard : Xamarin.Forms.ContentPage
     {
         
@@ -46,27 +44,6 @@ namespace RenveTec.Views.Dashboard
         #line default
         #pragma warning restore CS0169
         
-        private void InitializeComponent()
-        {
-            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(Dashboard));
-            DaysIconStackLayout = this.FindByName<Xamarin.Forms.StackLayout>("DaysIconStackLayout");
-            Indicator = this.FindByName<Xamarin.Forms.Label>("Indicator");
-            IndicatorDescription = this.FindByName<Xamarin.Forms.Label>("IndicatorDescription");
-            ShiftSuccess = this.FindByName<Xamarin.Forms.Frame>("ShiftSuccess");
-            NbGoodShift = this.FindByName<Xamarin.Forms.Label>("NbGoodShift");
-            ShiftAverage = this.FindByName<Xamarin.Forms.Frame>("ShiftAverage");
-            NbAverageShift = this.FindByName<Xamarin.Forms.Label>("NbAverageShift");
-            ShiftFail = this.FindByName<Xamarin.Forms.Frame>("ShiftFail");
-            NbBadShift = this.FindByName<Xamarin.Forms.Label>("NbBadShift");
-            IndicatorsFlexLayout = this.FindByName<Xamarin.Forms.FlexLayout>("IndicatorsFlexLayout");
-        }
-
-        public Dashboard()
-        {
-            // Must run first so named elements and resources exist before any template reads them.
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the view for one domain entry; every binding path starts with Value, so the
         /// binding context is expected to expose a Value holding Domain, the three shift counts and
@@ -143,7 +120,7 @@ namespace RenveTec.Views.Dashboard
             // The item template is a factory, so each associated indicator gets its own fresh
             // view.
             Xamarin.Forms.BindableLayout.SetItemTemplate(associatedIndicatorsFlexLayout,
-                new Xamarin.Forms.DataTemplate(CreateAssociatedIndicatorTemplate));
+                new Xamarin.Forms.DataTemplate(CreateIndicatorCardView));
             domainLayout.Children.Add(associatedIndicatorsFlexLayout);
 
             return domainLayout;

@@ -1,18 +1,13 @@
 using RenveTec.Helpers;
 using RenveTec.Translate;
 using RenveTec.ViewModels.Dashboard;
-using RenveTecCommon.Services;
-using RenveTecCommon.Utility;
-using RenveTecCommon.Views.Exploit;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 
 namespace RenveTec.Views.Dashboard
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Dashboard : ContentPage
     {
         /// <summary>

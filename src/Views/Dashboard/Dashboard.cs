@@ -1,6 +1,4 @@
 using RenveTec.ViewModels.Dashboard;
-using RenveTecCommon.Helpers;
-using RenveTecCommon.Helpers.Database;
 using System;
 using System.Linq;
 using Xamarin.Forms;
@@ -8,23 +6,8 @@ using Xamarin.Forms.Xaml;
 
 namespace RenveTec.Views.Dashboard
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Dashboard : ContentPage
     {
-        public Dashboard()
-        {
-            InitializeComponent();
-        }
-        
-        public Dashboard(DashboardViewModel vm, bool skipDepartmentView = false)
-		{
-			// The view model, its DashboardIndicator and that indicator's Domain must all be
-			// non-null, or this line throws before the binding context is set.
-			Title = vm.DashboardIndicator.Domain.Name;
-			ViewModel = vm;
-			BindingContext = vm;
-		}
-
         /// <summary>
         /// Builds one card whose binding context is an indicator item from the page's collection,
         /// not the page view model. Children are added in order, so later ones draw on top.
@@ -39,8 +22,8 @@ namespace RenveTec.Views.Dashboard
             };
             // Card size comes from the item's Dimensions, so every card can be sized by the item
             // rather than by the layout.
-            card.SetBinding(VisualElement.WidthRequestProperty, "Dimensions.Width");
-            card.SetBinding(VisualElement.HeightRequestProperty, "Dimensions.Height");
+            card.SetBinding(VisualElement.WidthRequestProperty, "Dimensions.WidthSet");
+            card.SetBinding(VisualElement.HeightRequestProperty, "Dimensions.HeightSet");
 
             var tapGesture = new TapGestureRecognizer();
             // Inside the card the binding context is the item, so page-level members such as the
@@ -65,7 +48,7 @@ namespace RenveTec.Views.Dashboard
             var leftBorder = new BoxView { Color = (Color)GetStaticResource("LightDarkTheme") };
             // The border height follows the card height so the border fills all three rows it
             // spans.
-            leftBorder.SetBinding(VisualElement.HeightRequestProperty, "Dimensions.Height");
+            leftBorder.SetBinding(VisualElement.HeightRequestProperty, "Dimensions.HeightSet");
             Grid.SetColumn(leftBorder, 0);
             Grid.SetRowSpan(leftBorder, 3);
             card.Children.Add(leftBorder);
@@ -128,7 +111,7 @@ namespace RenveTec.Views.Dashboard
             valuesLayout.SetBinding(BindableLayout.ItemsSourceProperty, "Values");
             // Each item in Values gets a fresh view from this factory, so value views are not
             // shared between cards.
-            BindableLayout.SetItemTemplate(valuesLayout, new DataTemplate(CreateIndicatorValueView));
+            BindableLayout.SetItemTemplate(valuesLayout, new DataTemplate(CreatePosteValueView));
             card.Children.Add(valuesLayout);
 
             // Footer: target and sum or average
@@ -176,15 +159,15 @@ namespace RenveTec.Views.Dashboard
             card.Children.Add(footer);
 
             var rightBorder = new BoxView { Color = (Color)GetStaticResource("LightDarkTheme") };
-            rightBorder.SetBinding(VisualElement.HeightRequestProperty, "Dimensions.Height");
+            rightBorder.SetBinding(VisualElement.HeightRequestProperty, "Dimensions.HeightSet");
             Grid.SetColumn(rightBorder, 2);
             Grid.SetRowSpan(rightBorder, 3);
             card.Children.Add(rightBorder);
 
             // Overlay shown when the indicator cannot be accumulated
             var overlay = new AbsoluteLayout { VerticalOptions = LayoutOptions.Fill };
-            overlay.SetBinding(VisualElement.WidthRequestProperty, "Dimensions.Width");
-            overlay.SetBinding(VisualElement.HeightRequestProperty, "Dimensions.Height");
+            overlay.SetBinding(VisualElement.WidthRequestProperty, "Dimensions.WidthSet");
+            overlay.SetBinding(VisualElement.HeightRequestProperty, "Dimensions.HeightSet");
             Grid.SetRowSpan(overlay, 3);
             Grid.SetColumn(overlay, 1);
 

@@ -22,6 +22,8 @@ namespace RenveTec.Views.Dashboard
             // The next line dereferences it.
             CurrBindingContext = BindingContext as DashboardVM;
             cumulSettings = new CumulSettings(CurrBindingContext.UpdateAggregateCommand);
+            BindableLayout.SetItemTemplate(DomainsLayout, new DataTemplate(CreateDomainTemplate));
+            BindableLayout.SetItemTemplate(VisualizedValuesLayout, new DataTemplate(LoadKpiItemTemplate));
             viewHeader.BindingContext = GlobalUserVM.Instance;
         }
 

@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace RenveTec.Views.Documents
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DocumentFormView : ContentPage
     {
         public DocumentFormView()

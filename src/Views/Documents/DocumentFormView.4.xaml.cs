@@ -7,15 +7,8 @@ using Xamarin.Forms.Xaml;
 
 namespace RenveTec.Views.Documents
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DocumentFormView : ContentPage
     {
-        //Constructors
-        public DocumentFormView()
-        {
-            InitializeComponent();
-        }
-
         //Methods
         private object FindResource(string key)
         {

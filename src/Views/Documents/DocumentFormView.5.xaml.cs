@@ -1,4 +1,3 @@
-using RenveTec.Models.DocumentForm;
 using RenveTec.ViewModels.Documents;
 using Xamarin.Forms;
 

@@ -18,6 +18,8 @@ namespace RenveTec.Views.Documents
         public DocumentFormView(ICommand createConfirmCommand, int folderID)
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(MediaInfoCollection, CreateDocumentItemTemplate());
+            SaveInExpander.ContentTemplate = new DataTemplate(CreateFolderByAreaList);
             CurrBindingContext = BindingContext as DocumentFormVM;
             CurrBindingContext.CreateCallbackCommand = createConfirmCommand;
             CurrBindingContext.Init(folderID);

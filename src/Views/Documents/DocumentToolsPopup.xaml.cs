@@ -1,9 +1,7 @@
 using System;
 using RenveTec.Media.Helpers;
 using RenveTec.Models;
-using RenveTec.Services;
 using RenveTec.ViewModels.Documents;
-using RenveTec.Views.GlobalUser;
 using RenveTecCommon.Enum;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,4 +1,3 @@
-using RenveTec.Logic.Helpers;
 using System.Windows.Input;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -61,15 +60,12 @@ namespace RenveTec.Views.Documents
             var docNavigationList = new List<DocumentNavigation>(documentNavigationList);
             var pageMovingCommand = new Command(() =>
             {
-                // Tapping a breadcrumb pops back to this page: with count = 2 this page sits at
-                // stack index 2 (assuming one root page below the first Documents page), so pages
-                // above index 2 are removed. Each pass removes the top page and the stack shrinks,
-                // so the loop runs about half as often as there are pages above; one tap may not
-                // pop them all.
-                for (var i = count + 1; i < Navigation.NavigationStack.Count; i++)
-                {
-                    Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count - 1]);
-                }
+                // Tapping a breadcrumb returns to this page, at stack index count: the pages between
+                // it and the top are removed, then the top page is popped.
+                for (var i = Navigation.NavigationStack.Count - 2; i > count; i--)
+                    Navigation.RemovePage(Navigation.NavigationStack[i]);
+                if (Navigation.NavigationStack.Count > count + 1)
+                    Navigation.PopAsync();
             });
             docNavigationList.Add(new DocumentNavigation(folderName, pageMovingCommand));
 
@@ -149,7 +145,7 @@ namespace RenveTec.Views.Documents
 
             // Keeps the last breadcrumb, the current folder, in view when the trail is wider than
             // the screen.
-            this.DocumentNavigationCollection.ScrollTo(CurrBindingContext.DocumentNavigationList.Count, position: ScrollToPosition.End);
+            this.DocumentNavigationCollection.ScrollTo(Math.Max(0, CurrBindingContext.DocumentNavigationList.Count - 1), position: ScrollToPosition.End);
         }
 
         void OpenAreaNavigation(object sender, EventArgs args)

@@ -1,0 +1,50 @@
+using System.Collections.Specialized;
+using System.ComponentModel;
+
+namespace RenveTec.Helpers
+{
+    /// <summary>
+    /// Dictionary that tells bound views when its content changes.
+    /// </summary>
+    public class ObservableDictionary<TKey, TValue> : Dictionary<TKey, TValue>, INotifyCollectionChanged, INotifyPropertyChanged
+    {
+        public event NotifyCollectionChangedEventHandler CollectionChanged;
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public ObservableDictionary() { }
+
+        public ObservableDictionary(IDictionary<TKey, TValue> dictionary) : base(dictionary) { }
+
+        public new TValue this[TKey key]
+        {
+            get => base[key];
+            set { base[key] = value; Changed(); }
+        }
+
+        public new void Add(TKey key, TValue value)
+        {
+            base.Add(key, value);
+            Changed();
+        }
+
+        public new bool Remove(TKey key)
+        {
+            bool removed = base.Remove(key);
+            if (removed) Changed();
+            return removed;
+        }
+
+        public new void Clear()
+        {
+            base.Clear();
+            Changed();
+        }
+
+        private void Changed()
+        {
+            CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Count)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Item[]"));
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace RenveTec.Logic
+{
+    public enum TokenType
+    {
+        Access,
+        Refresh
+    }
+}

@@ -1,0 +1,173 @@
+// Stands in for the phone host: starts the app, drives the page lifecycle, answers dialogs and delivers taps.
+using System.Runtime.CompilerServices;
+using Rg.Plugins.Popup.Contracts;
+using Rg.Plugins.Popup.Services;
+using Xamarin.CommunityToolkit.Effects;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace RenveTec.Host
+{
+    public class AppHost
+    {
+        private static readonly ConditionalWeakTable<Element, object> hooked = new();
+        private static HeadlessPlatformServices services;
+
+        public static MainLoop Loop { get; } = new MainLoop();
+        public App App { get; private set; }
+        /// <summary>Pages shown and dialogs answered, in order.</summary>
+        public List<string> Log { get; } = new();
+        /// <summary>Answers for the next dialogs: a bool for an alert, a string for an action sheet.</summary>
+        public Queue<object> Answers { get; } = new();
+        public Action<string> Print { get; set; }
+
+        /// <summary>
+        /// Points the app at the API server, creates it and starts it as a phone would. Call on the loop.
+        /// </summary>
+        public static AppHost Start(string apiBase, Action<string> print = null)
+        {
+            if (services == null)
+            {
+                services = new HeadlessPlatformServices(Loop);
+                Device.PlatformServices = services;
+                Device.Info = new HeadlessDeviceInfo();
+                Device.SetIdiom(TargetIdiom.Phone);
+                DependencyService.Register<ISystemResourcesProvider, HeadlessSystemResources>();
+                DependencyService.RegisterSingleton<IPopupNavigation>(PopupNavigation.Instance);
+                DependencyService.RegisterSingleton<Helpers.ISpeechToText>(new HeadlessSpeechToText());
+            }
+            typeof(App).Assembly.GetType("RenveTec.Logic.API.BaseAPICaller").GetField("ApiBaseOverride").SetValue(null, new Uri(apiBase));
+            PopupNavigation.Instance.PopAllAsync();
+            var host = new AppHost { Print = print };
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(Loop, Page.AlertSignalName);
+            MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(Loop, Page.ActionSheetSignalName);
+            MessagingCenter.Subscribe<Page, AlertArguments>(Loop, Page.AlertSignalName, (page, args) =>
+            {
+                bool answer = host.Answers.Count > 0 ? (bool)host.Answers.Dequeue() : args.Accept != null;
+                host.Write($"alert: {args.Title} | {args.Message} -> {(answer ? args.Accept : args.Cancel)}");
+                args.SetResult(answer);
+            });
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(Loop, Page.ActionSheetSignalName, (page, args) =>
+            {
+                string answer = host.Answers.Count > 0 ? (string)host.Answers.Dequeue() : args.Buttons.FirstOrDefault() ?? args.Cancel;
+                host.Write($"sheet: {args.Title} | {string.Join(", ", args.Buttons)} -> {answer}");
+                args.SetResult(answer);
+            });
+            host.App = new App();
+            host.App.PageAppearing += (s, page) => host.Write($"page: {page.GetType().Name} {page.Title}".TrimEnd());
+            host.App.PropertyChanging += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) host.App.MainPage?.SendDisappearing(); };
+            host.App.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) Show(host.App.MainPage); };
+            host.App.DescendantAdded += (s, e) => EnablePlatform(e.Element);
+            host.App.SendStart();
+            Show(host.App.MainPage);
+            return host;
+        }
+
+        private void Write(string line)
+        {
+            Log.Add(line);
+            Print?.Invoke(line);
+        }
+
+        /// <summary>
+        /// What a renderer does when a page is shown.
+        /// </summary>
+        public static void Show(Page page)
+        {
+            EnablePlatform(page);
+            page.SendAppearing();
+        }
+
+        /// <summary>
+        /// Lets the pages of the tree show dialogs, and sends Appearing and Disappearing on push, pop and tab change.
+        /// </summary>
+        public static void EnablePlatform(Element element)
+        {
+            if (element is VisualElement visual) visual.IsPlatformEnabled = true;
+            if (!hooked.TryGetValue(element, out _))
+            {
+                hooked.Add(element, null);
+                if (element is NavigationPage navigation)
+                {
+                    navigation.Pushed += (s, e) =>
+                    {
+                        var stack = navigation.Navigation.NavigationStack;
+                        if (stack.Count > 1) stack[stack.Count - 2].SendDisappearing();
+                        Show(e.Page);
+                    };
+                    navigation.Popped += (s, e) => { e.Page.SendDisappearing(); navigation.CurrentPage.SendAppearing(); };
+                    navigation.PoppedToRoot += (s, e) =>
+                    {
+                        foreach (Page page in ((PoppedToRootEventArgs)e).PoppedPages) page.SendDisappearing();
+                        navigation.CurrentPage.SendAppearing();
+                    };
+                }
+                if (element is MultiPage<Page> tabs)
+                {
+                    tabs.PropertyChanging += (s, e) => { if (e.PropertyName == nameof(tabs.CurrentPage)) tabs.CurrentPage?.SendDisappearing(); };
+                    tabs.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(tabs.CurrentPage)) Show(tabs.CurrentPage); };
+                }
+            }
+            foreach (Element child in ((IElementController)element).LogicalChildren.ToList()) EnablePlatform(child);
+        }
+
+        /// <summary>
+        /// The page on top: the last popup, else the current page of the current tab.
+        /// </summary>
+        public Page TopPage
+        {
+            get
+            {
+                if (PopupNavigation.Instance.PopupStack.Count > 0) return PopupNavigation.Instance.PopupStack.Last();
+                Page page = App.MainPage;
+                while (page is IPageContainer<Page> container && container.CurrentPage != null) page = container.CurrentPage;
+                return page;
+            }
+        }
+
+        public static IEnumerable<Element> Descendants(Element element)
+        {
+            foreach (Element child in ((IElementController)element).LogicalChildren)
+            {
+                yield return child;
+                foreach (Element grandChild in Descendants(child)) yield return grandChild;
+            }
+        }
+
+        /// <summary>
+        /// The first view of the top page whose text or x:Name is the given one.
+        /// </summary>
+        public View Find(string textOrName)
+        {
+            Page page = TopPage;
+            return page.FindByName<View>(textOrName) ?? Descendants(page).OfType<View>().FirstOrDefault(v =>
+                (v as Label)?.Text == textOrName || (v as Button)?.Text == textOrName
+                || (v as Label)?.FormattedText?.Spans.Any(span => span.Text == textOrName) == true);
+        }
+
+        /// <summary>
+        /// A finger tap: the button's click, the tap recognizers in their order and the touch effect's command.
+        /// </summary>
+        public static void Tap(View view)
+        {
+            if (view is Button button) ((IButtonController)button).SendClicked();
+            foreach (var recognizer in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) recognizer.SendTapped(view);
+            TouchEffect.SendTap(view);
+        }
+
+        public static void LongPress(View view) => TouchEffect.SendLongPress(view);
+
+        /// <summary>
+        /// Waits on the loop until the condition holds.
+        /// </summary>
+        public static async Task WaitFor(Func<bool> condition, int timeoutMs = 20000)
+        {
+            var deadline = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > deadline) throw new TimeoutException("Condition not met in time.");
+                await Task.Delay(20);
+            }
+        }
+    }
+}

@@ -1,0 +1,50 @@
+// Stands in for the phone host: starts the stand-in API server unless RENVETEC_API_BASE is set, runs the app
+// headless and prints each page and dialog. Commands on standard input: tap <text or name>, longpress <text or name>,
+// answer <yes|no|sheet button> (for the next dialog), texts (the texts of the page on top), quit.
+using System.Collections.Concurrent;
+using RenveTec.Host;
+using Xamarin.Forms;
+
+string apiBase = Environment.GetEnvironmentVariable("RENVETEC_API_BASE");
+if (string.IsNullOrEmpty(apiBase))
+{
+    var server = await ApiServer.ApiServerHost.StartAsync("http://127.0.0.1:0");
+    apiBase = server.BaseAddress.ToString();
+    Console.WriteLine($"stand-in API server: {apiBase}");
+}
+
+var commands = new BlockingCollection<string>();
+new Thread(() =>
+{
+    string line;
+    while ((line = Console.ReadLine()) != null) commands.Add(line);
+    commands.CompleteAdding();
+}) { IsBackground = true }.Start();
+
+AppHost.Loop.Run(async () =>
+{
+    AppHost host = AppHost.Start(apiBase, Console.WriteLine);
+    while (true)
+    {
+        if (!commands.TryTake(out string command))
+        {
+            if (commands.IsCompleted) return;
+            await Task.Delay(50);
+            continue;
+        }
+        string verb = command.Split(' ')[0], argument = command.Substring(verb.Length).Trim();
+        View view = argument == "" ? null : host.Find(argument);
+        switch (verb)
+        {
+            case "quit": return;
+            case "tap" when view != null: AppHost.Tap(view); break;
+            case "longpress" when view != null: AppHost.LongPress(view); break;
+            case "answer": host.Answers.Enqueue(argument == "yes" ? true : argument == "no" ? false : argument); break;
+            case "texts":
+                foreach (Label label in AppHost.Descendants(host.TopPage).OfType<Label>().Where(l => !string.IsNullOrEmpty(l.Text)))
+                    Console.WriteLine("  " + label.Text);
+                break;
+            default: Console.WriteLine($"? {command}"); break;
+        }
+    }
+}, int.MaxValue);

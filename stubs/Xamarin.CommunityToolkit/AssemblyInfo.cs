@@ -1,0 +1,5 @@
+// Stands in for the Xamarin.CommunityToolkit package.
+using Xamarin.Forms;
+
+[assembly: XmlnsDefinition("http://xamarin.com/schemas/2020/toolkit", "Xamarin.CommunityToolkit.Effects")]
+[assembly: XmlnsDefinition("http://xamarin.com/schemas/2020/toolkit", "Xamarin.CommunityToolkit.UI.Views")]

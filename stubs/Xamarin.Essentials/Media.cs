@@ -1,0 +1,101 @@
+// Stands in for the Xamarin.Essentials package (pickers, launcher, browser): there is no device here, so picks are queued beforehand and opens are recorded.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Xamarin.Essentials
+{
+    public class FileBase
+    {
+        static readonly Dictionary<string, string> types = new Dictionary<string, string>
+        {
+            [".jpg"] = "image/jpeg", [".jpeg"] = "image/jpeg", [".png"] = "image/png", [".gif"] = "image/gif",
+            [".mp4"] = "video/mp4", [".pdf"] = "application/pdf", [".txt"] = "text/plain",
+        };
+
+        public FileBase(string fullPath)
+        {
+            FullPath = fullPath;
+        }
+
+        public string FullPath { get; }
+
+        public string FileName => Path.GetFileName(FullPath);
+
+        public string ContentType => types.TryGetValue(Path.GetExtension(FullPath).ToLowerInvariant(), out string type) ? type : "application/octet-stream";
+
+        public Task<Stream> OpenReadAsync() => Task.FromResult<Stream>(File.OpenRead(FullPath));
+    }
+
+    public class FileResult : FileBase
+    {
+        public FileResult(string fullPath) : base(fullPath) { }
+    }
+
+    public class ReadOnlyFile : FileBase
+    {
+        public ReadOnlyFile(string fullPath) : base(fullPath) { }
+    }
+
+    public class PickOptions
+    {
+        public string Title { get; set; }
+    }
+
+    public class MediaPickerOptions
+    {
+        public string Title { get; set; }
+    }
+
+    public static class FilePicker
+    {
+        public static Queue<string> Pending { get; } = new Queue<string>();
+
+        public static Task<IEnumerable<FileResult>> PickMultipleAsync(PickOptions options = null)
+        {
+            var picked = Pending.Select(path => new FileResult(path)).ToList();
+            Pending.Clear();
+            return Task.FromResult<IEnumerable<FileResult>>(picked);
+        }
+    }
+
+    public static class MediaPicker
+    {
+        public static Queue<string> Pending { get; } = new Queue<string>();
+
+        public static Task<FileResult> CapturePhotoAsync(MediaPickerOptions options = null) => PickPhotoAsync(options);
+
+        public static Task<FileResult> PickPhotoAsync(MediaPickerOptions options = null) =>
+            Task.FromResult(Pending.Count > 0 ? new FileResult(Pending.Dequeue()) : null);
+    }
+
+    public class OpenFileRequest
+    {
+        public string Title { get; set; }
+
+        public ReadOnlyFile File { get; set; }
+    }
+
+    public static class Launcher
+    {
+        public static List<string> Opened { get; } = new List<string>();
+
+        public static Task OpenAsync(OpenFileRequest request)
+        {
+            Opened.Add(request.File.FullPath);
+            return Task.CompletedTask;
+        }
+    }
+
+    public static class Browser
+    {
+        public static List<string> Opened { get; } = new List<string>();
+
+        public static Task OpenAsync(string uri)
+        {
+            Opened.Add(uri);
+            return Task.CompletedTask;
+        }
+    }
+}

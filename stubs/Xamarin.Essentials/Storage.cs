@@ -1,0 +1,107 @@
+// Stands in for the Xamarin.Essentials package (storage): there is no device here, so the data lives in files.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+
+namespace Xamarin.Essentials
+{
+    public static class FileSystem
+    {
+        public static string CacheDirectory => Folder("cache");
+
+        public static string AppDataDirectory => Folder("appdata");
+
+        internal static string Folder(string name = "")
+        {
+            string root = Environment.GetEnvironmentVariable("RENVETEC_DATA_DIR")
+                ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "RenveTec");
+            return Directory.CreateDirectory(Path.Combine(root, name)).FullName;
+        }
+
+        internal static T Read<T>(string file) where T : new()
+        {
+            string path = Path.Combine(Folder(), file);
+            return File.Exists(path) ? JsonConvert.DeserializeObject<T>(File.ReadAllText(path)) : new T();
+        }
+
+        internal static void Write(string file, object value)
+        {
+            File.WriteAllText(Path.Combine(Folder(), file), JsonConvert.SerializeObject(value));
+        }
+    }
+
+    public static class SecureStorage
+    {
+        const string Name = "securestorage.json";
+        static readonly object gate = new object();
+        static Dictionary<string, string> values;
+        static string folder;
+
+        static Dictionary<string, string> Values
+        {
+            get
+            {
+                if (folder != FileSystem.Folder())
+                {
+                    folder = FileSystem.Folder();
+                    values = FileSystem.Read<Dictionary<string, string>>(Name);
+                }
+                return values;
+            }
+        }
+
+        public static Task<string> GetAsync(string key)
+        {
+            lock (gate)
+                return Task.FromResult(Values.TryGetValue(key, out string value) ? value : null);
+        }
+
+        public static Task SetAsync(string key, string value)
+        {
+            if (value == null)
+                throw new ArgumentNullException(nameof(value));
+            lock (gate)
+            {
+                Values[key] = value;
+                FileSystem.Write(Name, Values);
+            }
+            return Task.CompletedTask;
+        }
+
+        public static bool Remove(string key)
+        {
+            lock (gate)
+            {
+                bool removed = Values.Remove(key);
+                FileSystem.Write(Name, Values);
+                return removed;
+            }
+        }
+
+        public static void RemoveAll()
+        {
+            lock (gate)
+            {
+                Values.Clear();
+                FileSystem.Write(Name, Values);
+            }
+        }
+    }
+
+    public static class VersionTracking
+    {
+        public static bool IsFirstLaunchForCurrentVersion { get; } = Track();
+
+        static bool Track()
+        {
+            var versions = FileSystem.Read<List<string>>("versions.json");
+            if (versions.Contains(AppInfo.VersionString))
+                return false;
+            versions.Add(AppInfo.VersionString);
+            FileSystem.Write("versions.json", versions);
+            return true;
+        }
+    }
+}

@@ -1,0 +1,50 @@
+using ApiServer;
+using RenveTec.Host;
+using RenveTec.Views;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace RenveTec.Tests
+{
+    /// <summary>
+    /// One run of the app through the host, against a freshly seeded stand-in server, with its own device storage.
+    /// </summary>
+    public class AppSession
+    {
+        public RunningServer Server { get; private set; }
+        public AppHost Host { get; private set; }
+
+        public static void Run(Func<AppSession, Task> body, string dataDir = null)
+        {
+            var session = new AppSession();
+            Environment.SetEnvironmentVariable("RENVETEC_DATA_DIR", dataDir ?? NewDataDir());
+            session.Server = ApiServerHost.StartAsync().GetAwaiter().GetResult();
+            try
+            {
+                AppHost.Loop.Run(async () =>
+                {
+                    session.Host = AppHost.Start(session.Server.BaseAddress.ToString());
+                    await body(session);
+                });
+            }
+            finally
+            {
+                session.Server.StopAsync().GetAwaiter().GetResult();
+            }
+        }
+
+        public static string NewDataDir() => Directory.CreateTempSubdirectory("renvetec-").FullName;
+
+        /// <summary>
+        /// Signs in from the login page and waits for the main tabs.
+        /// </summary>
+        public async Task<MainTabPage> SignIn()
+        {
+            await AppHost.WaitFor(() => Host.Find("Log in") != null);
+            AppHost.Tap(Host.Find("Log in"));
+            await AppHost.WaitFor(() => Host.App.MainPage is MainTabPage);
+            return (MainTabPage)Host.App.MainPage;
+        }
+    }
+}
