@@ -20,15 +20,20 @@ namespace RenveTec.Models
         {
             get
             {
-                // D opens Comments; AO and NC open Actions; Document opens Documents; every other
-                // origin falls back to the Dashboard.
+                // D and CommentReply open Comments; AO, NC, Action, AreaTask, Chat and Workflow open
+                // Actions; Document opens Documents; every other origin falls back to the Dashboard.
                 switch (Origin)
                 {
                     case MobileNotificationOrigin.D:
+                    case MobileNotificationOrigin.CommentReply:
                         return TabAvailable.Comments;
 
                     case MobileNotificationOrigin.AO:
                     case MobileNotificationOrigin.NC:
+                    case MobileNotificationOrigin.Action:
+                    case MobileNotificationOrigin.AreaTask:
+                    case MobileNotificationOrigin.Chat:
+                    case MobileNotificationOrigin.Workflow:
                         return TabAvailable.Actions;
 
                     case MobileNotificationOrigin.Document:

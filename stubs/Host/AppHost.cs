@@ -12,14 +12,18 @@ namespace RenveTec.Host
     {
         private static readonly ConditionalWeakTable<Element, object> hooked = new();
         private static HeadlessPlatformServices services;
+        private static readonly object dialogs = new();
 
-        public static MainLoop Loop { get; } = new MainLoop();
+        /// <summary>The UI thread of the app now running: NewLoop makes a fresh one for each start.</summary>
+        public static MainLoop Loop { get; private set; } = new MainLoop();
         public App App { get; private set; }
         /// <summary>Pages shown and dialogs answered, in order.</summary>
         public List<string> Log { get; } = new();
         /// <summary>Answers for the next dialogs: a bool for an alert, a string for an action sheet.</summary>
         public Queue<object> Answers { get; } = new();
         public Action<string> Print { get; set; }
+
+        public static MainLoop NewLoop() => Loop = new MainLoop();
 
         /// <summary>
         /// Points the app at the API server, creates it and starts it as a phone would. Call on the loop.
@@ -28,7 +32,7 @@ namespace RenveTec.Host
         {
             if (services == null)
             {
-                services = new HeadlessPlatformServices(Loop);
+                services = new HeadlessPlatformServices();
                 Device.PlatformServices = services;
                 Device.Info = new HeadlessDeviceInfo();
                 Device.SetIdiom(TargetIdiom.Phone);
@@ -36,18 +40,19 @@ namespace RenveTec.Host
                 DependencyService.RegisterSingleton<IPopupNavigation>(PopupNavigation.Instance);
                 DependencyService.RegisterSingleton<Helpers.ISpeechToText>(new HeadlessSpeechToText());
             }
+            services.Loop = Loop;
             typeof(App).Assembly.GetType("RenveTec.Logic.API.BaseAPICaller").GetField("ApiBaseOverride").SetValue(null, new Uri(apiBase));
             PopupNavigation.Instance.PopAllAsync();
             var host = new AppHost { Print = print };
-            MessagingCenter.Unsubscribe<Page, AlertArguments>(Loop, Page.AlertSignalName);
-            MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(Loop, Page.ActionSheetSignalName);
-            MessagingCenter.Subscribe<Page, AlertArguments>(Loop, Page.AlertSignalName, (page, args) =>
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(dialogs, Page.AlertSignalName);
+            MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(dialogs, Page.ActionSheetSignalName);
+            MessagingCenter.Subscribe<Page, AlertArguments>(dialogs, Page.AlertSignalName, (page, args) =>
             {
                 bool answer = host.Answers.Count > 0 ? (bool)host.Answers.Dequeue() : args.Accept != null;
                 host.Write($"alert: {args.Title} | {args.Message} -> {(answer ? args.Accept : args.Cancel)}");
                 args.SetResult(answer);
             });
-            MessagingCenter.Subscribe<Page, ActionSheetArguments>(Loop, Page.ActionSheetSignalName, (page, args) =>
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(dialogs, Page.ActionSheetSignalName, (page, args) =>
             {
                 string answer = host.Answers.Count > 0 ? (string)host.Answers.Dequeue() : args.Buttons.FirstOrDefault() ?? args.Cancel;
                 host.Write($"sheet: {args.Title} | {string.Join(", ", args.Buttons)} -> {answer}");
@@ -146,16 +151,36 @@ namespace RenveTec.Host
         }
 
         /// <summary>
-        /// A finger tap: the button's click, the tap recognizers in their order and the touch effect's command.
+        /// A finger tap: the button's click, the tap recognizers in their order and the touch effect's command, on the
+        /// view or, when it has none, on the nearest parent that has one.
         /// </summary>
         public static void Tap(View view)
         {
+            while (!(view is Button) && !view.GestureRecognizers.OfType<TapGestureRecognizer>().Any()
+                && TouchEffect.GetCommand(view) == null && view.Parent is View parent) view = parent;
             if (view is Button button) ((IButtonController)button).SendClicked();
             foreach (var recognizer in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) recognizer.SendTapped(view);
             TouchEffect.SendTap(view);
         }
 
         public static void LongPress(View view) => TouchEffect.SendLongPress(view);
+
+        /// <summary>
+        /// The item views a renderer would create for the items of a collection view.
+        /// </summary>
+        public static List<View> Realize(ItemsView view)
+        {
+            var items = view.ItemsSource?.Cast<object>() ?? Enumerable.Empty<object>();
+            if (view is GroupableItemsView grouped && grouped.IsGrouped) items = items.SelectMany(group => ((System.Collections.IEnumerable)group).Cast<object>());
+            return items.Select(item =>
+            {
+                var template = view.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, view) : view.ItemTemplate;
+                var content = (View)template.CreateContent();
+                content.BindingContext = item;
+                content.Parent = view;
+                return content;
+            }).ToList();
+        }
 
         /// <summary>
         /// Waits on the loop until the condition holds.

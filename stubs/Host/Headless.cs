@@ -33,16 +33,24 @@ namespace RenveTec.Host
         public void Run(Func<Task> body, int timeoutMs = 60000)
         {
             Thread = Thread.CurrentThread;
+            var previous = Current;
             SetSynchronizationContext(this);
-            Task task = null;
-            Post(_ => task = body(), null);
-            var deadline = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-            while (task == null || !task.IsCompleted)
+            try
             {
-                if (DateTime.UtcNow > deadline) throw new TimeoutException("The app did not finish in time.");
-                if (queue.TryTake(out var work, 20)) work.Item1(work.Item2);
+                Task task = null;
+                Post(_ => task = body(), null);
+                var deadline = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+                while (task == null || !task.IsCompleted)
+                {
+                    if (DateTime.UtcNow > deadline) throw new TimeoutException("The app did not finish in time.");
+                    if (queue.TryTake(out var work, 20)) work.Item1(work.Item2);
+                }
+                task.GetAwaiter().GetResult();
             }
-            task.GetAwaiter().GetResult();
+            finally
+            {
+                SetSynchronizationContext(previous);
+            }
         }
     }
 
@@ -57,16 +65,16 @@ namespace RenveTec.Host
 
     public class HeadlessPlatformServices : IPlatformServices
     {
-        private readonly MainLoop loop;
-        public HeadlessPlatformServices(MainLoop loop) => this.loop = loop;
+        /// <summary>The loop of the app now running; work of an earlier run stays on its own, stopped loop.</summary>
+        public MainLoop Loop { get; set; }
 
-        public bool IsInvokeRequired => !loop.IsMainThread;
+        public bool IsInvokeRequired => !Loop.IsMainThread;
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
         public string RuntimePlatform => Device.Android;
         public List<Uri> OpenedUris { get; } = new();
 
-        public void BeginInvokeOnMainThread(Action action) => loop.Post(_ => action(), null);
-        public Ticker CreateTicker() => new HeadlessTicker(loop);
+        public void BeginInvokeOnMainThread(Action action) => Loop.Post(_ => action(), null);
+        public Ticker CreateTicker() => new HeadlessTicker(Loop);
         public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
         public string GetHash(string input) => GetMD5Hash(input);
         public string GetMD5Hash(string input) => Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(input)));
@@ -84,6 +92,7 @@ namespace RenveTec.Host
 
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
+            MainLoop loop = Loop;
             Timer timer = null;
             timer = new Timer(_ => loop.Post(__ =>
             {

@@ -21,7 +21,7 @@ new Thread(() =>
     commands.CompleteAdding();
 }) { IsBackground = true }.Start();
 
-AppHost.Loop.Run(async () =>
+AppHost.NewLoop().Run(async () =>
 {
     AppHost host = AppHost.Start(apiBase, Console.WriteLine);
     while (true)

@@ -19,10 +19,10 @@ namespace RenveTec.Tests
         {
             var session = new AppSession();
             Environment.SetEnvironmentVariable("RENVETEC_DATA_DIR", dataDir ?? NewDataDir());
-            session.Server = ApiServerHost.StartAsync().GetAwaiter().GetResult();
+            session.Server = Task.Run(() => ApiServerHost.StartAsync()).GetAwaiter().GetResult();
             try
             {
-                AppHost.Loop.Run(async () =>
+                AppHost.NewLoop().Run(async () =>
                 {
                     session.Host = AppHost.Start(session.Server.BaseAddress.ToString());
                     await body(session);
@@ -30,7 +30,7 @@ namespace RenveTec.Tests
             }
             finally
             {
-                session.Server.StopAsync().GetAwaiter().GetResult();
+                Task.Run(() => session.Server.StopAsync()).GetAwaiter().GetResult();
             }
         }
 

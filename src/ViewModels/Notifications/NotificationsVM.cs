@@ -169,8 +169,8 @@ namespace RenveTec.ViewModels.Notifications
 				int? notifEntityId = notificationFromServeur.VM.EntityID;
 
 				// && binds tighter than ||, so an AreaTask passes whatever EntityID holds, while
-				// an Action needs EntityID to have a value.
-				if (origin == MobileNotificationOrigin.AreaTask || origin == MobileNotificationOrigin.Action && notifEntityId.HasValue)
+				// an Action, Chat or Workflow notification needs EntityID to have a value.
+				if (origin == MobileNotificationOrigin.AreaTask || (origin == MobileNotificationOrigin.Action || origin == MobileNotificationOrigin.Chat || origin == MobileNotificationOrigin.Workflow) && notifEntityId.HasValue)
 				{
 					PCSAction action = await this.ActionService.GetAction(this.Area, notifEntityId!.Value);
 					if (action != null)
