@@ -1,12 +1,10 @@
 using RenveTec.Logic.Enum;
 using RenveTec.Translate;
-using System.Runtime.CompilerServices;
 
 namespace RenveTec.Logic
 {
     /// <summary>
-    /// State and progress of one queued job, shown in the queue popup. Jobs run on a timer thread,
-    /// so the values change at once and the popup is told on the main thread.
+    /// State and progress of one queued job, shown in the queue popup.
     /// </summary>
     public class TreatmentLogic : BaseNotifyPropertyChanged
     {
@@ -16,15 +14,15 @@ namespace RenveTec.Logic
 
         public string Icon { get; }
         public string TreatmentLabel { get; }
-        public TreatmentStatus Status { get => _status; set => Change(ref _status, value); }
-        public string ProgressLabel { get => _progressLabel; private set => Change(ref _progressLabel, value); }
+        public TreatmentStatus Status { get => _status; set => Set(ref _status, value); }
+        public string ProgressLabel { get => _progressLabel; private set => Set(ref _progressLabel, value); }
         public double CurrentProgress
         {
             get => _currentProgress;
             private set
             {
-                Change(ref _currentProgress, value);
-                Notify(nameof(CurrentProgressLabel));
+                Set(ref _currentProgress, value);
+                OnPropertyChanged(nameof(CurrentProgressLabel));
             }
         }
         public string CurrentProgressLabel => $"{Math.Round(CurrentProgress * 100)} %";
@@ -66,13 +64,5 @@ namespace RenveTec.Logic
             ProgressLabel = message;
             Status = TreatmentStatus.Failed;
         }
-
-        void Change<T>(ref T field, T value, [CallerMemberName] string name = null)
-        {
-            field = value;
-            Notify(name);
-        }
-
-        void Notify(string name) => Device.BeginInvokeOnMainThread(() => OnPropertyChanged(name));
     }
 }

@@ -38,7 +38,7 @@ namespace RenveTec.Models
         public MobileAggregationPeriodTarget CurrentCumulTarget
         {
             get { return _currentCumulTarget; }
-            set { Set(ref _currentCumulTarget, value); }
+            set { Set(ref _currentCumulTarget, value); OnPropertyChanged(nameof(FormattedTarget)); }
         }
 
         public string FormattedTarget

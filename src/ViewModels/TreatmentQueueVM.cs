@@ -62,12 +62,18 @@ namespace RenveTec.ViewModels
 
         private void Refresh(object source, ElapsedEventArgs e)
         {
-            // Pending means anything not Done or Failed, so Ready and OnGoing jobs both count;
-            // with three Ready, one OnGoing and two Done, the count is 4.
-            GlobalUserVM.Instance.TreatmentNumber = this.Queue.Where(t => t.Logic.Status != TreatmentStatus.Done && t.Logic.Status != TreatmentStatus.Failed).Count();
-
-            // Not using await since we want to do this asynchronously in the background 
-            this.Work();
+            // A sign-in makes a new queue; this one then stops instead of resetting the badge.
+            if (GlobalUserVM.Instance.TreatmentQueueVMInstance != this)
+                return;
+            // The badge, the queue and the lists the jobs update belong to the main thread, so the
+            // tick's work runs there; Work is not awaited.
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                // Pending means anything not Done or Failed, so Ready and OnGoing jobs both count;
+                // with three Ready, one OnGoing and two Done, the count is 4.
+                GlobalUserVM.Instance.TreatmentNumber = this.Queue.Where(t => t.Logic.Status != TreatmentStatus.Done && t.Logic.Status != TreatmentStatus.Failed).Count();
+                this.Work();
+            });
 
             TreatmentTimer.Start();
         }

@@ -26,12 +26,13 @@ namespace ApiServer
                     string path = c.Request.Path.Value, auth = c.Request.Headers.Authorization.ToString();
                     if (!path.StartsWith("/renvetec/api/auth/") && !path.StartsWith("/renvetec/api/token/"))
                     {
-                        if (!auth.StartsWith("Bearer ") || !s.AccessTokens.TryGetValue(auth[7..], out var t) || t.Exp < DateTime.UtcNow)
+                        string sgid = auth.StartsWith("Bearer ") ? s.Holder(auth[7..], "access") : null;
+                        if (sgid == null)
                         {
                             c.Response.StatusCode = 401;
                             return;
                         }
-                        c.Items["u"] = s.User(t.Sgid);
+                        c.Items["u"] = s.User(sgid);
                     }
                     await next();
                 }
@@ -50,9 +51,10 @@ namespace ApiServer
             });
             g.MapPost("token/refresh", (Dictionary<string, string> body) =>
             {
-                if (!body.TryGetValue("refresh_token", out string old) || old == null || !s.RefreshTokens.Remove(old, out var t) || t.Exp < DateTime.UtcNow)
+                string sgid = body.TryGetValue("refresh_token", out string old) && old != null ? s.Holder(old, "refresh") : null;
+                if (sgid == null || !s.UsedRefreshTokens.Add(old))
                     return Results.StatusCode(401);
-                var (access, refresh) = s.Issue(t.Sgid);
+                var (access, refresh) = s.Issue(sgid);
                 return Results.Json(new { token = access, expires = 3600, refresh_token = refresh, refresh_expires = 2592000 });
             });
             g.MapGet("users/me", (HttpContext c) =>

@@ -52,7 +52,9 @@ namespace ApiServer
         public Dictionary<int, List<MobileActionStatusVM>> Statuses = new();
         public string LatestVersion;
         public bool Mandatory;
-        [JsonIgnore] public Dictionary<string, (string Sgid, DateTime Exp)> AccessTokens = new(), RefreshTokens = new();
+        // Tokens are signed, so they stay valid across restarts of the server; a refresh token serves once.
+        [JsonIgnore] public HashSet<string> UsedRefreshTokens = new();
+        static readonly byte[] Key = System.Text.Encoding.UTF8.GetBytes("renvetec stand-in signing key");
         [JsonIgnore] public readonly SemaphoreSlim Gate = new(1);
 
         public static Store Load()
@@ -99,12 +101,24 @@ namespace ApiServer
 
         public static int Next<T>(List<T> list, Func<T, int> id) => list.Count == 0 ? 1 : list.Max(id) + 1;
 
-        public (string Access, string Refresh) Issue(string sgid)
+        public (string Access, string Refresh) Issue(string sgid) => (Sign("access", sgid, 3600), Sign("refresh", sgid, 2592000));
+
+        static string Sign(string kind, string sgid, int seconds)
         {
-            string a = Guid.NewGuid().ToString("N"), r = Guid.NewGuid().ToString("N");
-            AccessTokens[a] = (sgid, DateTime.UtcNow.AddSeconds(3600));
-            RefreshTokens[r] = (sgid, DateTime.UtcNow.AddSeconds(2592000));
-            return (a, r);
+            string payload = $"{kind}.{sgid}.{DateTime.UtcNow.AddSeconds(seconds).Ticks}.{Guid.NewGuid():N}";
+            return payload + "." + Signature(payload);
+        }
+
+        static string Signature(string payload) => Convert.ToHexString(System.Security.Cryptography.HMACSHA256.HashData(Key, System.Text.Encoding.UTF8.GetBytes(payload)));
+
+        // The user of a valid, unexpired token of that kind, else null.
+        public string Holder(string token, string kind)
+        {
+            int cut = token.LastIndexOf('.');
+            string[] parts = token.Split('.');
+            bool valid = cut > 0 && parts.Length == 5 && parts[0] == kind && Signature(token[..cut]) == token[(cut + 1)..]
+                && long.TryParse(parts[2], out long expiry) && expiry > DateTime.UtcNow.Ticks;
+            return valid ? parts[1] : null;
         }
 
         public SArea Area(int id) => Areas.FirstOrDefault(a => a.ID == id);

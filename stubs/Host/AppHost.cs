@@ -140,14 +140,17 @@ namespace RenveTec.Host
         }
 
         /// <summary>
-        /// The first view of the top page whose text or x:Name is the given one.
+        /// The first view of the top page whose text or x:Name is the given one, looking last into the items of its
+        /// collection views.
         /// </summary>
         public View Find(string textOrName)
         {
             Page page = TopPage;
-            return page.FindByName<View>(textOrName) ?? Descendants(page).OfType<View>().FirstOrDefault(v =>
-                (v as Label)?.Text == textOrName || (v as Button)?.Text == textOrName
-                || (v as Label)?.FormattedText?.Spans.Any(span => span.Text == textOrName) == true);
+            Func<View, bool> matches = v => (v as Label)?.Text == textOrName || (v as Button)?.Text == textOrName
+                || (v as Label)?.FormattedText?.Spans.Any(span => span.Text == textOrName) == true;
+            return page.FindByName<View>(textOrName) ?? Descendants(page).OfType<View>().FirstOrDefault(matches)
+                ?? Descendants(page).OfType<ItemsView>().SelectMany(Realize)
+                    .SelectMany(item => new[] { item }.Concat(Descendants(item).OfType<View>())).FirstOrDefault(matches);
         }
 
         /// <summary>
@@ -158,6 +161,7 @@ namespace RenveTec.Host
         {
             while (!(view is Button) && !view.GestureRecognizers.OfType<TapGestureRecognizer>().Any()
                 && TouchEffect.GetCommand(view) == null && view.Parent is View parent) view = parent;
+            if (!view.IsEnabled) return;
             if (view is Button button) ((IButtonController)button).SendClicked();
             foreach (var recognizer in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) recognizer.SendTapped(view);
             TouchEffect.SendTap(view);

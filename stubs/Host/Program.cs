@@ -1,6 +1,6 @@
 // Stands in for the phone host: starts the stand-in API server unless RENVETEC_API_BASE is set, runs the app
 // headless and prints each page and dialog. Commands on standard input: tap <text or name>, longpress <text or name>,
-// answer <yes|no|sheet button> (for the next dialog), texts (the texts of the page on top), quit.
+// tab <title>, answer <yes|no|sheet button> (for the next dialog), texts (the texts of the page on top), quit.
 using System.Collections.Concurrent;
 using RenveTec.Host;
 using Xamarin.Forms;
@@ -39,9 +39,13 @@ AppHost.NewLoop().Run(async () =>
             case "quit": return;
             case "tap" when view != null: AppHost.Tap(view); break;
             case "longpress" when view != null: AppHost.LongPress(view); break;
+            case "tab" when host.App.MainPage is TabbedPage tabs:
+                tabs.CurrentPage = tabs.Children.FirstOrDefault(t => t.Title == argument) ?? tabs.CurrentPage;
+                break;
             case "answer": host.Answers.Enqueue(argument == "yes" ? true : argument == "no" ? false : argument); break;
             case "texts":
-                foreach (Label label in AppHost.Descendants(host.TopPage).OfType<Label>().Where(l => !string.IsNullOrEmpty(l.Text)))
+                var items = AppHost.Descendants(host.TopPage).OfType<ItemsView>().SelectMany(AppHost.Realize).SelectMany(AppHost.Descendants);
+                foreach (Label label in AppHost.Descendants(host.TopPage).Concat(items).OfType<Label>().Where(l => !string.IsNullOrWhiteSpace(l.Text)))
                     Console.WriteLine("  " + label.Text);
                 break;
             default: Console.WriteLine($"? {command}"); break;

@@ -92,7 +92,22 @@ namespace Xamarin.Essentials
 
     public static class VersionTracking
     {
-        public static bool IsFirstLaunchForCurrentVersion { get; } = Track();
+        static string folder;
+        static bool first;
+
+        // Worked out once per launch of the app on a device (a data directory).
+        public static bool IsFirstLaunchForCurrentVersion
+        {
+            get
+            {
+                if (folder != FileSystem.Folder())
+                {
+                    folder = FileSystem.Folder();
+                    first = Track();
+                }
+                return first;
+            }
+        }
 
         static bool Track()
         {

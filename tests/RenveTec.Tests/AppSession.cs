@@ -1,4 +1,7 @@
+using System.Reflection;
 using ApiServer;
+using RenveTec.ViewModels.GlobalUser;
+using Xamarin.Forms;
 using RenveTec.Host;
 using RenveTec.Views;
 using Xunit;
@@ -18,6 +21,9 @@ namespace RenveTec.Tests
         public static void Run(Func<AppSession, Task> body, string dataDir = null)
         {
             var session = new AppSession();
+            // Each run is a fresh launch of the app, as in a new process: no singleton or subscription of an earlier run.
+            typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            typeof(GlobalUserVM).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Environment.SetEnvironmentVariable("RENVETEC_DATA_DIR", dataDir ?? NewDataDir());
             session.Server = Task.Run(() => ApiServerHost.StartAsync()).GetAwaiter().GetResult();
             try

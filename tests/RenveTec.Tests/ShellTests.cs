@@ -73,8 +73,7 @@ namespace RenveTec.Tests
                 host.Kill();
                 Assert.True(signedIn, output);
                 Assert.DoesNotContain("alert", output);
-                Assert.DoesNotContain(firstRefreshToken, session.Server.Store.RefreshTokens.Keys);
-                Assert.Single(session.Server.Store.RefreshTokens);
+                Assert.Equal(new[] { firstRefreshToken }, session.Server.Store.UsedRefreshTokens);
             }, dataDir);
         }
 
@@ -100,10 +99,10 @@ namespace RenveTec.Tests
             session.Host.Answers.Enqueue(false);
             session.Host.Answers.Enqueue(false);
             AppHost.Tap(session.Host.Find("Log in"));
-            await AppHost.WaitFor(() => session.Host.Log.Count(l => l.Contains("-> Retry")) == 2);
+            // After each Retry the prompt comes back: the user cannot go on.
+            await AppHost.WaitFor(() => session.Host.Log.Count(l => l.StartsWith("alert: v2.0 Available")) >= 3);
+            Assert.Equal(2, session.Host.Log.Count(l => l.Contains("-> Retry")));
             Assert.IsType<StartupPage>(session.Host.App.MainPage);
-            // The third prompt stays open: the user cannot go on.
-            await AppHost.WaitFor(() => session.Host.Log.Count(l => l.StartsWith("alert: v2.0 Available")) == 3);
             session.Server.Store.LatestVersion = null;
         });
 

@@ -40,6 +40,7 @@ namespace RenveTec.Logic.EntityCreation
         public ActionForm(string creatorDefault, List<MobileLocalisationVM> localisations, List<MobileManagerVM> managers, List<MobileActionStatusVM> statuses)
         {
             Creator = creatorDefault;
+            StorageChecking.PropertyChanged += (s, e) => OnPropertyChanged(nameof(CanCreateAction));
             LocalisationSelection = new ObjectSelection<MobileLocalisationVM>(localisations);
             ManagerSelection = new ObjectSelection<MobileManagerVM>(managers);
             StatusSelection = new ObjectSelection<MobileActionStatusVM>(statuses, "Name", false, statuses?.FirstOrDefault(s => s.IsDisplayed)?.Name);

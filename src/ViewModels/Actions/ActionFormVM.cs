@@ -221,8 +221,8 @@ namespace RenveTec.ViewModels.Actions
         #region Loading
         protected async Task Load(PCSAction actionToEdit)
         {
-            // Load available values LOCALISATIONS / MANAGER / STATUSES
-            int userAreaID = Area.VM.ID;
+            // Load available values LOCALISATIONS / MANAGER / STATUSES (those of the edited action's own area)
+            int userAreaID = actionToEdit?.VM.AreaID ?? Area.VM.ID;
             List<MobileLocalisationVM> localisations = await AreaService.GetLocalisationsOfArea(userAreaID);
             List<MobileManagerVM> managers = await AreaService.GetManagersOfArea(userAreaID);
             await GlobalUserVM.Instance.ActualizeActionStatuses();

@@ -352,7 +352,8 @@ namespace RenveTec.ViewModels.Dashboard
         public async void UpdateIndicators()
         {
             IsLoading = true;
-            IsRefreshing = true;
+            // IsRefreshing is left to the pull gesture: the RefreshView runs this load whenever it
+            // turns true, so setting it here would load twice.
             // The old cards are cleared right away, so only the loading state shows while the
             // service calls run.
             IndicatorByDomainGroup.Clear();
@@ -360,7 +361,7 @@ namespace RenveTec.ViewModels.Dashboard
             AllIndicatorsOfArea = await IndicatorService.GetIndicatorsOfArea(Area.VM.ID);
             if (AllIndicatorsOfArea == null)
             {
-                // This return happens with IsLoading and IsRefreshing still true.
+                // This return happens with IsLoading still true.
                 return;
             }
             List<Indicator> indicatorWatchList = AllIndicatorsOfArea.Where(i => i.VM.IsWatch == true).ToList(); //Only indicators in watch list

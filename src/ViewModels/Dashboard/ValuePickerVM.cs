@@ -71,6 +71,8 @@ namespace RenveTec.ViewModels.Dashboard
         public async void Load()
         {
             IsLoading = true;
+            // A record's date starts on the shown day, so setting only its time keeps it on that day.
+            DateEdit = Date;
 
             // Gets the last N values
             MobilePoste poste;

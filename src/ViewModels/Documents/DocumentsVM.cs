@@ -169,9 +169,11 @@ namespace RenveTec.ViewModels.Documents
             if(documentDeleted.IsInCommentFolder || documentDeleted.IsInActionFolder)
                 return;
             
-            var parentFolder = await DocumentService.GetDocument(Area, documentDeleted.VM.FolderID);
+            // This page's folder, which is the item's own folder or one it is pinned into.
+            var parentFolder = await DocumentService.GetDocument(Area, Folder?.VM.ID ?? -1);
 
-            if (UpdateParentFolderFromParent.CanExecute(parentFolder))
+            // The root page has no parent listing.
+            if (UpdateParentFolderFromParent?.CanExecute(parentFolder) == true)
                 UpdateParentFolderFromParent.Execute(parentFolder);
         }
     }

@@ -80,10 +80,8 @@ namespace RenveTec.ViewModels.Listing
 
 				if (area.Children != null)
 				{
-					// Children are reversed before being pushed so they pop in their original
-					// order; this reverses the Area's own list in place.
-					area.Children.Reverse();
-					foreach (Area child in area.Children)
+					// Children are pushed in reverse so they pop in their original order.
+					foreach (Area child in Enumerable.Reverse(area.Children))
 						areaTreeStack.Push(child);
 				}
 			}
