@@ -55,6 +55,17 @@ namespace RenveTec.Tests
             return ((ActionFormView)session.Host.TopPage, (ActionFormVM)session.Host.TopPage.BindingContext);
         }
 
+        /// <summary>Taps the chat icon of the first card and waits for its three messages.</summary>
+        private static async Task<(ActionChatPopup chat, ActionChatVM vm)> OpenChat(AppSession session, Actions page)
+        {
+            AppHost.Tap(Label(Rows(page)[0], "\uF4B6"));
+            await Popup<ActionChatPopup>();
+            var chat = (ActionChatPopup)session.Host.TopPage;
+            var vm = (ActionChatVM)chat.BindingContext;
+            await AppHost.WaitFor(() => vm.Messages.Count == 3);
+            return (chat, vm);
+        }
+
         private static async Task ReadNotification(int id)
         {
             await Constants.OpenPopup(User.NotificationsPopup);
@@ -231,11 +242,7 @@ namespace RenveTec.Tests
         public void ChatShowsTagsAsNamesRefreshesAndSendsATagChosenAfterAt() => AppSession.Run(async session =>
         {
             var (page, vm) = await OpenTab(session);
-            AppHost.Tap(Label(Rows(page)[0], "\uF4B6"));
-            await Popup<ActionChatPopup>();
-            var chat = (ActionChatPopup)session.Host.TopPage;
-            var cvm = (ActionChatVM)chat.BindingContext;
-            await AppHost.WaitFor(() => cvm.Messages.Count == 3);
+            var (chat, cvm) = await OpenChat(session, page);
             var html = AppHost.Realize(chat.FindByName<CollectionView>("MessageCollection")).SelectMany(v => AppHost.Descendants(v).OfType<Label>()).Where(l => l.TextType == TextType.Html).Select(l => l.Text).ToList();
             Assert.Contains("Thanks <strong><font color=\"#007bff\">Marie Curie</font></strong> please check tomorrow ", html);
 
@@ -338,11 +345,7 @@ namespace RenveTec.Tests
         public void AFailedSendOrEditKeepsWhatTheUserHas() => AppSession.Run(async session =>
         {
             var (page, vm) = await OpenTab(session);
-            AppHost.Tap(Label(Rows(page)[0], "\uF4B6"));
-            await Popup<ActionChatPopup>();
-            var chat = (ActionChatPopup)session.Host.TopPage;
-            var cvm = (ActionChatVM)chat.BindingContext;
-            await AppHost.WaitFor(() => cvm.Messages.Count == 3);
+            var (chat, cvm) = await OpenChat(session, page);
             session.Server.Store.Actions.RemoveAt(0);
             chat.FindByName<Editor>("messageEditor").Text = "Lost";
             AppHost.Tap(session.Host.Find("\uF1D8"));
