@@ -195,7 +195,7 @@ namespace RenveTec.Tests
                 await AppHost.WaitFor(() => !fvm.SpeechToggleRunning);
             }
             AppHost.Tap(Label(form, "Line A"));
-            string photo = Path.Combine(AppSession.NewDataDir(), "window.jpg");
+            string photo = Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "window.jpg");
             File.WriteAllBytes(photo, new byte[] { 1, 2, 3 });
             Xamarin.Essentials.MediaPicker.Pending.Enqueue(photo);
             AppHost.Tap(Label(form, "\uF319"));

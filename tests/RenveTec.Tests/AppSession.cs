@@ -24,7 +24,8 @@ namespace RenveTec.Tests
             // Each run is a fresh launch of the app, as in a new process: no singleton or subscription of an earlier run.
             typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             typeof(GlobalUserVM).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            Environment.SetEnvironmentVariable("RENVETEC_DATA_DIR", dataDir ?? NewDataDir());
+            dataDir ??= NewDataDir();
+            Environment.SetEnvironmentVariable("RENVETEC_DATA_DIR", dataDir);
             session.Server = Task.Run(() => ApiServerHost.StartAsync()).GetAwaiter().GetResult();
             try
             {
@@ -37,6 +38,7 @@ namespace RenveTec.Tests
             finally
             {
                 Task.Run(() => session.Server.StopAsync()).GetAwaiter().GetResult();
+                Directory.Delete(dataDir, true);
             }
         }
 

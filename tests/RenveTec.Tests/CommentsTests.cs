@@ -85,7 +85,7 @@ namespace RenveTec.Tests
 
         private static string NewFile(string name, int size)
         {
-            string path = Path.Combine(AppSession.NewDataDir(), name);
+            string path = Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, name);
             File.WriteAllBytes(path, Enumerable.Range(0, size).Select(i => (byte)(i % 251)).ToArray());
             return path;
         }

@@ -66,7 +66,7 @@ namespace RenveTec.Tests
         {
             AppHost.Tap(session.Host.Find("Create document"));
             await AppHost.WaitFor(() => session.Host.TopPage is DocumentFormView f && ((DocumentFormVM)f.BindingContext).DocumentForm.FolderByAreaGroup.Count == 2);
-            string file = Path.Combine(AppSession.NewDataDir(), name);
+            string file = Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, name);
             var bytes = new byte[7000000];
             new Random(name.Length).NextBytes(bytes);
             File.WriteAllBytes(file, bytes);
