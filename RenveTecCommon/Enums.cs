@@ -1,6 +1,6 @@
 namespace RenveTecCommon.Enum
 {
-    public enum MobileNotificationOrigin { D, AO, NC, Document, Comment, CommentReply, Chat, Workflow, Action, AreaTask, Dashboard, IXRORIODesktopToSelf }
+    public enum MobileNotificationOrigin { D, AO, NC, Document, Comment, CommentReply, Chat, Workflow, Action, AreaTask, Dashboard }
 
     public enum MobileAggregationMode { Cumul, Average, Min, Max, Count }
 

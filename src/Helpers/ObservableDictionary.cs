@@ -1,15 +1,13 @@
 using System.Collections.Specialized;
-using System.ComponentModel;
 
 namespace RenveTec.Helpers
 {
     /// <summary>
     /// Dictionary that tells bound views when its content changes.
     /// </summary>
-    public class ObservableDictionary<TKey, TValue> : Dictionary<TKey, TValue>, INotifyCollectionChanged, INotifyPropertyChanged
+    public class ObservableDictionary<TKey, TValue> : Dictionary<TKey, TValue>, INotifyCollectionChanged
     {
         public event NotifyCollectionChangedEventHandler CollectionChanged;
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public ObservableDictionary() { }
 
@@ -27,13 +25,6 @@ namespace RenveTec.Helpers
             Changed();
         }
 
-        public new bool Remove(TKey key)
-        {
-            bool removed = base.Remove(key);
-            if (removed) Changed();
-            return removed;
-        }
-
         public new void Clear()
         {
             base.Clear();
@@ -43,8 +34,6 @@ namespace RenveTec.Helpers
         private void Changed()
         {
             CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Count)));
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Item[]"));
         }
     }
 }

@@ -54,7 +54,7 @@ namespace RenveTec.Logic.API
             }
             JObject json = JObject.Parse(await response.Content.ReadAsStringAsync());
             await App.SaveRefreshToken((string)json["refresh_token"], (int)json["refresh_expires"]);
-            return new Token { token = (string)json["token"], expires = (int)json["expires"], Type = TokenType.Access };
+            return json.ToObject<Token>();
         }
     }
 }

@@ -31,7 +31,7 @@ namespace RenveTec.Logic.Behavior
 
         private void OnPanUpdated(object sender, PanUpdatedEventArgs e)
         {
-            View moved = ParentView ?? view;
+            View moved = ParentView;
             if (e.StatusType == GestureStatus.Running)
             {
                 moved.TranslationY = Math.Max(0, e.TotalY);

@@ -44,10 +44,7 @@ namespace RenveTec.Logic.EntityCreation
             LocalisationSelection = new ObjectSelection<MobileLocalisationVM>(localisations);
             ManagerSelection = new ObjectSelection<MobileManagerVM>(managers);
             StatusSelection = new ObjectSelection<MobileActionStatusVM>(statuses, "Name", false, statuses?.FirstOrDefault(s => s.IsDisplayed)?.Name);
-            // Every domain that DomainConstants gives an icon, "All" excepted.
-            DomainSelection = new ObjectSelection<DomainObject>(typeof(DomainConstants).GetFields()
-                .Where(f => f.Name.EndsWith("_icon") && f.Name != "All_icon")
-                .Select(f => new DomainObject(f.Name.Substring(0, f.Name.Length - 5))).ToList());
+            DomainSelection = new ObjectSelection<DomainObject>(Domains());
         }
 
         public void SetValues(PCSAction action, List<Area> pinnedIn)

@@ -25,6 +25,15 @@ namespace RenveTec.Logic.EntityCreation
         }
 
         /// <summary>
+        /// Every domain that DomainConstants gives an icon, the dashboard's "All" excepted.
+        /// </summary>
+        protected static List<DomainObject> Domains()
+        {
+            return typeof(DomainConstants).GetFields().Select(f => f.Name).Where(n => n.EndsWith("_icon") && n != "All_icon")
+                .Select(n => new DomainObject(n.Substring(0, n.Length - 5))).ToList();
+        }
+
+        /// <summary>
         /// An empty list is valid without asking StorageChecking.
         /// </summary>
         public bool IsValidMedia => (MediaInfoList.Count == 0 || (MediaInfoList.Count > 0 && StorageChecking.CheckValidity()));

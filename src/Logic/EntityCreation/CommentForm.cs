@@ -16,10 +16,7 @@ namespace RenveTec.Logic.EntityCreation
 
         public CommentForm()
         {
-            // Every domain of DomainConstants except the "All" group of the dashboard.
-            var domains = typeof(DomainConstants).GetFields().Select(f => f.Name).Where(n => n.EndsWith("_icon") && n != "All_icon")
-                .Select(n => new DomainObject(n.Substring(0, n.Length - 5))).ToList();
-            DomainSelection = new ObjectSelection<DomainObject>(domains, callback: _ => OnPropertyChanged(nameof(CanCreateComment)));
+            DomainSelection = new ObjectSelection<DomainObject>(Domains());
             var postes = System.Enum.GetNames(typeof(MobilePoste)).Select(n => new PosteObject(n)).ToList();
             PosteSelection = new ObjectSelection<PosteObject>(postes);
             StorageChecking.PropertyChanged += (sender, args) => OnPropertyChanged(nameof(CanCreateComment));

@@ -16,7 +16,7 @@ namespace RenveTec.Logic.Filter
         public Dictionary<string, SelectedItemObject<Models.DomainObject>> Items
         {
             get => _items;
-            set => Set(ref _items, value, "Items");
+            set { Set(ref _items, value, "Items"); FilterDomainChangeCallback(); }
         }
 
         public FilterDomainComponent()

@@ -85,7 +85,6 @@ namespace RenveTec.ViewModels.Actions
             }
 
             DomainFilter.Items = domains;
-            DomainFilter.FilterDomainChangeCallback();
 
             // Refreshes the visible list after SetBaseItems; before any ChoiceListChange this is
             // the enum's default member.

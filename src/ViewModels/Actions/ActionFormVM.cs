@@ -453,13 +453,10 @@ namespace RenveTec.ViewModels.Actions
                             treatment.Logic.Ready();
                         }
                         
-                        Device.BeginInvokeOnMainThread(() =>
+                        if (FormCallbackCommand.CanExecute(action))
                         {
-                            if (FormCallbackCommand.CanExecute(action))
-                            {
-                                FormCallbackCommand.Execute(action);
-                            }
-                        });
+                            FormCallbackCommand.Execute(action);
+                        }
 
                         return new NavigateToScopeInfo(MobileNotificationOrigin.Action, action.VM.AreaID, action.VM.ID, false, false, false);
                     }

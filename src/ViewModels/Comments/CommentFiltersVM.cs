@@ -97,7 +97,6 @@ namespace RenveTec.ViewModels.Comments
 
 			//Filter domain
 			DomainFilter.Items = tmpDomain;
-			DomainFilter.FilterDomainChangeCallback();
 
 			// Shows the rebuilt component for the current list; before any change, that is the
 			// enum's default member.

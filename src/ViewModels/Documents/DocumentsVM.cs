@@ -165,15 +165,14 @@ namespace RenveTec.ViewModels.Documents
             var docFromList = Documents.Where(d => d.VM.ID == documentDeleted.VM.ID).FirstOrDefault();
 
             Documents.Remove(docFromList);
-            // Pseudo-folders have no parent entry to refresh.
-            if(documentDeleted.IsInCommentFolder || documentDeleted.IsInActionFolder)
+            // Pseudo-folders have no parent entry to refresh, nor has the root page a parent listing.
+            if(documentDeleted.IsInCommentFolder || documentDeleted.IsInActionFolder || UpdateParentFolderFromParent == null)
                 return;
             
             // This page's folder, which is the item's own folder or one it is pinned into.
-            var parentFolder = await DocumentService.GetDocument(Area, Folder?.VM.ID ?? -1);
+            var parentFolder = await DocumentService.GetDocument(Area, Folder.VM.ID);
 
-            // The root page has no parent listing.
-            if (UpdateParentFolderFromParent?.CanExecute(parentFolder) == true)
+            if (UpdateParentFolderFromParent.CanExecute(parentFolder))
                 UpdateParentFolderFromParent.Execute(parentFolder);
         }
     }

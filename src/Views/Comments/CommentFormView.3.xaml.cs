@@ -8,8 +8,7 @@ namespace RenveTec.Views.Comments
     public partial class CommentFormView : ContentPage
     {
         /// <summary>
-        /// Builds the page from its compiled XAML; the XAML itself creates the CommentFormVM
-        /// binding context.
+        /// Builds the page; InitializeComponent creates the CommentFormVM binding context.
         /// </summary>
         public CommentFormView()
         {

@@ -9,14 +9,6 @@ namespace RenveTec.Views.Comments
 {
     public partial class CommentFormView : ContentPage
     {
-        public CommentFormView(object comment)
-        {
-            InitializeComponent();
-            // The view model is created after InitializeComponent, so XAML bindings resolve
-            // against it once it is set.
-            RootContext.Init(comment as Comment);
-        }
-
         /// <summary>
         /// Each read of this property builds a new DataTemplate, and every item it creates comes
         /// from CreateLinkedDocumentItem.
