@@ -32,7 +32,7 @@ namespace ApiServer
         }
     }
 
-    public sealed class RunningServer : IDisposable, IAsyncDisposable
+    public sealed class RunningServer
     {
         public WebApplication App { get; }
         public Store Store { get; }
@@ -47,12 +47,10 @@ namespace ApiServer
 
         public Task StopAsync() => App.StopAsync();
 
-        public async ValueTask DisposeAsync()
+        public async Task DisposeAsync()
         {
             await App.StopAsync();
             await App.DisposeAsync();
         }
-
-        public void Dispose() => DisposeAsync().AsTask().GetAwaiter().GetResult();
     }
 }

@@ -1,6 +1,5 @@
 // Stands in for the phone host: starts the app, drives the page lifecycle, answers dialogs and delivers taps.
 using System.Runtime.CompilerServices;
-using Rg.Plugins.Popup.Contracts;
 using Rg.Plugins.Popup.Services;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
@@ -15,7 +14,7 @@ namespace RenveTec.Host
         private static readonly object dialogs = new();
 
         /// <summary>The UI thread of the app now running: NewLoop makes a fresh one for each start.</summary>
-        public static MainLoop Loop { get; private set; } = new MainLoop();
+        public static MainLoop Loop { get; private set; }
         public App App { get; private set; }
         /// <summary>Pages shown and dialogs answered, in order.</summary>
         public List<string> Log { get; } = new();
@@ -37,11 +36,10 @@ namespace RenveTec.Host
                 Device.Info = new HeadlessDeviceInfo();
                 Device.SetIdiom(TargetIdiom.Phone);
                 DependencyService.Register<ISystemResourcesProvider, HeadlessSystemResources>();
-                DependencyService.RegisterSingleton<IPopupNavigation>(PopupNavigation.Instance);
                 DependencyService.RegisterSingleton<Helpers.ISpeechToText>(new HeadlessSpeechToText());
             }
             services.Loop = Loop;
-            typeof(App).Assembly.GetType("RenveTec.Logic.API.BaseAPICaller").GetField("ApiBaseOverride").SetValue(null, new Uri(apiBase));
+            Logic.API.BaseAPICaller.ApiBaseOverride = new Uri(apiBase);
             PopupNavigation.Instance.PopAllAsync();
             var host = new AppHost { Print = print };
             MessagingCenter.Unsubscribe<Page, AlertArguments>(dialogs, Page.AlertSignalName);
@@ -58,6 +56,7 @@ namespace RenveTec.Host
                 host.Write($"sheet: {args.Title} | {string.Join(", ", args.Buttons)} -> {answer}");
                 args.SetResult(answer);
             });
+            Xamarin.Essentials.VersionTracking.Track();
             host.App = new App();
             host.App.PageAppearing += (s, page) => host.Write($"page: {page.GetType().Name} {page.Title}".TrimEnd());
             host.App.PropertyChanging += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) host.App.MainPage?.SendDisappearing(); };

@@ -71,7 +71,6 @@ namespace RenveTec.Host
         public bool IsInvokeRequired => !Loop.IsMainThread;
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
         public string RuntimePlatform => Device.Android;
-        public List<Uri> OpenedUris { get; } = new();
 
         public void BeginInvokeOnMainThread(Action action) => Loop.Post(_ => action(), null);
         public Ticker CreateTicker() => new HeadlessTicker(Loop);
@@ -87,7 +86,7 @@ namespace RenveTec.Host
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(Size.Zero);
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => Task.FromResult<Stream>(new MemoryStream());
         public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
-        public void OpenUriAction(Uri uri) => OpenedUris.Add(uri);
+        public void OpenUriAction(Uri uri) { }
         public void QuitApplication() { }
 
         public void StartTimer(TimeSpan interval, Func<bool> callback)

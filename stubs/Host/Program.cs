@@ -8,7 +8,7 @@ using Xamarin.Forms;
 string apiBase = Environment.GetEnvironmentVariable("RENVETEC_API_BASE");
 if (string.IsNullOrEmpty(apiBase))
 {
-    var server = await ApiServer.ApiServerHost.StartAsync("http://127.0.0.1:0");
+    var server = await ApiServer.ApiServerHost.StartAsync();
     apiBase = server.BaseAddress.ToString();
     Console.WriteLine($"stand-in API server: {apiBase}");
 }

@@ -16,7 +16,6 @@ namespace Rg.Plugins.Popup.Contracts
         Task PushAsync(PopupPage page, bool animate = true);
         Task PopAsync(bool animate = true);
         Task PopAllAsync(bool animate = true);
-        Task RemovePageAsync(PopupPage page, bool animate = true);
     }
 }
 
@@ -25,17 +24,6 @@ namespace Rg.Plugins.Popup.Services
     public static class PopupNavigation
     {
         public static IPopupNavigation Instance { get; } = new PopupNavigationImpl();
-
-        // Stands in for the hardware back button: true when a popup was shown and took the press.
-        public static bool SendBackPressed()
-        {
-            var stack = Instance.PopupStack;
-            if (stack.Count == 0)
-                return false;
-            if (!stack[stack.Count - 1].SendBackButtonPressed())
-                Instance.PopAsync();
-            return true;
-        }
     }
 
     public class PopupNavigationImpl : IPopupNavigation
@@ -68,7 +56,7 @@ namespace Rg.Plugins.Popup.Services
                 await RemovePageAsync(page, animate);
         }
 
-        public Task RemovePageAsync(PopupPage page, bool animate = true)
+        private Task RemovePageAsync(PopupPage page, bool animate = true)
         {
             if (!_stack.Remove(page))
                 throw new InvalidOperationException("The page has not been pushed yet or has been removed already");

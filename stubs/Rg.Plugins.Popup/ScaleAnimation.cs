@@ -1,6 +1,5 @@
 // Stands in for the Rg.Plugins.Popup package (headless popup stack): animation settings, not played headless.
 using Rg.Plugins.Popup.Enums;
-using Rg.Plugins.Popup.Interfaces.Animations;
 using Xamarin.Forms;
 
 namespace Rg.Plugins.Popup.Enums
@@ -8,23 +7,13 @@ namespace Rg.Plugins.Popup.Enums
     public enum MoveAnimationOptions
     {
         Center,
-        Left,
-        Right,
-        Top,
         Bottom
-    }
-}
-
-namespace Rg.Plugins.Popup.Interfaces.Animations
-{
-    public interface IPopupAnimation
-    {
     }
 }
 
 namespace Rg.Plugins.Popup.Animations
 {
-    public class ScaleAnimation : IPopupAnimation
+    public class ScaleAnimation
     {
         public MoveAnimationOptions PositionIn { get; set; }
         public MoveAnimationOptions PositionOut { get; set; }

@@ -12,12 +12,8 @@ namespace Xamarin.CommunityToolkit.Effects
         public static readonly BindableProperty OffsetYProperty = BindableProperty.CreateAttached("OffsetY", typeof(double), typeof(ShadowEffect), 0.0);
 
         public static Color GetColor(BindableObject view) => (Color)view.GetValue(ColorProperty);
-        public static void SetColor(BindableObject view, Color value) => view.SetValue(ColorProperty, value);
         public static double GetOpacity(BindableObject view) => (double)view.GetValue(OpacityProperty);
-        public static void SetOpacity(BindableObject view, double value) => view.SetValue(OpacityProperty, value);
         public static double GetOffsetX(BindableObject view) => (double)view.GetValue(OffsetXProperty);
-        public static void SetOffsetX(BindableObject view, double value) => view.SetValue(OffsetXProperty, value);
         public static double GetOffsetY(BindableObject view) => (double)view.GetValue(OffsetYProperty);
-        public static void SetOffsetY(BindableObject view, double value) => view.SetValue(OffsetYProperty, value);
     }
 }

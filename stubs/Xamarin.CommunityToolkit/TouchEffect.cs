@@ -18,18 +18,14 @@ namespace Xamarin.CommunityToolkit.Effects
         public static bool GetNativeAnimation(BindableObject view) => (bool)view.GetValue(NativeAnimationProperty);
         public static void SetNativeAnimation(BindableObject view, bool value) => view.SetValue(NativeAnimationProperty, value);
         public static ICommand GetCommand(BindableObject view) => (ICommand)view.GetValue(CommandProperty);
-        public static void SetCommand(BindableObject view, ICommand value) => view.SetValue(CommandProperty, value);
         public static object GetCommandParameter(BindableObject view) => view.GetValue(CommandParameterProperty);
-        public static void SetCommandParameter(BindableObject view, object value) => view.SetValue(CommandParameterProperty, value);
         public static ICommand GetLongPressCommand(BindableObject view) => (ICommand)view.GetValue(LongPressCommandProperty);
-        public static void SetLongPressCommand(BindableObject view, ICommand value) => view.SetValue(LongPressCommandProperty, value);
         public static object GetLongPressCommandParameter(BindableObject view) => view.GetValue(LongPressCommandParameterProperty);
-        public static void SetLongPressCommandParameter(BindableObject view, object value) => view.SetValue(LongPressCommandParameterProperty, value);
 
         // Headless input: the host and tests call these in place of a finger.
         public static void SendTap(BindableObject view) => GetCommand(view)?.Execute(GetCommandParameter(view));
 
         public static void SendLongPress(BindableObject view) =>
-            GetLongPressCommand(view)?.Execute(GetLongPressCommandParameter(view) ?? GetCommandParameter(view));
+            GetLongPressCommand(view)?.Execute(GetLongPressCommandParameter(view));
     }
 }

@@ -17,11 +17,6 @@ namespace Xamarin.Essentials
         public static string VersionString => "1.0";
     }
 
-    public static class DeviceDisplay
-    {
-        public static bool KeepScreenOn { get; set; }
-    }
-
     public static class MainThread
     {
         public static Task InvokeOnMainThreadAsync(Func<Task> funcTask) => Device.InvokeOnMainThreadAsync(funcTask);

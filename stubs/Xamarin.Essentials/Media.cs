@@ -24,8 +24,6 @@ namespace Xamarin.Essentials
         public string FileName => Path.GetFileName(FullPath);
 
         public string ContentType => types.TryGetValue(Path.GetExtension(FullPath).ToLowerInvariant(), out string type) ? type : "application/octet-stream";
-
-        public Task<Stream> OpenReadAsync() => Task.FromResult<Stream>(File.OpenRead(FullPath));
     }
 
     public class FileResult : FileBase
@@ -38,21 +36,11 @@ namespace Xamarin.Essentials
         public ReadOnlyFile(string fullPath) : base(fullPath) { }
     }
 
-    public class PickOptions
-    {
-        public string Title { get; set; }
-    }
-
-    public class MediaPickerOptions
-    {
-        public string Title { get; set; }
-    }
-
     public static class FilePicker
     {
         public static Queue<string> Pending { get; } = new Queue<string>();
 
-        public static Task<IEnumerable<FileResult>> PickMultipleAsync(PickOptions options = null)
+        public static Task<IEnumerable<FileResult>> PickMultipleAsync()
         {
             var picked = Pending.Select(path => new FileResult(path)).ToList();
             Pending.Clear();
@@ -64,16 +52,14 @@ namespace Xamarin.Essentials
     {
         public static Queue<string> Pending { get; } = new Queue<string>();
 
-        public static Task<FileResult> CapturePhotoAsync(MediaPickerOptions options = null) => PickPhotoAsync(options);
+        public static Task<FileResult> CapturePhotoAsync() => PickPhotoAsync();
 
-        public static Task<FileResult> PickPhotoAsync(MediaPickerOptions options = null) =>
+        public static Task<FileResult> PickPhotoAsync() =>
             Task.FromResult(Pending.Count > 0 ? new FileResult(Pending.Dequeue()) : null);
     }
 
     public class OpenFileRequest
     {
-        public string Title { get; set; }
-
         public ReadOnlyFile File { get; set; }
     }
 

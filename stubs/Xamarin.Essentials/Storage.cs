@@ -70,16 +70,6 @@ namespace Xamarin.Essentials
             return Task.CompletedTask;
         }
 
-        public static bool Remove(string key)
-        {
-            lock (gate)
-            {
-                bool removed = Values.Remove(key);
-                FileSystem.Write(Name, Values);
-                return removed;
-            }
-        }
-
         public static void RemoveAll()
         {
             lock (gate)
@@ -92,31 +82,18 @@ namespace Xamarin.Essentials
 
     public static class VersionTracking
     {
-        static string folder;
-        static bool first;
+        public static bool IsFirstLaunchForCurrentVersion { get; private set; }
 
-        // Worked out once per launch of the app on a device (a data directory).
-        public static bool IsFirstLaunchForCurrentVersion
-        {
-            get
-            {
-                if (folder != FileSystem.Folder())
-                {
-                    folder = FileSystem.Folder();
-                    first = Track();
-                }
-                return first;
-            }
-        }
-
-        static bool Track()
+        // Called by the host at each launch of the app, as the platform does: records the version launched.
+        public static void Track()
         {
             var versions = FileSystem.Read<List<string>>("versions.json");
-            if (versions.Contains(AppInfo.VersionString))
-                return false;
-            versions.Add(AppInfo.VersionString);
-            FileSystem.Write("versions.json", versions);
-            return true;
+            IsFirstLaunchForCurrentVersion = !versions.Contains(AppInfo.VersionString);
+            if (IsFirstLaunchForCurrentVersion)
+            {
+                versions.Add(AppInfo.VersionString);
+                FileSystem.Write("versions.json", versions);
+            }
         }
     }
 }

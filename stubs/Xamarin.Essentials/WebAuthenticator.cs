@@ -19,7 +19,7 @@ namespace Xamarin.Essentials
                     || !location.AbsoluteUri.StartsWith(callbackUrl.AbsoluteUri))
                     throw new TaskCanceledException();
                 var result = new WebAuthenticatorResult();
-                foreach (string part in (location.Query.TrimStart('?') + "&" + location.Fragment.TrimStart('#')).Split('&'))
+                foreach (string part in location.Query.TrimStart('?').Split('&'))
                 {
                     string[] pair = part.Split(new[] { '=' }, 2);
                     if (pair[0].Length > 0)
@@ -32,20 +32,12 @@ namespace Xamarin.Essentials
 
     public class WebAuthenticatorResult
     {
-        readonly DateTimeOffset timestamp = DateTimeOffset.UtcNow;
-
         public Dictionary<string, string> Properties { get; } = new Dictionary<string, string>();
 
         public string AccessToken => Get("access_token");
 
         public string RefreshToken => Get("refresh_token");
 
-        public DateTimeOffset? ExpiresIn => Seconds("expires_in");
-
-        public DateTimeOffset? RefreshTokenExpiresIn => Seconds("refresh_token_expires_in");
-
         public string Get(string key) => Properties.TryGetValue(key, out string value) ? value : null;
-
-        DateTimeOffset? Seconds(string key) => int.TryParse(Get(key), out int seconds) ? timestamp.AddSeconds(seconds) : (DateTimeOffset?)null;
     }
 }

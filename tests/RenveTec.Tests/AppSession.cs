@@ -18,13 +18,13 @@ namespace RenveTec.Tests
         public RunningServer Server { get; private set; }
         public AppHost Host { get; private set; }
 
-        public static void Run(Func<AppSession, Task> body, string dataDir = null)
+        public static void Run(Func<AppSession, Task> body)
         {
             var session = new AppSession();
             // Each run is a fresh launch of the app, as in a new process: no singleton or subscription of an earlier run.
             typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             typeof(GlobalUserVM).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            dataDir ??= NewDataDir();
+            string dataDir = Directory.CreateTempSubdirectory("renvetec-").FullName;
             Environment.SetEnvironmentVariable("RENVETEC_DATA_DIR", dataDir);
             session.Server = Task.Run(() => ApiServerHost.StartAsync()).GetAwaiter().GetResult();
             try
@@ -37,12 +37,10 @@ namespace RenveTec.Tests
             }
             finally
             {
-                Task.Run(() => session.Server.StopAsync()).GetAwaiter().GetResult();
+                Task.Run(() => session.Server.DisposeAsync()).GetAwaiter().GetResult();
                 Directory.Delete(dataDir, true);
             }
         }
-
-        public static string NewDataDir() => Directory.CreateTempSubdirectory("renvetec-").FullName;
 
         /// <summary>
         /// Signs in from the login page and waits for the main tabs.

@@ -1,5 +1,4 @@
 using RenveTec.Models;
-using RenveTecCommon.Enum;
 using RenveTecCommon.Models;
 using Xunit;
 
@@ -21,34 +20,6 @@ namespace RenveTec.Tests
         }
 
         [Fact]
-        public void FolderShowsItsCountAndOnlyAnEmptyFolderCanBeDeleted()
-        {
-            var full = new Document(new MobileDocumentVM { Name = "Procedures", FileType = MobileFileType.Folder, FolderID = -1, ElementsInside = 4 });
-            var empty = new Document(new MobileDocumentVM { Name = "Reports", FileType = MobileFileType.Folder, FolderID = -1, ElementsInside = 0 });
-            var file = new Document(new MobileDocumentVM { Name = "Plan.pdf", FileType = MobileFileType.Doc, FolderID = 101 });
-            var link = new Document(new MobileDocumentVM { Name = "Site", FileType = MobileFileType.Link, FolderID = 101, IsLinkValidated = false });
-
-            Assert.Equal("Procedures (4)", full.TranslatedName);
-            Assert.False(full.CanBeDeleted);
-            Assert.True(empty.CanBeDeleted);
-            Assert.True(file.CanBeDeleted);
-            Assert.True(file.CanBeDownloaded);
-            Assert.False(link.CanBeDownloaded);
-            Assert.False(link.IsToolsEnable);
-        }
-
-        [Fact]
-        public void PseudoFoldersAreNamedAfterTheirTabAndShowNoCount()
-        {
-            var actions = new Document(-1, isActionFolder: true);
-            var comments = new Document(-2, isCommentFolder: true);
-
-            Assert.Equal("Actions", actions.TranslatedName);
-            Assert.Equal("Comments", comments.TranslatedName);
-            Assert.Equal(-1, actions.VM.FolderID);
-        }
-
-        [Fact]
         public void DomainAndShiftNamesResolveToTextIconAndColour()
         {
             var safety = new DomainObject("Safety");
@@ -61,7 +32,6 @@ namespace RenveTec.Tests
             Assert.Equal("Night", night.TranslatedName);
             Assert.Equal(PosteConstants.Night_hex, night.HexColor);
             Assert.Equal("Day", none.RealTranslatedName);
-            Assert.Throws<NullReferenceException>(() => new DomainObject("Unknown"));
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using RenveTec.Host;
 using RenveTec.Views;
 using RenveTec.Views.Navigation;
@@ -53,29 +52,19 @@ namespace RenveTec.Tests
         });
 
         [Fact]
-        public void ASecondStartSignsInByItselfWithTheRefreshToken()
+        public void ASecondStartSignsInByItselfWithTheRefreshToken() => AppSession.Run(async session =>
         {
-            string dataDir = AppSession.NewDataDir();
-            AppSession.Run(async session =>
-            {
-                await session.SignIn();
-                string firstRefreshToken = await Xamarin.Essentials.SecureStorage.GetAsync("refresh_token");
-                // The access token is made out of date, so only the refresh token can sign in again.
-                await Xamarin.Essentials.SecureStorage.SetAsync("expires_token", DateTime.UtcNow.AddMinutes(-1).ToString());
-                var host = Process.Start(new ProcessStartInfo("dotnet", typeof(AppHost).Assembly.Location)
-                {
-                    RedirectStandardInput = true, RedirectStandardOutput = true,
-                    Environment = { ["RENVETEC_API_BASE"] = session.Server.BaseAddress.ToString(), ["RENVETEC_DATA_DIR"] = dataDir },
-                });
-                string output = "";
-                var read = Task.Run(() => { string line; while ((line = host.StandardOutput.ReadLine()) != null && !line.Contains("MainTabPage")) output += line + "\n"; output += line; });
-                bool signedIn = await Task.WhenAny(read, Task.Delay(30000)) == read;
-                host.Kill();
-                Assert.True(signedIn, output);
-                Assert.DoesNotContain("alert", output);
-                Assert.Equal(new[] { firstRefreshToken }, session.Server.Store.UsedRefreshTokens);
-            }, dataDir);
-        }
+            await session.SignIn();
+            string firstRefreshToken = await Xamarin.Essentials.SecureStorage.GetAsync("refresh_token");
+            // The access token is made out of date, so only the refresh token can sign in again.
+            await Xamarin.Essentials.SecureStorage.SetAsync("expires_token", DateTime.UtcNow.AddMinutes(-1).ToString());
+
+            AppHost restarted = AppHost.Start(session.Server.BaseAddress.ToString());
+
+            await AppHost.WaitFor(() => restarted.App.MainPage is MainTabPage);
+            Assert.DoesNotContain(restarted.Log, l => l.StartsWith("alert"));
+            Assert.Equal(new[] { firstRefreshToken }, session.Server.Store.UsedRefreshTokens);
+        });
 
         [Fact]
         public void NewerVersionPromptsAndSkipOpensTheTabsWhileDownloadAsksTheStore() => AppSession.Run(async session =>
@@ -103,7 +92,6 @@ namespace RenveTec.Tests
             await AppHost.WaitFor(() => session.Host.Log.Count(l => l.StartsWith("alert: v2.0 Available")) >= 3);
             Assert.Equal(2, session.Host.Log.Count(l => l.Contains("-> Retry")));
             Assert.IsType<StartupPage>(session.Host.App.MainPage);
-            session.Server.Store.LatestVersion = null;
         });
 
         [Fact]
