@@ -43,14 +43,23 @@ namespace RenveTec.Tests
         }
 
         /// <summary>
-        /// Signs in from the login page and waits for the main tabs.
+        /// Signs in from the login page and waits for the main tabs, and for their loads of the user's area to end,
+        /// as a user sees them before choosing anything. The sign-in ends with one "areaChanged", sent before or
+        /// after the tabs are built.
         /// </summary>
         public async Task<MainTabPage> SignIn()
         {
+            int areaChanges = 0;
+            var token = new object();
+            MessagingCenter.Subscribe<GlobalUserVM, Models.NavigateToScopeInfo>(token, "areaChanged", (s, i) => areaChanges++);
             await AppHost.WaitFor(() => Host.Find("Log in") != null);
             AppHost.Tap(Host.Find("Log in"));
             await AppHost.WaitFor(() => Host.App.MainPage is MainTabPage);
-            return (MainTabPage)Host.App.MainPage;
+            var tabs = (MainTabPage)Host.App.MainPage;
+            var pages = tabs.Children.Select(t => (ViewModels.BaseVM)((NavigationPage)t).RootPage.BindingContext).ToList();
+            await AppHost.WaitFor(() => areaChanges > 0 && pages.All(vm => !vm.IsLoading));
+            MessagingCenter.Unsubscribe<GlobalUserVM, Models.NavigateToScopeInfo>(token, "areaChanged");
+            return tabs;
         }
     }
 }
