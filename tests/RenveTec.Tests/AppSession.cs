@@ -57,7 +57,14 @@ namespace RenveTec.Tests
             await AppHost.WaitFor(() => Host.App.MainPage is MainTabPage);
             var tabs = (MainTabPage)Host.App.MainPage;
             var pages = tabs.Children.Select(t => (ViewModels.BaseVM)((NavigationPage)t).RootPage.BindingContext).ToList();
-            await AppHost.WaitFor(() => areaChanges > 0 && pages.All(vm => !vm.IsLoading));
+            // Two loads of one tab can overlap, and the first to end clears IsLoading: the idle state must last.
+            DateTime idleSince = DateTime.MaxValue;
+            await AppHost.WaitFor(() =>
+            {
+                bool idle = areaChanges > 0 && pages.All(vm => !vm.IsLoading);
+                idleSince = !idle ? DateTime.MaxValue : idleSince == DateTime.MaxValue ? DateTime.UtcNow : idleSince;
+                return idle && DateTime.UtcNow - idleSince > TimeSpan.FromMilliseconds(250);
+            });
             MessagingCenter.Unsubscribe<GlobalUserVM, Models.NavigateToScopeInfo>(token, "areaChanged");
             return tabs;
         }

@@ -337,6 +337,8 @@ namespace RenveTec.Tests
             AppHost.Tap(Icon(row, "\uF00D"));
             Assert.Equal("photo", fvm.CommentForm.MediaInfoList.Single().Name);
 
+            // The site's disk use has arrived, so only the content can hold the publish back.
+            await AppHost.WaitFor(() => fvm.CommentForm.IsValidMedia);
             var queue = User.TreatmentQueueVMInstance.Queue;
             fvm.CommentForm.Content = "  ";
             fvm.Publish();

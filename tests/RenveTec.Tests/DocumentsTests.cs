@@ -183,7 +183,7 @@ namespace RenveTec.Tests
             var folders = AppHost.Descendants(form).OfType<CollectionView>().Single();
             AppHost.Tap(AppHost.Realize(folders).Single(v => AppHost.Descendants(v).OfType<Label>().Any(l => l.Text == "Line A documents")));
             var progress = Progress();
-            Assert.True(vm.DocumentForm.CanCreate);
+            await AppHost.WaitFor(() => vm.DocumentForm.CanCreate);
             AppHost.Tap(Glyph(form, "\uf00c"));
 
             await AppHost.WaitFor(() => Queue.Queue.Count(t => t.Logic.Status == TreatmentStatus.Done) == 3);

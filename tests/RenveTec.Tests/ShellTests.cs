@@ -138,7 +138,7 @@ namespace RenveTec.Tests
             var actions = (ViewModels.Actions.ActionsVM)pages[2];
             var documents = (ViewModels.Documents.DocumentsVM)pages[3];
             await AppHost.WaitFor(() => comments.Comments.Keys.SequenceEqual(new[] { 2 }) && actions.Actions.Keys.SequenceEqual(new[] { 2 })
-                && documents.Documents.Any(d => d.VM.ID == 112));
+                && documents.Documents.Any(d => d.VM.ID == 112) && !((ViewModels.BaseVM)pages[0]).IsLoading);
             Assert.Empty(((ViewModels.Dashboard.DashboardVM)pages[0]).AllIndicatorsOfArea);
         });
 

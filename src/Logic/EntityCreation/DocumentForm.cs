@@ -71,8 +71,9 @@ namespace RenveTec.Logic.EntityCreation
         {
             FolderID = folderID;
             // CanCreate is computed, so nothing notifies on its own. Owners call this after media
-            // changes to refresh bindings.
+            // changes, and the storage check when the site's figures arrive, to refresh bindings.
             CanCreateCallback = () => OnPropertyChanged(nameof(CanCreate));
+            StorageChecking.PropertyChanged += (s, e) => CanCreateCallback();
         }
 
         public List<int> GetPinnedAreas()
