@@ -44,9 +44,9 @@ namespace ApiServer
             var g = app.MapGroup("/renvetec/api");
 
             // Sign-in, tokens, user, version
-            g.MapGet("auth/login", (string redirect_uri, string login_hint = null, string prompt = null) =>
+            g.MapGet("auth/login", (string redirect_uri) =>
             {
-                var (access, refresh) = s.Issue((s.User(login_hint) ?? s.Users[0]).SGID);
+                var (access, refresh) = s.Issue(s.Users[0].SGID);
                 return Results.Redirect($"{redirect_uri}{(redirect_uri.Contains('?') ? '&' : '?')}access_token={access}&refresh_token={refresh}&expires_in=3600&refresh_expires_in=2592000");
             });
             g.MapPost("token/refresh", (Dictionary<string, string> body) =>
@@ -62,7 +62,7 @@ namespace ApiServer
                 var u = U(c);
                 return Results.Json(new { stGoSGI = u.SGID, given_name = u.First, family_name = u.Last, name = u.FullName, email = u.Email });
             });
-            g.MapGet("versions/latest", (string platform = null) => J(new MobileLatestVersion { LatestVersion = s.LatestVersion, Mandatory = s.Mandatory }));
+            g.MapGet("versions/latest", () => J(new MobileLatestVersion { LatestVersion = s.LatestVersion, Mandatory = s.Mandatory }));
 
             // Sites and areas
             MobileSiteVM Site(int id) => s.Sites.FirstOrDefault(x => x.ID == id);
@@ -82,11 +82,11 @@ namespace ApiServer
                 return J(new MobileAreaListVM { Areas = s.Areas.Where(a => a.SiteID == id).Select(s.AreaVM).ToList() });
             });
             g.MapGet("areas/{id:int}", (int id) => J(s.Area(id) is SArea a ? s.AreaVM(a) : null));
-            List<SRef> Locs(int area) => s.Localisations.Where(l => s.Up(area).Contains(l.Owner)).ToList();
+            List<SRef> Locs(int area) => s.Above(s.Localisations, area).ToList();
             List<SRef> Mgrs(int area) => s.Managers.Where(m => m.Owner == s.SiteOf(area)).ToList();
             g.MapGet("areas/{id:int}/localisations", (int id) => J(new MobileLocalisationListVM { Localisations = Locs(id).Select(l => new MobileLocalisationVM { ID = l.ID, Name = l.Name }).ToList() }));
             g.MapGet("areas/{id:int}/managers", (int id) => J(new MobileManagerListVM { Managers = Mgrs(id).Select(m => new MobileManagerVM { ID = m.ID, Name = m.Name }).ToList() }));
-            g.MapGet("areas/{id:int}/teamLeaders", (int id) => J(new MobileTeamLeaderListVM { TeamLeaders = s.TeamLeaders.Where(t => s.Up(id).Contains(t.Owner)).Select(t => new MobileTeamLeaderVM(t.ID, t.Name)).ToList() }));
+            g.MapGet("areas/{id:int}/teamLeaders", (int id) => J(new MobileTeamLeaderListVM { TeamLeaders = s.Above(s.TeamLeaders, id).Select(t => new MobileTeamLeaderVM(t.ID, t.Name)).ToList() }));
 
             // Actions and their messages
             SAction Act(int id) => s.Actions.FirstOrDefault(x => x.ID == id);
@@ -236,7 +236,11 @@ namespace ApiServer
                 return J(new MobileDocumentListVM { Documents = l });
             });
             g.MapGet("areas/{a:int}/documents/{id:int}/size", (int id) => J(s.Doc(id) is SDoc d ? d.Content?.Length ?? (int)d.FileSize : null));
-            g.MapGet("areas/{a:int}/documents/folderTree", (int a) => J(new MobileDocumentPinListVM { DocumentsPin = s.Documents.Where(d => d.FileType == MobileFileType.Folder && s.Down(a).Contains(d.AreaID)).Select(d => new MobileDocumentPinVM { ID = d.ID, Name = d.Name, AreaName = s.Area(d.AreaID).Name }).ToList() }));
+            g.MapGet("areas/{a:int}/documents/folderTree", (int a) =>
+            {
+                var down = s.Down(a);
+                return J(new MobileDocumentPinListVM { DocumentsPin = s.Documents.Where(d => d.FileType == MobileFileType.Folder && down.Contains(d.AreaID)).Select(d => new MobileDocumentPinVM { ID = d.ID, Name = d.Name, AreaName = s.Area(d.AreaID).Name }).ToList() });
+            });
             g.MapPost("areas/{a:int}/documents", (HttpContext c, int a, MobileDocumentVM b) =>
             {
                 if (string.IsNullOrWhiteSpace(b.Name) || s.Area(a) == null)
@@ -244,8 +248,6 @@ namespace ApiServer
                 var d = Json.Copy<SDoc>(b);
                 d.ID = Store.Next(s.Documents, y => y.ID);
                 d.AreaID = a;
-                d.IsSubscribe = false;
-                d.ElementsInside = 0;
                 d.Pins = Ids(c, "foldersToUploadIDs").Where(f => f != d.FolderID).ToList();
                 string stem = Path.GetFileNameWithoutExtension(b.Name), ext = Path.GetExtension(b.Name);
                 for (int n = 2; s.Documents.Any(y => y.AreaID == a && y.FolderID == d.FolderID && y.Name == d.Name); n++)
@@ -330,7 +332,11 @@ namespace ApiServer
                 return v;
             }
             g.MapGet("areas/{a:int}/indicators", (HttpContext c, int a) => J(new MobileIndicatorListVM { Indicators = s.Indicators.Where(i => i.AreaID == a).Select(i => IndView(i, U(c))).ToList() }));
-            g.MapGet("areas/{a:int}/indicatorsFromIDs", (HttpContext c) => J(new MobileIndicatorListVM { Indicators = s.Indicators.Where(i => Ids(c, "indicatorIDs").Contains(i.ID)).Select(i => IndView(i, U(c))).ToList() }));
+            g.MapGet("areas/{a:int}/indicatorsFromIDs", (HttpContext c) =>
+            {
+                var ids = Ids(c, "indicatorIDs");
+                return J(new MobileIndicatorListVM { Indicators = s.Indicators.Where(i => ids.Contains(i.ID)).Select(i => IndView(i, U(c))).ToList() });
+            });
             g.MapGet("areas/{a:int}/values", (HttpContext c, DateTime endDate, MobileAggregationScale currentPeriod, bool isCalendar) =>
             {
                 DateTime end = endDate.Date;
@@ -407,8 +413,9 @@ namespace ApiServer
             g.MapGet("notifications/{id:int}", (HttpContext c, int id) => J(Note(c, id)));
             g.MapPut("notifications/readAll", (HttpContext c) =>
             {
-                s.Notifications.Where(n => n.User == U(c).SGID).ToList().ForEach(n => n.Read = true);
-                return J(Notes(U(c)));
+                var l = Notes(U(c));
+                l.Notifications.ForEach(n => n.Read = true);
+                return J(l);
             });
             g.MapPut("notifications/{id:int}/read", (HttpContext c, int id) =>
             {

@@ -92,7 +92,7 @@ namespace ApiServer
                     {
                         int h = (i.ID * 7919 + d * 104729 + (int)p * 1299709) % 1000;
                         s.Values.Add(new MobileIndicatorValueVM(s.Values.Count + 1, i.ID, h % 10 == 3 ? null : Math.Max(0, Math.Round(i.Base + i.Amp * (h / 500.0 - 1), i.Dec)), p,
-                            i.MandatoryComment || h % 7 == 0 ? "Checked by the shift" : null, false, today.AddDays(-d).AddHours((int)p * 6 + 4)) { TeamLeaderID = h % 2 == 0 ? null : s.TeamLeaders.FirstOrDefault(t => s.Up(i.AreaID).Contains(t.Owner))?.ID });
+                            i.MandatoryComment || h % 7 == 0 ? "Checked by the shift" : null, false, today.AddDays(-d).AddHours((int)p * 6 + 4)) { TeamLeaderID = h % 2 == 0 ? null : s.Above(s.TeamLeaders, i.AreaID).FirstOrDefault()?.ID });
                     }
             foreach (var v in s.Values.ToList())
                 s.Recompute(v.IndicatorID, v.Poste, v.RecordDateTime.Date);
@@ -138,6 +138,9 @@ namespace ApiServer
 
         // The area and its descendants.
         public List<int> Down(int id) => Areas.Where(a => a.ParentID == id).SelectMany(a => Down(a.ID)).Prepend(id).ToList();
+
+        // The records owned by the area or one of its ancestors.
+        public IEnumerable<SRef> Above(List<SRef> l, int area) { var up = Up(area); return l.Where(x => up.Contains(x.Owner)); }
 
         public MobileAreaVM AreaVM(SArea a) => new MobileAreaVM { ID = a.ID, Name = a.Name, ParentID = a.ParentID, Site = Sites.First(s => s.ID == a.SiteID) };
 
