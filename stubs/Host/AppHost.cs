@@ -13,16 +13,12 @@ namespace RenveTec.Host
         private static HeadlessPlatformServices services;
         private static readonly object dialogs = new();
 
-        /// <summary>The UI thread of the app now running: NewLoop makes a fresh one for each start.</summary>
-        public static MainLoop Loop { get; private set; }
         public App App { get; private set; }
         /// <summary>Pages shown and dialogs answered, in order.</summary>
         public List<string> Log { get; } = new();
         /// <summary>Answers for the next dialogs: a bool for an alert, a string for an action sheet.</summary>
         public Queue<object> Answers { get; } = new();
         public Action<string> Print { get; set; }
-
-        public static MainLoop NewLoop() => Loop = new MainLoop();
 
         /// <summary>
         /// Points the app at the API server, creates it and starts it as a phone would. Call on the loop.
@@ -38,7 +34,7 @@ namespace RenveTec.Host
                 DependencyService.Register<ISystemResourcesProvider, HeadlessSystemResources>();
                 DependencyService.RegisterSingleton<Helpers.ISpeechToText>(new HeadlessSpeechToText());
             }
-            services.Loop = Loop;
+            services.Loop = (MainLoop)SynchronizationContext.Current;
             Logic.API.BaseAPICaller.ApiBaseOverride = new Uri(apiBase);
             PopupNavigation.Instance.PopAllAsync();
             var host = new AppHost { Print = print };

@@ -21,7 +21,7 @@ new Thread(() =>
     commands.CompleteAdding();
 }) { IsBackground = true }.Start();
 
-AppHost.NewLoop().Run(async () =>
+new MainLoop().Run(async () =>
 {
     AppHost host = AppHost.Start(apiBase, Console.WriteLine);
     while (true)
@@ -33,7 +33,7 @@ AppHost.NewLoop().Run(async () =>
             continue;
         }
         string verb = command.Split(' ')[0], argument = command.Substring(verb.Length).Trim();
-        View view = argument == "" ? null : host.Find(argument);
+        View view = (verb == "tap" || verb == "longpress") && argument != "" ? host.Find(argument) : null;
         switch (verb)
         {
             case "quit": return;

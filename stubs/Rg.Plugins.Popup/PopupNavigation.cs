@@ -47,16 +47,16 @@ namespace Rg.Plugins.Popup.Services
         {
             if (_stack.Count == 0)
                 throw new IndexOutOfRangeException("No Page in PopupStack");
-            return RemovePageAsync(_stack[_stack.Count - 1], animate);
+            return RemovePageAsync(_stack[_stack.Count - 1]);
         }
 
         public async Task PopAllAsync(bool animate = true)
         {
             foreach (var page in _stack.AsEnumerable().Reverse().ToList())
-                await RemovePageAsync(page, animate);
+                await RemovePageAsync(page);
         }
 
-        private Task RemovePageAsync(PopupPage page, bool animate = true)
+        private Task RemovePageAsync(PopupPage page)
         {
             if (!_stack.Remove(page))
                 throw new InvalidOperationException("The page has not been pushed yet or has been removed already");
@@ -69,11 +69,8 @@ namespace Rg.Plugins.Popup.Services
 
 namespace Rg.Plugins.Popup.Extensions
 {
+    // The app imports this namespace and calls nothing in it.
     public static class NavigationExtension
     {
-        public static Task PushPopupAsync(this INavigation sender, PopupPage page, bool animate = true)
-        {
-            return PopupNavigation.Instance.PushAsync(page, animate);
-        }
     }
 }

@@ -36,26 +36,11 @@ namespace Xamarin.Essentials
     {
         const string Name = "securestorage.json";
         static readonly object gate = new object();
-        static Dictionary<string, string> values;
-        static string folder;
-
-        static Dictionary<string, string> Values
-        {
-            get
-            {
-                if (folder != FileSystem.Folder())
-                {
-                    folder = FileSystem.Folder();
-                    values = FileSystem.Read<Dictionary<string, string>>(Name);
-                }
-                return values;
-            }
-        }
 
         public static Task<string> GetAsync(string key)
         {
             lock (gate)
-                return Task.FromResult(Values.TryGetValue(key, out string value) ? value : null);
+                return Task.FromResult(FileSystem.Read<Dictionary<string, string>>(Name).TryGetValue(key, out string value) ? value : null);
         }
 
         public static Task SetAsync(string key, string value)
@@ -64,8 +49,9 @@ namespace Xamarin.Essentials
                 throw new ArgumentNullException(nameof(value));
             lock (gate)
             {
-                Values[key] = value;
-                FileSystem.Write(Name, Values);
+                var values = FileSystem.Read<Dictionary<string, string>>(Name);
+                values[key] = value;
+                FileSystem.Write(Name, values);
             }
             return Task.CompletedTask;
         }
@@ -73,10 +59,7 @@ namespace Xamarin.Essentials
         public static void RemoveAll()
         {
             lock (gate)
-            {
-                Values.Clear();
-                FileSystem.Write(Name, Values);
-            }
+                FileSystem.Write(Name, new Dictionary<string, string>());
         }
     }
 

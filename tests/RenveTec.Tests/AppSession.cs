@@ -29,7 +29,7 @@ namespace RenveTec.Tests
             session.Server = Task.Run(() => ApiServerHost.StartAsync()).GetAwaiter().GetResult();
             try
             {
-                AppHost.NewLoop().Run(async () =>
+                new MainLoop().Run(async () =>
                 {
                     session.Host = AppHost.Start(session.Server.BaseAddress.ToString());
                     await body(session);
@@ -67,6 +67,15 @@ namespace RenveTec.Tests
             });
             MessagingCenter.Unsubscribe<GlobalUserVM, Models.NavigateToScopeInfo>(token, "areaChanged");
             return tabs;
+        }
+
+        /// <summary>
+        /// Opens the notifications popup and taps the notification.
+        /// </summary>
+        public static async Task ReadNotification(int id)
+        {
+            await Constants.OpenPopup(GlobalUserVM.Instance.NotificationsPopup);
+            AppHost.Tap(AppHost.Realize(GlobalUserVM.Instance.NotificationsPopup.FindByName<CollectionView>("NotificationCollection")).Single(v => ((Models.Notification)v.BindingContext).VM.ID == id));
         }
     }
 }
