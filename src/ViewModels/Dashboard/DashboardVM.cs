@@ -272,7 +272,7 @@ namespace RenveTec.ViewModels.Dashboard
             }
             List<string> domainList = IndicatorByDomainGroup.Keys.ToList();
 
-            string currentIndicatorDomain = IsSortedByDomain ? VisualizedIndicator.Domain.Name : "All";
+            string currentIndicatorDomain = GroupKeyOf(VisualizedIndicator);
             if (IndicatorByDomainGroup.TryGetValue(currentIndicatorDomain, out IndicatorByDomainGroup domainGroup))
             {
                 ObservableCollection<Indicator> indicatorList = domainGroup.AssociatedIndicators;
@@ -344,6 +344,9 @@ namespace RenveTec.ViewModels.Dashboard
         }
 
         #region Mutations des indicateurs
+        // The group of an indicator: its domain, or the single "All" group when grouping is off.
+        private string GroupKeyOf(Indicator ind) => IsSortedByDomain ? ind.Domain.Name : "All";
+
         /// <summary>
         /// Loads the area's indicators and their values for EndDate, keeps only the watched ones,
         /// and groups them by domain. It is async void, so callers cannot await it; setting EndDate
@@ -374,7 +377,7 @@ namespace RenveTec.ViewModels.Dashboard
             foreach (Indicator ind in indicatorWatchList)
             {
                 ind.AssociateValues(AllIndicatorValues, IsCumulEnable, CurrentAggregateSettings);
-                string domainName = IsSortedByDomain ? ind.Domain.Name : "All";
+                string domainName = GroupKeyOf(ind);
                 if (!indicatorByDomainGroupCopy.TryGetValue(domainName, out IndicatorByDomainGroup groupIndic))
                 {
                     groupIndic = new IndicatorByDomainGroup(domainName);
@@ -418,7 +421,7 @@ namespace RenveTec.ViewModels.Dashboard
             ObservableDictionary<string, IndicatorByDomainGroup> indicatorByDomainGroupCopy = new ObservableDictionary<string, IndicatorByDomainGroup>(IndicatorByDomainGroup);
             foreach (KeyValuePair<int, Dictionary<MobilePoste, IndicatorValue>> kvp in updatedIndicatorValues)
             {
-                string domain = IsSortedByDomain ? AllIndicatorsOfArea.Where(i => i.VM.ID == kvp.Key).FirstOrDefault().Domain.Name : "All";
+                string domain = GroupKeyOf(AllIndicatorsOfArea.Where(i => i.VM.ID == kvp.Key).FirstOrDefault());
                 if (indicatorByDomainGroupCopy.TryGetValue(domain, out IndicatorByDomainGroup unit))
                 {
                     Indicator ind = unit.AssociatedIndicators.Where(i => i.VM.ID == kvp.Key).FirstOrDefault();
@@ -503,7 +506,7 @@ namespace RenveTec.ViewModels.Dashboard
             {
                 // With grouping turned off, every watched indicator goes into a single group keyed
                 // "All".
-                string unitName = (IsSortedByDomain) ? ind.Domain.Name : "All";
+                string unitName = GroupKeyOf(ind);
                 if (!indicatorByDomainGroupCopy.TryGetValue(unitName, out IndicatorByDomainGroup unit))
                 {
                     unit = new IndicatorByDomainGroup(unitName);

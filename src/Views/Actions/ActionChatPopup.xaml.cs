@@ -39,8 +39,7 @@ public partial class ActionChatPopup : PopupBase {
             {
                 if (FirstLoad)
                 {
-                    int lastItemIndex = Math.Max(0, CurrBindingContext.Messages.Count - 1);
-                    MessageCollection.ScrollTo(lastItemIndex, -1, ScrollToPosition.End, true);
+                    ScrollToLastMessage();
                     FirstLoad = false;
                 }
             };
