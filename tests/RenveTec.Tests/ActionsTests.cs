@@ -66,12 +66,6 @@ namespace RenveTec.Tests
             return (chat, vm);
         }
 
-        private static async Task ReadNotification(int id)
-        {
-            await Constants.OpenPopup(User.NotificationsPopup);
-            AppHost.Tap(AppHost.Realize(User.NotificationsPopup.FindByName<CollectionView>("NotificationCollection")).Single(v => ((Models.Notification)v.BindingContext).VM.ID == id));
-        }
-
         private static Task Do(Action action)
         {
             action();
@@ -204,7 +198,7 @@ namespace RenveTec.Tests
 
             AppHost.Tap(publish);
             Assert.Same(User.TreatmentQueuePopup, session.Host.TopPage);
-            await AppHost.WaitFor(() => ((ViewModels.TreatmentQueueVM)User.TreatmentQueuePopup.BindingContext).Queue.Count == 2);
+            await AppHost.WaitFor(() => User.TreatmentQueueVMInstance.Queue.Count == 2);
             await AppHost.WaitFor(() => vm.Actions.Values.Any(a => a.VM.ProblemDescription == "Cracked window"), 30000);
             var stored = session.Server.Store.Actions.Last();
             Assert.Equal(("Jean Moulin", "Dev User", "Main entrance", 3, "InProgress", "Quality", "Replace the pane", "Urgent", 11),
@@ -301,7 +295,7 @@ namespace RenveTec.Tests
 
             foreach (int id in new[] { 8, 7 })
             {
-                await ReadNotification(id);
+                await AppSession.ReadNotification(id);
                 await AppHost.WaitFor(() => tabs.CurrentPage == tabs.Children[2] && vm.Actions[1].IsExpanded);
                 Assert.Equal(new[] { 1 }, vm.Actions.Values.Where(a => a.IsExpanded).Select(a => a.VM.ID));
                 Assert.Equal(id == 7, session.Host.TopPage is ActionChatPopup);
@@ -333,7 +327,7 @@ namespace RenveTec.Tests
             var vm = (ActionsVM)((NavigationPage)tabs.Children[2]).RootPage.BindingContext;
             var notifications = (ViewModels.Notifications.NotificationsVM)User.NotificationsPopup.BindingContext;
             await AppHost.WaitFor(() => notifications.Notifications.Count == 13);
-            await ReadNotification(20);
+            await AppSession.ReadNotification(20);
 
             await AppHost.WaitFor(() => vm.Actions.TryGetValue(3, out var done) && done.IsExpanded);
             Assert.True(vm.FetchFilters.IsArchivedInclude);
@@ -356,7 +350,7 @@ namespace RenveTec.Tests
             var (form, _) = await OpenForm(session, Label(Rows(page)[0], "\uF044"));
             AppHost.Descendants(form).OfType<Editor>().First().Text = "Gone";
             Confirm(form);
-            var queue = (ViewModels.TreatmentQueueVM)User.TreatmentQueuePopup.BindingContext;
+            var queue = User.TreatmentQueueVMInstance;
             await AppHost.WaitFor(() => queue.Queue.FirstOrDefault()?.Logic.Status == TreatmentStatus.Failed);
             Assert.Equal("Oil leak near press 3", vm.Actions[1].VM.ProblemDescription);
         });

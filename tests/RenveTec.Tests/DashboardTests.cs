@@ -90,7 +90,7 @@ namespace RenveTec.Tests
         }
 
         static void AddValue(AppSession session, int indicatorID, MobilePoste poste, double value) =>
-            session.Server.Store.Values.Add(new MobileIndicatorValueVM(session.Server.Store.Values.Max(v => v.ID) + 1, indicatorID, value, poste, null, false, Today.AddHours(10)));
+            session.Server.Store.Values.Add(new MobileIndicatorValueVM(ApiServer.Store.Next(session.Server.Store.Values, v => v.ID), indicatorID, value, poste, null, false, Today.AddHours(10)));
 
         [Fact]
         public void CardsShowTheDaysValuesPerPosteInTheirStateColourGroupedByDomainOrAll() => AppSession.Run(async session =>

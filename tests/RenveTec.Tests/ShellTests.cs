@@ -1,7 +1,6 @@
 using RenveTec.Host;
 using RenveTec.Views;
 using RenveTec.Views.Navigation;
-using RenveTec.Views.Notifications;
 using RenveTec.ViewModels.GlobalNavigation;
 using RenveTec.ViewModels.GlobalUser;
 using RenveTec.ViewModels.Notifications;
@@ -150,10 +149,7 @@ namespace RenveTec.Tests
             await AppHost.WaitFor(() => vm.Notifications.Count == 12);
             Assert.Equal(8, User.NotificationNumber);
 
-            await Constants.OpenPopup(User.NotificationsPopup);
-            var overdue = AppHost.Realize(User.NotificationsPopup.FindByName<CollectionView>("NotificationCollection"))
-                .Single(v => ((Models.Notification)v.BindingContext).VM.ID == 1);
-            AppHost.Tap(overdue);
+            await AppSession.ReadNotification(1);
 
             await AppHost.WaitFor(() => User.CurrentArea?.VM.ID == 11 && User.NotificationNumber == 7);
             Assert.Equal(TabAvailable.Actions, User.CurrentTab);
