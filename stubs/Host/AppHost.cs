@@ -12,6 +12,7 @@ namespace RenveTec.Host
         private static readonly ConditionalWeakTable<Element, object> hooked = new();
         private static HeadlessPlatformServices services;
         private static readonly object dialogs = new();
+        private static AppHost current;
 
         public App App { get; private set; }
         /// <summary>Pages shown and dialogs answered, in order.</summary>
@@ -33,11 +34,14 @@ namespace RenveTec.Host
                 Device.SetIdiom(TargetIdiom.Phone);
                 DependencyService.Register<ISystemResourcesProvider, HeadlessSystemResources>();
                 DependencyService.RegisterSingleton<Helpers.ISpeechToText>(new HeadlessSpeechToText());
+                Xamarin.Essentials.Launcher.Opened.CollectionChanged += (s, e) => current.Write($"opened: {e.NewItems[0]}");
+                Xamarin.Essentials.Browser.Opened.CollectionChanged += (s, e) => current.Write($"opened: {e.NewItems[0]}");
+                Plugin.LatestVersion.CrossLatestVersion.StoreOpened += () => current.Write("store: opened");
             }
             services.Loop = (MainLoop)SynchronizationContext.Current;
             Logic.API.BaseAPICaller.ApiBaseOverride = new Uri(apiBase);
             PopupNavigation.Instance.PopAllAsync();
-            var host = new AppHost { Print = print };
+            var host = current = new AppHost { Print = print };
             MessagingCenter.Unsubscribe<Page, AlertArguments>(dialogs, Page.AlertSignalName);
             MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(dialogs, Page.ActionSheetSignalName);
             MessagingCenter.Subscribe<Page, AlertArguments>(dialogs, Page.AlertSignalName, (page, args) =>
@@ -135,17 +139,35 @@ namespace RenveTec.Host
         }
 
         /// <summary>
-        /// The first view of the top page whose text or x:Name is the given one, looking last into the items of its
-        /// collection views.
+        /// What the user sees of the top page, in order: its title bar, the page, then the items of its collection
+        /// views. Views that are not visible are left out.
+        /// </summary>
+        public IEnumerable<View> Views()
+        {
+            Page page = TopPage;
+            View titleView = NavigationPage.GetTitleView(page);
+            var views = (titleView == null ? new List<View>() : new[] { titleView }.Concat(Descendants(titleView).OfType<View>()).ToList())
+                .Concat(Descendants(page).OfType<View>()).ToList();
+            return views.Concat(views.OfType<ItemsView>().SelectMany(Realize).SelectMany(item => new[] { item }.Concat(Descendants(item).OfType<View>())))
+                .Where(view => !Ancestors(view).OfType<VisualElement>().Any(element => !element.IsVisible));
+        }
+
+        private static IEnumerable<Element> Ancestors(Element element)
+        {
+            for (; element != null; element = element.Parent) yield return element;
+        }
+
+        /// <summary>
+        /// The first view of the top page, in the order of Views, whose text or x:Name is the given one; with "#N" at
+        /// the end, the Nth of them.
         /// </summary>
         public View Find(string textOrName)
         {
-            Page page = TopPage;
-            Func<View, bool> matches = v => (v as Label)?.Text == textOrName || (v as Button)?.Text == textOrName
-                || (v as Label)?.FormattedText?.Spans.Any(span => span.Text == textOrName) == true;
-            return page.FindByName<View>(textOrName) ?? Descendants(page).OfType<View>().FirstOrDefault(matches)
-                ?? Descendants(page).OfType<ItemsView>().SelectMany(Realize)
-                    .SelectMany(item => new[] { item }.Concat(Descendants(item).OfType<View>())).FirstOrDefault(matches);
+            var numbered = System.Text.RegularExpressions.Regex.Match(textOrName, @"^(.*)#(\d+)$");
+            string target = numbered.Success ? numbered.Groups[1].Value : textOrName;
+            int skip = numbered.Success ? int.Parse(numbered.Groups[2].Value) - 1 : 0;
+            return Views().Where(v => v.StyleId == target || (v as Label)?.Text == target || (v as Button)?.Text == target
+                || (v as Label)?.FormattedText?.Spans.Any(span => span.Text == target) == true).Skip(skip).FirstOrDefault();
         }
 
         /// <summary>
@@ -162,7 +184,14 @@ namespace RenveTec.Host
             TouchEffect.SendTap(view);
         }
 
-        public static void LongPress(View view) => TouchEffect.SendLongPress(view);
+        /// <summary>
+        /// A finger held down: the touch effect's long-press command, on the view or its nearest parent that has one.
+        /// </summary>
+        public static void LongPress(View view)
+        {
+            while (TouchEffect.GetLongPressCommand(view) == null && view.Parent is View parent) view = parent;
+            TouchEffect.SendLongPress(view);
+        }
 
         /// <summary>
         /// The item views a renderer would create for the items of a collection view.

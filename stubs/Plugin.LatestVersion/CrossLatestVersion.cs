@@ -1,4 +1,5 @@
-// Stands in for the app-store plugin: there is no store here, so opening it is only counted.
+// Stands in for the app-store plugin: there is no store here, so opening it is only counted and announced.
+using System;
 using System.Threading.Tasks;
 
 namespace Plugin.LatestVersion
@@ -9,9 +10,12 @@ namespace Plugin.LatestVersion
 
         public static int StoreOpenings { get; private set; }
 
+        public static event Action StoreOpened;
+
         public Task OpenAppInStore()
         {
             StoreOpenings++;
+            StoreOpened?.Invoke();
             return Task.CompletedTask;
         }
     }

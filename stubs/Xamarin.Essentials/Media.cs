@@ -1,5 +1,6 @@
 // Stands in for the Xamarin.Essentials package (pickers, launcher, browser): there is no device here, so picks are queued beforehand and opens are recorded.
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -38,7 +39,8 @@ namespace Xamarin.Essentials
 
     public static class FilePicker
     {
-        public static Queue<string> Pending { get; } = new Queue<string>();
+        // One queue for every picker: a queued file goes to whichever of camera, gallery or files is opened next.
+        public static Queue<string> Pending => MediaPicker.Pending;
 
         public static Task<IEnumerable<FileResult>> PickMultipleAsync()
         {
@@ -65,7 +67,7 @@ namespace Xamarin.Essentials
 
     public static class Launcher
     {
-        public static List<string> Opened { get; } = new List<string>();
+        public static ObservableCollection<string> Opened { get; } = new ObservableCollection<string>();
 
         public static Task OpenAsync(OpenFileRequest request)
         {
@@ -76,7 +78,7 @@ namespace Xamarin.Essentials
 
     public static class Browser
     {
-        public static List<string> Opened { get; } = new List<string>();
+        public static ObservableCollection<string> Opened { get; } = new ObservableCollection<string>();
 
         public static Task OpenAsync(string uri)
         {

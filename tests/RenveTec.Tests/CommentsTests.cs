@@ -259,7 +259,7 @@ namespace RenveTec.Tests
             Assert.Equal("Environment", fvm.CommentForm.DomainSelection.Selected.ObjectItem.Name);
             var editor = AppHost.Descendants(form).OfType<Editor>().Single();
             Assert.Equal("Exhaust filter replaced", editor.Text);
-            Assert.False(((View)session.Host.Find(PosteConstants.Night_icon).Parent).IsVisible);
+            Assert.Null(session.Host.Find(PosteConstants.Night_icon));
             Assert.Contains("Filter photo.jpg", Texts(form));
 
             editor.Text = "Exhaust filter replaced twice";

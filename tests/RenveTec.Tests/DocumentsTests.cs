@@ -131,7 +131,7 @@ namespace RenveTec.Tests
             Assert.Null(store.Doc(104));
 
             await Tools(session, root, 101, longPress: true);
-            Assert.False(session.Host.Find("Delete").Parent is View { IsVisible: true });
+            Assert.Null(session.Host.Find("Delete"));
             await Constants.ClosePopup();
             await Tools(session, root, 102, longPress: true);
             await Delete(session, "Delete everywhere");
