@@ -194,6 +194,16 @@ namespace RenveTec.Host
         }
 
         /// <summary>
+        /// The phone's back button: the popup on top closes unless it handles the press; with no popup, the pages
+        /// handle it, and a navigation page pops its top page.
+        /// </summary>
+        public void Back()
+        {
+            if (PopupNavigation.Instance.PopupStack.Count == 0) App.MainPage.SendBackButtonPressed();
+            else if (!PopupNavigation.Instance.PopupStack.Last().SendBackButtonPressed()) PopupNavigation.Instance.PopAsync();
+        }
+
+        /// <summary>
         /// The item views a renderer would create for the items of a collection view.
         /// </summary>
         public static List<View> Realize(ItemsView view)

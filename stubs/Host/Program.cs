@@ -1,6 +1,6 @@
 // Stands in for the phone host: starts the stand-in API server unless RENVETEC_API_BASE is set, runs the app
 // headless and prints each page, dialog and opened file. Commands on standard input stand for the phone's touch screen,
-// keyboard, pickers and microphone: tap, longpress, tab, answer, type, set, pull, pick, say, texts, quit (README).
+// keyboard, pickers and microphone: tap, longpress, tab, answer, type, set, pull, back, pick, say, texts, quit (README).
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Text.RegularExpressions;
@@ -28,20 +28,22 @@ new MainLoop().Run(async () =>
     AppHost host = AppHost.Start(apiBase, Console.WriteLine);
     while (true)
     {
-        if (!commands.TryTake(out string command))
+        if (!commands.TryTake(out string typed))
         {
             if (commands.IsCompleted) return;
             await Task.Delay(50);
             continue;
         }
         // The title bar's and forms' icons are font glyphs: "\uF0F3" in a command stands for the glyph, as texts prints it.
-        command = Regex.Replace(command, @"\\u([0-9A-Fa-f]{4})", m => ((char)Convert.ToInt32(m.Groups[1].Value, 16)).ToString());
+        string command = Regex.Replace(typed, @"\\u([0-9A-Fa-f]{4})", m => ((char)Convert.ToInt32(m.Groups[1].Value, 16)).ToString());
         string verb = command.Split(' ')[0], argument = command.Substring(verb.Length).Trim();
         string target = argument.Split('=')[0].Trim(), value = argument.Contains('=') ? argument.Substring(argument.IndexOf('=') + 1).Trim() : null;
         View view = (verb == "tap" || verb == "longpress") && argument != "" ? host.Find(argument) : null;
         var views = verb is "type" or "set" or "pull" or "texts" ? host.Views().ToList() : new List<View>();
         var inputs = views.OfType<InputView>().ToList();
-        var controls = views.Where(v => v is Switch || v is Slider || v is DatePicker || v is CheckBox).ToList();
+        // A date picker that hides itself is shown only as the phone's date dialog, which a tap on a label opens.
+        var dateDialogs = verb is "set" or "texts" ? AppHost.Descendants(host.TopPage).OfType<DatePicker>().Where(d => !d.IsVisible) : [];
+        var controls = views.Where(v => v is Switch || v is Slider || v is DatePicker || v is CheckBox).Concat(dateDialogs).ToList();
         int number = target.StartsWith('#') && int.TryParse(target.Substring(1), out int n) ? n : 0;
         var input = number > 0 ? inputs.ElementAtOrDefault(number - 1) : inputs.FirstOrDefault(i => target != "" && (i.StyleId == target || i.Placeholder == target));
         try
@@ -62,6 +64,7 @@ new MainLoop().Run(async () =>
                     if (control is Slider sliderView) sliderView.Value = double.Parse(value, CultureInfo.InvariantCulture);
                     if (control is DatePicker datePicker) datePicker.Date = DateTime.ParseExact(value, "yyyy-MM-dd", CultureInfo.InvariantCulture);
                     break;
+                case "back": host.Back(); break;
                 case "pull" when views.OfType<RefreshView>().FirstOrDefault() is RefreshView refresh: refresh.IsRefreshing = true; break;
                 case "pick" when File.Exists(argument): Xamarin.Essentials.MediaPicker.Pending.Enqueue(Path.GetFullPath(argument)); break;
                 case "say": HeadlessSpeechToText.Pending.Enqueue(argument); break;
@@ -82,13 +85,14 @@ new MainLoop().Run(async () =>
                         if (!string.IsNullOrWhiteSpace(text))
                             Console.WriteLine("  " + Regex.Replace(text, @"[\uE000-\uF8FF]", m => $"\\u{(int)m.Value[0]:X4}"));
                     }
+                    foreach (DatePicker dialog in dateDialogs) Console.WriteLine($"  [set #{controls.IndexOf(dialog) + 1} date dialog] {dialog.Date:yyyy-MM-dd}");
                     break;
-                default: Console.WriteLine($"? {command}"); break;
+                default: Console.WriteLine($"? {typed}"); break;
             }
         }
         catch (FormatException)
         {
-            Console.WriteLine($"? {command}");
+            Console.WriteLine($"? {typed}");
         }
     }
 }, int.MaxValue);
