@@ -17,7 +17,8 @@ namespace RenveTec.Host
         public App App { get; private set; }
         /// <summary>Pages shown and dialogs answered, in order.</summary>
         public List<string> Log { get; } = new();
-        /// <summary>Answers for the next dialogs: a bool for an alert, a string for an action sheet.</summary>
+        /// <summary>Answers for the next dialogs: a bool for an alert, a string for an action sheet; a dialog takes the
+        /// first answer only when it is of its kind.</summary>
         public Queue<object> Answers { get; } = new();
         public Action<string> Print { get; set; }
 
@@ -46,13 +47,13 @@ namespace RenveTec.Host
             MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(dialogs, Page.ActionSheetSignalName);
             MessagingCenter.Subscribe<Page, AlertArguments>(dialogs, Page.AlertSignalName, (page, args) =>
             {
-                bool answer = host.Answers.Count > 0 ? (bool)host.Answers.Dequeue() : args.Accept != null;
+                bool answer = host.Answers.TryPeek(out object next) && next is bool ? (bool)host.Answers.Dequeue() : args.Accept != null;
                 host.Write($"alert: {args.Title} | {args.Message} -> {(answer ? args.Accept : args.Cancel)}");
                 args.SetResult(answer);
             });
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(dialogs, Page.ActionSheetSignalName, (page, args) =>
             {
-                string answer = host.Answers.Count > 0 ? (string)host.Answers.Dequeue() : args.Buttons.FirstOrDefault() ?? args.Cancel;
+                string answer = host.Answers.TryPeek(out object next) && next is string ? (string)host.Answers.Dequeue() : args.Buttons.FirstOrDefault() ?? args.Cancel;
                 host.Write($"sheet: {args.Title} | {string.Join(", ", args.Buttons)} -> {answer}");
                 args.SetResult(answer);
             });
@@ -93,17 +94,20 @@ namespace RenveTec.Host
                 hooked.Add(element, null);
                 if (element is NavigationPage navigation)
                 {
+                    // The pages of a tab that is not shown appear when the tab is shown.
+                    Func<bool> shown = () => navigation.Parent is not MultiPage<Page> owner || owner.CurrentPage == navigation;
                     navigation.Pushed += (s, e) =>
                     {
                         var stack = navigation.Navigation.NavigationStack;
                         if (stack.Count > 1) stack[stack.Count - 2].SendDisappearing();
-                        Show(e.Page);
+                        EnablePlatform(e.Page);
+                        if (shown()) e.Page.SendAppearing();
                     };
-                    navigation.Popped += (s, e) => { e.Page.SendDisappearing(); navigation.CurrentPage.SendAppearing(); };
+                    navigation.Popped += (s, e) => { e.Page.SendDisappearing(); if (shown()) navigation.CurrentPage.SendAppearing(); };
                     navigation.PoppedToRoot += (s, e) =>
                     {
                         foreach (Page page in ((PoppedToRootEventArgs)e).PoppedPages) page.SendDisappearing();
-                        navigation.CurrentPage.SendAppearing();
+                        if (shown()) navigation.CurrentPage.SendAppearing();
                     };
                 }
                 if (element is MultiPage<Page> tabs)
