@@ -259,6 +259,12 @@ namespace RenveTec.Tests
             Assert.Equal("Please {{Marie_Curie}} look", session.Server.Store.Messages.Last().Message);
             Assert.Equal("Please <strong><font color=\"#007bff\">Marie Curie</font></strong> look ", cvm.Messages.Last().HtmlMessage);
             Assert.Equal("", editor.Text ?? "");
+
+            editor.Text = "Please @mar";
+            Assert.True(cvm.IsTagListVisible);
+            AppHost.Tap(session.Host.Find("\uF1D8"));
+            await AppHost.WaitFor(() => cvm.Messages.Count == 6 && !cvm.IsSending);
+            Assert.Equal(("Please @mar ", "", false), (cvm.Messages.Last().HtmlMessage, editor.Text ?? "", cvm.IsTagListVisible));
         });
 
         [Fact]

@@ -66,7 +66,10 @@ public partial class ActionChatPopup : PopupBase {
             {
                 CurrBindingContext.TryDisableTagging(message);
 
-                CurrBindingContext.FilterTag(message);
+                if (CurrBindingContext.IsTagListVisible)
+                {
+                    CurrBindingContext.FilterTag(message);
+                }
             }
             else
             {
