@@ -359,7 +359,8 @@ namespace ApiServer
                 foreach (var i in s.Indicators.Where(i => ids.Contains(i.ID)))
                     foreach (var p in i.Postes.Where(p => !l.Any(v => v.IndicatorID == i.ID && v.Poste == p && v.IsCurrent)))
                         l.Add(new MobileIndicatorValueVM(-1, i.ID, null, p, null, true, end));
-                return J(ValueList(l));
+                // In shift order, as the app lists a card's shifts in the order they arrive; OrderBy is stable.
+                return J(ValueList(l.OrderBy(v => v.Poste)));
             });
             g.MapGet("areas/{a:int}/indicator/{i:int}/relationValues", (int i, MobilePoste poste, DateTime date) =>
             {
