@@ -38,18 +38,10 @@ namespace RenveTec.Views
                 return;
             }
 
-            // Dots are dropped and the shorter number is padded with trailing zeros to the same
-            // digit count, so "1.2" against "1.2.1" compares 120 with 121.
-            int latestVersion = int.Parse(mobileLastVersion.LatestVersion.Replace(".", ""));
-            int appVersion = int.Parse(currentVersion.Replace(".", ""));
-            while (latestVersion.ToString().Length < appVersion.ToString().Length)
-            {
-                latestVersion *= 10;
-            }
-            while (appVersion.ToString().Length < latestVersion.ToString().Length)
-            {
-                appVersion *= 10;
-            }
+            // Compared part by part, a missing part counting as 0: "1.10" is newer than "1.9", and
+            // "1.2" against "1.2.1" compares 1.2.0 with 1.2.1.
+            Version latestVersion = Version.Parse(string.Join(".", (mobileLastVersion.LatestVersion + ".0.0.0").Split('.').Take(4)));
+            Version appVersion = Version.Parse(string.Join(".", (currentVersion + ".0.0.0").Split('.').Take(4)));
             if (appVersion >= latestVersion)
             {
                 Navigate();

@@ -207,6 +207,18 @@ namespace RenveTec.Tests
         });
 
         [Fact]
+        public void TheFormListsTheSubAreasInTreeOrderEachTimeItOpens() => AppSession.Run(async session =>
+        {
+            var (page, _) = await OpenTab(session);
+            for (int time = 0; time < 2; time++)
+            {
+                var (_, fvm) = await OpenForm(session, session.Host.Find("Create action"));
+                Assert.Equal(new[] { 10, 11, 13, 14, 12 }, fvm.ActionForm.PinnedSubAreas.Keys);
+                await page.Navigation.PopAsync();
+            }
+        });
+
+        [Fact]
         public void EditOpensOnlyAnEditableActionFilledWithItsValuesPinsAndDocumentsAndSavesTheChange() => AppSession.Run(async session =>
         {
             var (page, vm) = await OpenTab(session);
@@ -265,6 +277,12 @@ namespace RenveTec.Tests
             AppHost.Tap(session.Host.Find("\uF1D8"));
             await AppHost.WaitFor(() => cvm.Messages.Count == 6 && !cvm.IsSending);
             Assert.Equal(("Please @mar ", "", false), (cvm.Messages.Last().HtmlMessage, editor.Text ?? "", cvm.IsTagListVisible));
+
+            // Only the word being typed becomes the tag: an e-mail address before it stays.
+            editor.Text = "Mail jean@example.com please @";
+            editor.Text = "Mail jean@example.com please @cur";
+            AppHost.Tap(AppHost.Descendants(AppHost.Realize(chat.FindByName<CollectionView>("AvailableUsersForTagCollection")).Single()).OfType<Label>().First());
+            Assert.Equal("Mail jean@example.com please {{MCU002}} ", editor.Text);
         });
 
         [Fact]
@@ -359,6 +377,34 @@ namespace RenveTec.Tests
             var queue = User.TreatmentQueueVMInstance;
             await AppHost.WaitFor(() => queue.Queue.FirstOrDefault()?.Logic.Status == TreatmentStatus.Failed);
             Assert.Equal("Oil leak near press 3", vm.Actions[1].VM.ProblemDescription);
+        });
+
+        [Fact]
+        public void AFailedFirstFetchLeavesAnEmptyListThatCreationAndSearchUse() => AppSession.Run(async session =>
+        {
+            // An action without a status makes the server fail the list; the retry question is answered No.
+            session.Server.Store.Actions.Add(new ApiServer.SAction { ID = 99, AreaID = 10 });
+            session.Host.Answers.Enqueue(false);
+            MainTabPage tabs = await session.SignIn();
+            session.Server.Store.Actions.RemoveAt(session.Server.Store.Actions.Count - 1);
+            tabs.CurrentPage = tabs.Children[2];
+            var page = (Actions)((NavigationPage)tabs.Children[2]).RootPage;
+            var vm = (ActionsVM)page.BindingContext;
+            Assert.Empty(vm.Actions);
+
+            var (form, _) = await OpenForm(session, session.Host.Find("Create action"));
+            AppHost.Descendants(form).OfType<Editor>().First().Text = "Broken pallet";
+            AppHost.Tap(Label(form, DomainConstants.Quality_icon));
+            Label publish = AppHost.Descendants(form).OfType<Label>().Last(l => l.Text == "\uF00C");
+            await AppHost.WaitFor(() => publish.IsEnabled);
+            AppHost.Tap(publish);
+            await AppHost.WaitFor(() => vm.Actions.Values.Any(a => a.VM.ProblemDescription == "Broken pallet"), 30000);
+
+            var search = AppHost.Descendants(page).OfType<SearchBar>().Single();
+            search.Text = "pallet";
+            Assert.Single(vm.Actions);
+            search.Text = "";
+            Assert.Single(vm.Actions);
         });
 
         [Fact]

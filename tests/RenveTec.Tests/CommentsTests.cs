@@ -1,3 +1,4 @@
+using System.Globalization;
 using ApiServer;
 using RenveTec.Host;
 using RenveTec.Logic.Enum;
@@ -116,6 +117,75 @@ namespace RenveTec.Tests
             User.ChangeCurrentArea(User.CurrentArea.Children.Single(a => a.VM.ID == 11));
             await AppHost.WaitFor(() => vm.Comments.Keys.SequenceEqual(new[] { 2 }));
             Assert.Equal("Line A", AppHost.Descendants(NavigationPage.GetTitleView(page)).OfType<Label>().First().Text);
+        });
+
+        [Fact]
+        public void ATouchBesideAHeaderIconOpensThatIconsPopup() => AppSession.Run(async session =>
+        {
+            await OpenTab(session);
+            var header = NavigationPage.GetTitleView(page);
+            Page[] popups = { User.TreatmentQueuePopup, User.NotificationsPopup };
+            foreach (var (glyph, popup) in new[] { "\uF33D", "\uF0F3" }.Zip(popups))
+            {
+                AppHost.Tap((View)AppHost.Descendants(header).OfType<Button>().Single(b => b.Text == glyph).Parent);
+                Assert.Same(popup, session.Host.TopPage);
+                await PopupNavigation.Instance.PopAllAsync();
+            }
+        });
+
+        [Fact]
+        public void OnAPhoneWithAnotherCalendarTheTabListsTheLastWeekToo() => AppSession.Run(async session =>
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+            try { await OpenTab(session); }
+            finally { CultureInfo.CurrentCulture = culture; }
+            Assert.Equal(new[] { 1 }, vm.Comments.Keys);
+        });
+
+        [Fact]
+        public void AFailedFirstFetchLeavesAnEmptyListThatCreationAndSearchUse() => AppSession.Run(async session =>
+        {
+            // A comment the server cannot read makes it fail the list; the retry question is answered No.
+            session.Server.Store.Comments.Add(null);
+            session.Host.Answers.Enqueue(false);
+            tabs = await session.SignIn();
+            session.Server.Store.Comments.Remove(null);
+            tabs.CurrentPage = tabs.Children[1];
+            page = (Comments)((NavigationPage)tabs.Children[1]).RootPage;
+            vm = (CommentsVM)page.BindingContext;
+            Assert.Empty(vm.Comments);
+
+            var (form, _) = await OpenForm(session, session.Host.Find("Create comment"));
+            Tap(session, DomainConstants.Quality_icon);
+            AppHost.Descendants(form).OfType<Editor>().Single().Text = "Mould temperature too low";
+            await AppHost.WaitFor(() => Icon(form, "\uF00C").IsEnabled);
+            AppHost.Tap(Icon(form, "\uF00C"));
+            await AppHost.WaitFor(() => vm.Comments.ContainsKey(5), 30000);
+
+            var search = AppHost.Descendants(page).OfType<SearchBar>().Single();
+            search.Text = "mould";
+            Assert.Equal(new[] { 5 }, vm.Comments.Keys);
+            search.Text = "";
+            Assert.Equal(new[] { 5 }, vm.Comments.Keys);
+        });
+
+        [Fact]
+        public void AHangingServerIsAskedThreeTimesSixSecondsEachThenTheUserIsAsked() => AppSession.Run(async session =>
+        {
+            await OpenTab(session);
+            // The server takes no request while the test holds it.
+            await session.Server.Store.Gate.WaitAsync();
+            var started = DateTime.UtcNow;
+            session.Host.Answers.Enqueue(false);
+            try
+            {
+                AppHost.Descendants(page).OfType<RefreshView>().Single().IsRefreshing = true;
+                await AppHost.WaitFor(() => !vm.IsRefreshing, 40000);
+            }
+            finally { session.Server.Store.Gate.Release(); }
+            Assert.Contains(session.Host.Log, l => l.StartsWith("alert: Network error"));
+            Assert.InRange((DateTime.UtcNow - started).TotalSeconds, 18, 30);
         });
 
         [Fact]

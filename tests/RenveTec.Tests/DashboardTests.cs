@@ -24,25 +24,12 @@ namespace RenveTec.Tests
 
         static Dash Page(MainTabPage tabs) => (Dash)((NavigationPage)tabs.Children[0]).RootPage;
 
-        // Signs in and waits for every load of the new dashboard: its own, and one for each time the sign-in sets the
-        // area after it is built (each area popup built so far in this process, one per sign-in, sets it again).
+        // Signs in and waits for the dashboard's load: of the loads the sign-in starts, only the last one shows.
         static async Task<(Dash, DashboardVM)> Open(AppSession session)
         {
-            int pending = 0;
-            DashboardVM vm = null;
-            session.Host.App.PropertyChanged += (s, e) =>
-            {
-                if (e.PropertyName != nameof(Application.MainPage) || session.Host.App.MainPage is not MainTabPage built)
-                    return;
-                vm = (DashboardVM)Page(built).BindingContext;
-                pending = 1;
-                vm.PropertyChanged += (o, a) => pending -= a.PropertyName == nameof(vm.IndicatorByDomainGroup) ? 1 : 0;
-            };
-            var token = new object();
-            MessagingCenter.Subscribe<GlobalUserVM, NavigateToScopeInfo>(token, "areaChanged", (s, i) => pending += vm == null ? 0 : 1);
             Dash page = Page(await session.SignIn());
-            await AppHost.WaitFor(() => pending == 0 && vm.IndicatorByDomainGroup.Count > 0);
-            MessagingCenter.Unsubscribe<GlobalUserVM, NavigateToScopeInfo>(token, "areaChanged");
+            var vm = (DashboardVM)page.BindingContext;
+            await AppHost.WaitFor(() => !vm.IsLoading && vm.IndicatorByDomainGroup.Count > 0);
             return (page, vm);
         }
 
@@ -142,6 +129,24 @@ namespace RenveTec.Tests
             await Loaded(vm, () => pull.IsRefreshing = true);
             Assert.False(pull.IsRefreshing);
             Assert.NotSame(shown, vm.IndicatorByDomainGroup);
+        });
+
+        [Fact]
+        public void WithoutTheIndicatorListALoadAndAPeriodChangeEndAndKeepTheSettings() => AppSession.Run(async session =>
+        {
+            var (page, vm) = await Open(session);
+            // An indicator the server cannot read makes it fail the list; each retry question is answered No.
+            session.Server.Store.Indicators.Add(new ApiServer.SInd { ID = 99, AreaID = 10, Watchers = null });
+            session.Host.Answers.Enqueue(false);
+            await Yesterday(page, vm);
+            Assert.Empty(vm.IndicatorByDomainGroup);
+
+            session.Host.Answers.Enqueue(false);
+            AppHost.Tap(Text(page, "\uf013"));
+            foreach (string choice in new[] { "Monthly", "\uF00C" })
+                AppHost.Tap(session.Host.Find(choice));
+            await AppHost.WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0 && !vm.IsLoading && session.Host.Log.Count(l => l.StartsWith("alert: Network error")) == 2);
+            Assert.Equal(MobileAggregationScale.Weekly, vm.CurrentAggregateSettings.AggregatePeriod);
         });
 
         [Fact]

@@ -116,6 +116,13 @@ namespace RenveTec.Tests
             AppHost.Tap(Item(archive, "DocumentNavigationCollection", n => ((DocumentNavigation)n).Name == "Lyon plant"));
             await AppHost.WaitFor(() => session.Host.TopPage == root);
             Assert.Single(root.Navigation.NavigationStack);
+
+            // The pages left behind take no part in an area change: only the root reloads, and stays.
+            var left = new[] { actions, procedures, archive }.Select(p => Vm(p).Documents).ToList();
+            GlobalUserVM.Instance.ChangeCurrentArea(GlobalUserVM.Instance.CurrentArea.Children.Single(a => a.VM.ID == 11));
+            await AppHost.WaitFor(() => Ids(root).Contains(112) && !Vm(root).IsLoading);
+            Assert.Equal(left, new[] { actions, procedures, archive }.Select(p => Vm(p).Documents));
+            Assert.Single(root.Navigation.NavigationStack);
         });
 
         [Fact]
@@ -269,6 +276,14 @@ namespace RenveTec.Tests
             Queue.RetryCommand.Execute(Queue.Queue[0]);
             await AppHost.WaitFor(() => Queue.Queue[0].Logic.Status == TreatmentStatus.Done);
             Assert.Equal(content, File.ReadAllBytes(Launcher.Opened.Last()));
+
+            // An empty document downloads as an empty file.
+            doc.Content = Array.Empty<byte>();
+            await Tools(session, procedures, 105);
+            AppHost.Tap(session.Host.Find("Download"));
+            await AppHost.WaitFor(() => Queue.Queue.Count == 2 && Queue.Queue[0].Logic.Status != TreatmentStatus.Ready && Queue.Queue[0].Logic.Status != TreatmentStatus.OnGoing);
+            Assert.Equal(TreatmentStatus.Done, Queue.Queue[0].Logic.Status);
+            Assert.Empty(File.ReadAllBytes(Launcher.Opened.Last()));
         });
     }
 }

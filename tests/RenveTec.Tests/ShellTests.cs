@@ -42,6 +42,15 @@ namespace RenveTec.Tests
         });
 
         [Fact]
+        public void AUserWhoseTopAreaHasAParentOutsideTheListSignsInOnThatArea() => AppSession.Run(async session =>
+        {
+            session.Server.Store.Areas.Single(a => a.ID == 10).ParentID = 1;
+            await session.SignIn();
+            Assert.Equal("Lyon plant", User.CurrentArea.VM.Name);
+            Assert.Equal(new[] { "Line A", "Line B" }, User.CurrentArea.Children.Select(a => a.VM.Name));
+        });
+
+        [Fact]
         public void FailedSignInShowsConnectionFailedAndStaysOnLogin() => AppSession.Run(async session =>
         {
             await session.Server.StopAsync();
@@ -91,6 +100,18 @@ namespace RenveTec.Tests
             await AppHost.WaitFor(() => session.Host.Log.Count(l => l.StartsWith("alert: v2.0 Available")) >= 3);
             Assert.Equal(2, session.Host.Log.Count(l => l.Contains("-> Retry")));
             Assert.IsType<StartupPage>(session.Host.App.MainPage);
+        });
+
+        [Fact]
+        public void VersionsAreComparedPartByPart() => AppSession.Run(async session =>
+        {
+            // 1.10.0 is newer than a mandatory 1.9.0: no prompt.
+            session.Server.Store.LatestVersion = "1.9.0";
+            session.Server.Store.Mandatory = true;
+            Environment.SetEnvironmentVariable("RENVETEC_APP_VERSION", "1.10.0");
+            try { await session.SignIn(); }
+            finally { Environment.SetEnvironmentVariable("RENVETEC_APP_VERSION", null); }
+            Assert.DoesNotContain(session.Host.Log, l => l.StartsWith("alert"));
         });
 
         [Fact]
@@ -155,6 +176,20 @@ namespace RenveTec.Tests
             Assert.Equal(TabAvailable.Actions, User.CurrentTab);
             Assert.Same(tabs.Children[2], tabs.CurrentPage);
             Assert.Empty(PopupNavigation.Instance.PopupStack);
+
+            // A task without its action only marks itself read.
+            session.Server.Store.Notifications.Add(new ApiServer.SNotif { ID = 20, User = "DEV001", Title = "ActionDue", Origin = RenveTecCommon.Enum.MobileNotificationOrigin.AreaTask, SendDate = DateTime.Now });
+            // An action of another site opens in its own area, not in that site's top area.
+            session.Server.Store.Notifications.Add(new ApiServer.SNotif { ID = 21, User = "DEV001", Title = "NewActionAssigned", Origin = RenveTecCommon.Enum.MobileNotificationOrigin.Action, EntityID = 6, SendDate = DateTime.Now });
+            vm.RefreshCommand.Execute(null);
+            await AppHost.WaitFor(() => vm.Notifications.Count == 14);
+            await AppSession.ReadNotification(20);
+            await AppHost.WaitFor(() => session.Server.Store.Notifications.Single(n => n.ID == 20).Read && User.NotificationNumber == 8);
+            Assert.Equal(11, User.CurrentArea.VM.ID);
+            await AppSession.ReadNotification(21);
+            await AppHost.WaitFor(() => User.CurrentSite.Name == "Chicago" && User.NotificationNumber == 7 && !User.IsLoading);
+            await AppHost.WaitFor(() => User.CurrentArea.VM.ID == 21);
+            Assert.Equal("Packaging", User.CurrentArea.VM.Name);
         });
 
         [Fact]
@@ -164,6 +199,8 @@ namespace RenveTec.Tests
             var vm = (NotificationsVM)User.NotificationsPopup.BindingContext;
             await AppHost.WaitFor(() => vm.Notifications.Count == 12);
             await Constants.OpenPopup(User.NotificationsPopup);
+            // One arrives after the last load: it is read too, and shows at the next load.
+            session.Server.Store.Notifications.Add(new ApiServer.SNotif { ID = 20, User = "DEV001", Title = "NewComment", Origin = RenveTecCommon.Enum.MobileNotificationOrigin.Comment, EntityID = 1, SendDate = DateTime.Now });
 
             AppHost.Tap(session.Host.Find("Read all"));
 

@@ -336,8 +336,8 @@ namespace RenveTec.Logic.API
                     {
                         linkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(timeoutTokenSource.Token, externalTokenSource.Token);
                     }
-                    // The timeout is counted in seconds, so the default 6000 is 6000 s, not 6 s.
-                    timeoutTokenSource.CancelAfter(TimeSpan.FromSeconds(timeout));
+                    // The timeout is counted in milliseconds: the default 6000 is 6 s.
+                    timeoutTokenSource.CancelAfter(TimeSpan.FromMilliseconds(timeout));
                     try
                     {
                         var response = await _HttpClient.SendAsync(req, linkedTokenSource.Token);
@@ -359,6 +359,7 @@ namespace RenveTec.Logic.API
                         else
                         {
                             currentError = response.ReasonPhrase == "" ? GetErrorMessage(response.StatusCode) : response.ReasonPhrase;
+                            response.Dispose();
                         }
                     }
                     catch (OperationCanceledException)
@@ -373,6 +374,13 @@ namespace RenveTec.Logic.API
                     catch (Exception)
                     {
                         // Ignore
+                    }
+                    finally
+                    {
+                        // Both sources are released after each attempt; the linked one is the
+                        // timeout source itself when no external source is given.
+                        linkedTokenSource.Dispose();
+                        timeoutTokenSource.Dispose();
                     }
                     attempt++;
                     // A clone is made after every failed attempt, including the third, so the

@@ -1,6 +1,7 @@
 using RenveTecCommon.Models;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net.Http;
 using System.Threading.Tasks;
 
@@ -21,9 +22,9 @@ namespace RenveTec.Logic.API
         /// <returns>An object with an array of comment</returns>
         public async Task<MobileCommentListVM> GetCommentsOfArea(int areaID, DateTime startDate, DateTime endDate, List<string> subAreaIDs)
         {
-            // Dates are sent as yyyy-MM-dd without a time part, and the sub-area IDs follow as
+            // Dates are sent as Gregorian yyyy-MM-dd without a time part, and the sub-area IDs follow as
             // repeated subAreaIDs parameters.
-            string url = $"https://im.api.company.example/renvetec/api/areas/{areaID}/comments?startDate={startDate.ToString("yyyy-MM-dd")}&endDate={endDate.ToString("yyyy-MM-dd")}&{GetQueryFromArray("subAreaIDs", subAreaIDs)}";
+            string url = $"https://im.api.company.example/renvetec/api/areas/{areaID}/comments?startDate={startDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)}&endDate={endDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)}&{GetQueryFromArray("subAreaIDs", subAreaIDs)}";
             return await GetRequestAsync<MobileCommentListVM>(url);
         }
 

@@ -2,6 +2,7 @@ using RenveTecCommon.Enum;
 using RenveTecCommon.Models;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading.Tasks;
 
 namespace RenveTec.Logic.API
@@ -60,7 +61,7 @@ namespace RenveTec.Logic.API
         public async Task<MobileIndicatorValueListVM> GetValuesOfIndicators(int areaID, DateTime endDate, MobileAggregationScale aggregatePeriod, bool isCalendar, List<string> indicatorIDs)
         {
             // The enum name is sent as currentPeriod, and isCalendar is sent as True or False.
-            string url = $"https://im.api.company.example/renvetec/api/areas/{areaID}/values?endDate={endDate.ToString("yyyy-MM-dd")}&currentPeriod={aggregatePeriod.ToString()}&isCalendar={isCalendar.ToString()}&{GetQueryFromArray("indicatorIDs", indicatorIDs)}";
+            string url = $"https://im.api.company.example/renvetec/api/areas/{areaID}/values?endDate={endDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)}&currentPeriod={aggregatePeriod.ToString()}&isCalendar={isCalendar.ToString()}&{GetQueryFromArray("indicatorIDs", indicatorIDs)}";
             return await GetRequestAsync<MobileIndicatorValueListVM>(url);
         }
 
@@ -75,7 +76,7 @@ namespace RenveTec.Logic.API
         public async Task<MobileIndicatorValueListVM> GetRelationValuesOfIndicator(int areaID, int indicatorID, MobilePoste poste, DateTime date)
         {
             // The poste enum name and the date, as yyyy-MM-dd, go in the query.
-            string url = $"https://im.api.company.example/renvetec/api/areas/{areaID}/indicator/{indicatorID}/relationValues?poste={poste}&date={date.ToString("yyyy-MM-dd")}";
+            string url = $"https://im.api.company.example/renvetec/api/areas/{areaID}/indicator/{indicatorID}/relationValues?poste={poste}&date={date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)}";
             return await GetRequestAsync<MobileIndicatorValueListVM>(url);
         }
 

@@ -22,8 +22,9 @@ namespace RenveTec.Logic.Filter
         public string Label
         {
             // Shows the translated "All" when no date is set, otherwise a date such as 2024-03-05.
+            // It is derived from Date, so a value set here is ignored.
             get { if (!Date.HasValue) return TranslateManager.GetString("All"); return Date.Value.ToString("yyyy-MM-dd"); }
-            set { Label = value; }
+            set { }
         }
 
         public DateFilterComponent()

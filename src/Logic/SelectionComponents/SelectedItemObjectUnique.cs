@@ -29,13 +29,12 @@ namespace RenveTec.Logic.SelectionComponents
         }
 
         /// <summary>
-        /// Change Selection and launch callback, unselect others if DictionaryReference is not null
+        /// Change Selection, unselect others if DictionaryReference is not null, then launch callback
         /// </summary>
         public void SetSelectionUnique()
         {
             SetSelection(true);
-            Callback?.Invoke();
-            if (DictionaryReference is  null) return;
+            if (DictionaryReference is  null) { Callback?.Invoke(); return; }
             string property;
             var type = ObjectItem.GetType();
             if (type == typeof(string))
@@ -47,6 +46,8 @@ namespace RenveTec.Logic.SelectionComponents
             foreach (var i in DictionaryReference)
                 if (i.Key != property)
                     i.Value.SetSelection(false);
+            // The callback runs once the others are unselected, so it sees this item as the only selected one.
+            Callback?.Invoke();
         }
 
         /// <summary>

@@ -27,7 +27,8 @@ namespace RenveTec.Logic.Services
         }
 
         /// <summary>
-        /// Any parent ID equal to -1 marks the root. If no area has one, rootVM is null.
+        /// A parent ID equal to -1, or one that no area in the list has, marks the root: the top of
+        /// the areas the user can see.
         /// </summary>
         public async Task<Area> GetUserAreas(int siteID = -1)
         {
@@ -35,7 +36,7 @@ namespace RenveTec.Logic.Services
             MobileAreaListVM areas = await api.GetUserAreas(siteID);
             if (areas != null)
             {
-                // ToDictionary throws if two areas share an ID.
+                // ToDictionary throws if two areas share an ID. The root is found through it.
                 Dictionary<int, MobileAreaVM> dic = areas.Areas.ToDictionary(a => { return a.ID; });
                 Dictionary<int, List<Area>> dicPerParent = new Dictionary<int, List<Area>>();
                 // create one Area per MobileAreaVM. Keep a dic: MobileAreaVM.ParentID -> List<areaToInsert>
@@ -51,7 +52,7 @@ namespace RenveTec.Logic.Services
                     }
                     loadPerParent.Add(areaToInsert);
                 }
-                MobileAreaVM rootVM = areas.Areas.Where(a => a.ParentID == -1).FirstOrDefault();
+                MobileAreaVM rootVM = areas.Areas.Where(a => a.ParentID == -1 || !dic.ContainsKey(a.ParentID)).FirstOrDefault();
                 // The root is built again from its VM rather than taken from the grouped lists, so
                 // it gets its own Area instance.
                 return Create(null, new Area(rootVM), dicPerParent);

@@ -106,9 +106,9 @@ namespace RenveTec.Logic.Services
             {
                 return false;
             }
-            // Gives the chunk count, e.g. 7,000,000 bytes gives 3 receptions. A size of 0 gives 0
-            // receptions, which makes the division on the next line throw.
-            int receptionRemains = (int)Math.Ceiling((double)docSize / MAX_BUFFER);
+            // Gives the chunk count, e.g. 7,000,000 bytes gives 3 receptions. A size of 0 still gets
+            // one (empty) reception, so the file is made and the division on the next line holds.
+            int receptionRemains = Math.Max(1, (int)Math.Ceiling((double)docSize / MAX_BUFFER));
             int percentToAccomplishPerReception = 100 / receptionRemains;
             double percentToAccomplishPerReceptionLocal = (double)percentToAccomplishPerReception / 100;
             string urlForDownload = await api.RequestForDownload(area.VM.ID, documentID);

@@ -97,7 +97,8 @@ namespace RenveTec.ViewModels.Actions
 
             var pattern = @"@\w*";
             var replacement = "{{" + user.SGID + "}} ";
-            MessageCreation.Message = Regex.Replace(MessageCreation.Message, pattern, replacement);
+            // Only the last @ word, the one being typed, becomes the tag; an earlier @ (an e-mail address) stays.
+            MessageCreation.Message = new Regex(pattern, RegexOptions.RightToLeft).Replace(MessageCreation.Message, replacement, 1);
 
             IsTagListVisible = false;
 

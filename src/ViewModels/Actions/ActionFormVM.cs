@@ -183,8 +183,8 @@ namespace RenveTec.ViewModels.Actions
         }
 
         /// <summary>
-        /// Rebuilds a blank form with fresh choices and statuses. It touches neither
-        /// LinkedDocuments nor pinned sub-areas.
+        /// Rebuilds a blank form with fresh choices and statuses. It keeps the pinned sub-areas,
+        /// unselected, and the expander resize command of the old form; LinkedDocuments are not touched.
         /// </summary>
         public async void ResetCreation()
         {
@@ -196,7 +196,14 @@ namespace RenveTec.ViewModels.Actions
             List<MobileActionStatusVM> statuses = GlobalUserVM.Instance.ActionStatuses;
             string applicantDefault = GlobalUserVM.Instance.Info.FullName;
 
+            ActionForm oldForm = ActionForm;
             ActionForm = new ActionForm(applicantDefault, localisations, managers, statuses);
+            foreach (var pinned in oldForm.PinnedSubAreas)
+            {
+                pinned.Value.SetSelection(false);
+                ActionForm.PinnedSubAreas.Add(pinned.Key, pinned.Value);
+            }
+            ActionForm.ForceExpanderHeight = oldForm.ForceExpanderHeight;
             IsLoading = false;
         }
 
@@ -370,7 +377,9 @@ namespace RenveTec.ViewModels.Actions
             }
             else if (Device.RuntimePlatform == Device.iOS)
             {
-                // Subscribed on every toggle and never unsubscribed in the code shown.
+                // The previous toggle's handlers go first, so the text goes only to this field.
+                MessagingCenter.Unsubscribe<ISpeechToText, string>(this, identifier + "_part");
+                MessagingCenter.Unsubscribe<ISpeechToText>(this, identifier + "_end");
                 MessagingCenter.Subscribe<ISpeechToText, string>(this, identifier + "_part", (sender, args) =>
                 {
                     SetText(toChange, args);

@@ -24,7 +24,7 @@ namespace RenveTec.ViewModels.Actions
         public ActionFiltersVM Filters { get; set; } = new ActionFiltersVM();
         public ICommand OpenChatCommand { get; set; }
 
-        private Dictionary<int, PCSAction> StaticActions { get; set; }
+        private Dictionary<int, PCSAction> StaticActions { get; set; } = new Dictionary<int, PCSAction>();
 
         public ObservableDictionary<int, PCSAction> _actions = new ObservableDictionary<int, PCSAction>();
         public ObservableDictionary<int, PCSAction> Actions { get => _actions; set => Set(ref _actions, value, "Actions"); }
@@ -162,8 +162,8 @@ namespace RenveTec.ViewModels.Actions
         {
             if (string.IsNullOrWhiteSpace(searchText))
             {
-                // An empty search shows every fetched action and ignores the active filters.
-                // StaticActions must already be loaded, or this and the search below will fail.
+                // An empty search shows every fetched action and ignores the active filters;
+                // before any fetch has succeeded there are none.
                 Actions = new ObservableDictionary<int, PCSAction>(StaticActions); // copy
             }
             else
@@ -189,8 +189,7 @@ namespace RenveTec.ViewModels.Actions
         private void AddActionToList(PCSAction actionCreated)
         {
             IsLoading = true;
-            // A duplicate ID is ignored, but the list is still refiltered. StaticActions must
-            // already be loaded, or this throws.
+            // A duplicate ID is ignored, but the list is still refiltered.
             if (actionCreated != null && !StaticActions.ContainsKey(actionCreated.VM.ID))
             {
                 StaticActions.Add(actionCreated.VM.ID, actionCreated);

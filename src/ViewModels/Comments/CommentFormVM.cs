@@ -109,15 +109,16 @@ namespace RenveTec.ViewModels.Comments
             var contentWithSpeech = await WaitForSpeechToText(identifer);
             if (Device.RuntimePlatform == "Android")
             {
-                // An empty transcription falls back to a fixed placeholder text rather than
-                // clearing the content.
-                CommentForm.Content = string.IsNullOrEmpty(contentWithSpeech) ? "Commentaire..." : contentWithSpeech;
+                // An empty transcription clears the content, so no placeholder passes for a comment.
+                CommentForm.Content = string.IsNullOrEmpty(contentWithSpeech) ? "" : contentWithSpeech;
                 SpeechToggleRunning = false;
             }
             else if (Device.RuntimePlatform == "iOS")
             {
                 // Each partial result replaces the content outright, so the latest part must carry
-                // the full text so far.
+                // the full text so far. The previous toggle's handlers go first.
+                MessagingCenter.Unsubscribe<RenveTec.Helpers.ISpeechToText, string>(this, identifer + "_part");
+                MessagingCenter.Unsubscribe<RenveTec.Helpers.ISpeechToText>(this, identifer + "_end");
                 MessagingCenter.Subscribe<RenveTec.Helpers.ISpeechToText, string>(this, identifer + "_part", (sender, args) => { CommentForm.Content = args; });
                 MessagingCenter.Subscribe<RenveTec.Helpers.ISpeechToText>(this,identifer+ "_end", (sender) => { SpeechToggleRunning = false; });
             }

@@ -21,7 +21,7 @@ namespace RenveTec.ViewModels.Comments
     /// </summary>
     class CommentsVM : BaseListingVM
     {
-        private Dictionary<int, Comment> StaticComments { get; set; }
+        private Dictionary<int, Comment> StaticComments { get; set; } = new Dictionary<int, Comment>();
         public ObservableDictionary<int, Comment> _comments = new ObservableDictionary<int, Comment>();
         public ObservableDictionary<int, Comment> Comments { get => _comments; set => Set(ref _comments, value); }
 

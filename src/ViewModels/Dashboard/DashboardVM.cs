@@ -347,6 +347,9 @@ namespace RenveTec.ViewModels.Dashboard
         // The group of an indicator: its domain, or the single "All" group when grouping is off.
         private string GroupKeyOf(Indicator ind) => IsSortedByDomain ? ind.Domain.Name : "All";
 
+        // Counts the loads started, so a load overtaken by a later one drops its results.
+        private int indicatorLoads;
+
         /// <summary>
         /// Loads the area's indicators and their values for EndDate, keeps only the watched ones,
         /// and groups them by domain. It is async void, so callers cannot await it; setting EndDate
@@ -354,6 +357,7 @@ namespace RenveTec.ViewModels.Dashboard
         /// </summary>
         public async void UpdateIndicators()
         {
+            int load = ++indicatorLoads;
             IsLoading = true;
             // IsRefreshing is left to the pull gesture: the RefreshView runs this load whenever it
             // turns true, so setting it here would load twice.
@@ -361,15 +365,21 @@ namespace RenveTec.ViewModels.Dashboard
             // service calls run.
             IndicatorByDomainGroup.Clear();
 
-            AllIndicatorsOfArea = await IndicatorService.GetIndicatorsOfArea(Area.VM.ID);
+            List<Indicator> indicators = await IndicatorService.GetIndicatorsOfArea(Area.VM.ID);
+            if (load != indicatorLoads)
+                return;
+            AllIndicatorsOfArea = indicators;
             if (AllIndicatorsOfArea == null)
             {
-                // This return happens with IsLoading still true.
+                IsLoading = false;
+                IsRefreshing = false;
                 return;
             }
             List<Indicator> indicatorWatchList = AllIndicatorsOfArea.Where(i => i.VM.IsWatch == true).ToList(); //Only indicators in watch list
             List<string> strIndicatorIDs = indicatorWatchList.Select(i => i.VM.ID.ToString()).ToList();
             Dictionary<int, Dictionary<MobilePoste, IndicatorValue>> AllIndicatorValues = await IndicatorService.GetValuesOfIndicators(Area.VM.ID, EndDate, CurrentAggregateSettings.AggregatePeriod, CurrentAggregateSettings.IsCalendar, strIndicatorIDs);
+            if (load != indicatorLoads)
+                return;
 
             // The groups are built in a separate dictionary and published in one replacement, so
             // bindings refresh once.
@@ -456,9 +466,20 @@ namespace RenveTec.ViewModels.Dashboard
             if (CurrentAggregateSettings.AggregatePeriod != aggregateSettings.AggregatePeriod || CurrentAggregateSettings.IsCalendar != aggregateSettings.IsCalendar)
             {
                 List<Indicator> ListForStrIndicators = await IndicatorService.GetIndicatorsOfArea(Area.VM.ID);
+                // Without the indicators or their values, the settings and values shown stay as they were.
+                if (ListForStrIndicators == null)
+                {
+                    IsLoading = false;
+                    return;
+                }
                 // Values are requested for every indicator of the area, not only the watched ones.
                 List<string> strIndicatorIDs = ListForStrIndicators.Select(i => i.VM.ID.ToString()).ToList();
                 Dictionary<int, Dictionary<MobilePoste, IndicatorValue>> AllIndicatorValues = await IndicatorService.GetValuesOfIndicators(Area.VM.ID, EndDate, aggregateSettings.AggregatePeriod, aggregateSettings.IsCalendar, strIndicatorIDs);
+                if (AllIndicatorValues == null)
+                {
+                    IsLoading = false;
+                    return;
+                }
                 foreach (IndicatorByDomainGroup domainGroup in IndicatorByDomainGroup.Values)
                 {
                     domainGroup.SetDisplayedValues(AllIndicatorValues, IsCumulEnable, aggregateSettings);
@@ -496,7 +517,7 @@ namespace RenveTec.ViewModels.Dashboard
             IndicatorByDomainGroup.Clear();
             if (AllIndicatorsOfArea == null)
             {
-                // This return happens with IsLoading still true.
+                IsLoading = false;
                 return;
             }
             List<Indicator> indicatorWatchList = AllIndicatorsOfArea.Where(i => i.VM.IsWatch == true).ToList(); //Only indicators in watch list

@@ -196,17 +196,18 @@ namespace RenveTec.ViewModels.Dashboard
             string identifier = "valuePicker";
             string result = await WaitForSpeechToText(identifier);
 
-            // Android returns the whole result at once and "Commentaire" fills in for an empty
-            // one; iOS streams partial text through MessagingCenter and signals the end on a
-            // separate message.
+            // Android returns the whole result at once, an empty one clearing the comment; iOS
+            // streams partial text through MessagingCenter and signals the end on a separate
+            // message.
             if (Device.RuntimePlatform == Device.Android)
             {
-                Comment = string.IsNullOrEmpty(result) ? "Commentaire" : result;
+                Comment = string.IsNullOrEmpty(result) ? "" : result;
                 SpeechToggleRunning = false;
             } else if (Device.RuntimePlatform == Device.iOS)
             {
-                // These subscriptions are keyed on this instance, and each call subscribes again
-                // while nothing here unsubscribes.
+                // These subscriptions are keyed on this instance; the previous call's go first.
+                MessagingCenter.Unsubscribe<ISpeechToText, string>(this, identifier + "_part");
+                MessagingCenter.Unsubscribe<ISpeechToText>(this, identifier + "_end");
                 MessagingCenter.Subscribe<ISpeechToText, string>(this, identifier + "_part", (sender, args) =>
                 {
                     Comment = args;
@@ -363,7 +364,7 @@ namespace RenveTec.ViewModels.Dashboard
                     
                     if (response != null && response.Status == System.Net.HttpStatusCode.OK)
                     {
-						Callback(toUpdateSend);
+						await Callback(toUpdateSend);
                         return new NavigateToScopeInfo(MobileNotificationOrigin.Dashboard, Area.VM.ID, value.VM.IndicatorID);
                     }
                     else

@@ -172,10 +172,10 @@ namespace RenveTec.ViewModels.GlobalUser
         }
 
         /// <summary>
-        /// async void: NavigateToScope calls this without waiting, so its CurrentArea can finish
-        /// after the area set there.
+        /// NavigateToScope waits for this, so the area it sets afterwards is not overwritten by the
+        /// site's root area.
         /// </summary>
-        public async void ChangeCurrentSite(MobileSiteVM site)
+        public async Task ChangeCurrentSite(MobileSiteVM site)
         {
             IsLoading = true;
 
@@ -223,7 +223,7 @@ namespace RenveTec.ViewModels.GlobalUser
             Area area = await AreaService.GetArea(scopeInfo.AreaID);
 
             if (CurrentSite.ID != area.VM.Site.ID)
-                ChangeCurrentSite(area.VM.Site);
+                await ChangeCurrentSite(area.VM.Site);
 
             // change current Area (will trigger listing reload)
             ChangeCurrentArea(area, scopeInfo);

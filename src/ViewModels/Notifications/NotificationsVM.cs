@@ -77,10 +77,9 @@ namespace RenveTec.ViewModels.Notifications
 		#region Method   
 
 		/// <summary>
-		/// async void: callers cannot await it, so IsLoading is only cleared after the fetch
-		/// finishes, not when this returns.
+		/// IsLoading is cleared once the fetch finishes; the constructor does not wait for it.
 		/// </summary>
-		public async void LoadNotifications()
+		public async Task LoadNotifications()
 		{
 			IsLoading = true;
 
@@ -109,13 +108,12 @@ namespace RenveTec.ViewModels.Notifications
             }
         }
 
-		public void RefreshNotification()
+		public async void RefreshNotification()
 		{
-			// LoadNotifications is not awaited, so IsRefreshing goes back to false at once, before
-			// the reload ends.
+			// IsRefreshing goes back to false once the reload has ended.
 			this.IsRefreshing = true;
 
-			LoadNotifications();
+			await LoadNotifications();
 
 			this.IsRefreshing = false;
 		}
@@ -135,8 +133,9 @@ namespace RenveTec.ViewModels.Notifications
 					var oldNotification = this.Notifications.Where(d => d.VM.ID == notification.VM.ID).FirstOrDefault();
 					var index = this.Notifications.IndexOf(oldNotification);
 
-					// A returned ID not in the local list gives index -1, and the indexer throws.
-					this.Notifications[index] = notification;
+					// A returned ID not in the local list (index -1) waits for the next load.
+					if (index >= 0)
+						this.Notifications[index] = notification;
 				}
 			}
 
@@ -168,9 +167,8 @@ namespace RenveTec.ViewModels.Notifications
 				MobileNotificationOrigin origin = notificationFromServeur.VM.Origin;
 				int? notifEntityId = notificationFromServeur.VM.EntityID;
 
-				// && binds tighter than ||, so an AreaTask passes whatever EntityID holds, while
-				// an Action, Chat or Workflow notification needs EntityID to have a value.
-				if (origin == MobileNotificationOrigin.AreaTask || (origin == MobileNotificationOrigin.Action || origin == MobileNotificationOrigin.Chat || origin == MobileNotificationOrigin.Workflow) && notifEntityId.HasValue)
+				// An AreaTask, Action, Chat or Workflow notification needs EntityID to have a value.
+				if ((origin == MobileNotificationOrigin.AreaTask || origin == MobileNotificationOrigin.Action || origin == MobileNotificationOrigin.Chat || origin == MobileNotificationOrigin.Workflow) && notifEntityId.HasValue)
 				{
 					PCSAction action = await this.ActionService.GetAction(this.Area, notifEntityId!.Value);
 					if (action != null)
@@ -183,10 +181,8 @@ namespace RenveTec.ViewModels.Notifications
 						GlobalUserVM.Instance.NavigateToScope(navInfo);
 					}
 				}
-				else if (origin == MobileNotificationOrigin.Document)
+				else if (origin == MobileNotificationOrigin.Document && notifEntityId.HasValue)
 				{
-					// Document notifications are assumed to always carry an EntityID; a null one
-					// throws here.
 					Document document = await this.DocumentService.GetDocument(this.Area, notifEntityId!.Value);
 					var navInfo = new NavigateToScopeInfo(origin, document.VM.AreaID, document.VM.ID, false, document.IsInCommentFolder, document.IsInActionFolder);
 

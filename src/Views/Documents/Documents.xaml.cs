@@ -91,9 +91,15 @@ namespace RenveTec.Views.Documents
             }
 
             // Only the root page, with no folder, stays and reloads for the new area; subfolder
-            // pages unsubscribe and pop themselves so the stack falls back to the root.
+            // pages unsubscribe and pop themselves so the stack falls back to the root. A page
+            // already gone from the stack (back button, breadcrumb) only unsubscribes.
             MessagingCenter.Subscribe<GlobalUserVM, NavigateToScopeInfo>(this, "areaChanged", async (sender, notifInfo) =>
             {
+                if (!Navigation.NavigationStack.Contains(this))
+                {
+                    MessagingCenter.Unsubscribe<GlobalUserVM, NavigateToScopeInfo>(this, "areaChanged");
+                    return;
+                }
                 if (CurrBindingContext.Folder == null)
                 {
                     folderName = GlobalUserVM.Instance.CurrentArea.VM.Name;
