@@ -382,11 +382,9 @@ namespace RenveTec.Tests
         [Fact]
         public void AFailedFirstFetchLeavesAnEmptyListThatCreationAndSearchUse() => AppSession.Run(async session =>
         {
-            // An action without a status makes the server fail the list; the retry question is answered No.
+            // An action without a status makes the server fail the list; each retry question is answered No.
             session.Server.Store.Actions.Add(new ApiServer.SAction { ID = 99, AreaID = 10 });
-            session.Host.Answers.Enqueue(false);
-            MainTabPage tabs = await session.SignIn();
-            session.Server.Store.Actions.RemoveAt(session.Server.Store.Actions.Count - 1);
+            MainTabPage tabs = await session.SignInDecliningRetries(() => session.Server.Store.Actions.RemoveAt(session.Server.Store.Actions.Count - 1));
             tabs.CurrentPage = tabs.Children[2];
             var page = (Actions)((NavigationPage)tabs.Children[2]).RootPage;
             var vm = (ActionsVM)page.BindingContext;

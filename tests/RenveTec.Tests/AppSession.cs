@@ -17,6 +17,8 @@ namespace RenveTec.Tests
     {
         public RunningServer Server { get; private set; }
         public AppHost Host { get; private set; }
+        /// <summary>How many times each listing tab loaded during the last sign-in: once or twice.</summary>
+        private int signInLoads;
 
         public static void Run(Func<AppSession, Task> body)
         {
@@ -51,7 +53,13 @@ namespace RenveTec.Tests
         {
             int areaChanges = 0;
             var token = new object();
-            MessagingCenter.Subscribe<GlobalUserVM, Models.NavigateToScopeInfo>(token, "areaChanged", (s, i) => areaChanges++);
+            signInLoads = 1;
+            MessagingCenter.Subscribe<GlobalUserVM, Models.NavigateToScopeInfo>(token, "areaChanged", (s, i) =>
+            {
+                areaChanges++;
+                // A tab loads in its constructor, and again on an area change that comes after the tabs are built.
+                if (Host.App.MainPage is MainTabPage) signInLoads = 2;
+            });
             await AppHost.WaitFor(() => Host.Find("Log in") != null);
             AppHost.Tap(Host.Find("Log in"));
             await AppHost.WaitFor(() => Host.App.MainPage is MainTabPage);
@@ -66,6 +74,21 @@ namespace RenveTec.Tests
                 return idle && DateTime.UtcNow - idleSince > TimeSpan.FromMilliseconds(250);
             });
             MessagingCenter.Unsubscribe<GlobalUserVM, Models.NavigateToScopeInfo>(token, "areaChanged");
+            return tabs;
+        }
+
+        /// <summary>
+        /// Signs in while the server fails a tab's list: each load of the sign-in asks to retry and is answered No,
+        /// and only then does the server list again (repair).
+        /// </summary>
+        public async Task<MainTabPage> SignInDecliningRetries(Action repair)
+        {
+            Host.Answers.Enqueue(false);
+            Host.Answers.Enqueue(false);
+            MainTabPage tabs = await SignIn();
+            await AppHost.WaitFor(() => Host.Log.Count(l => l.StartsWith("alert: Network error")) == signInLoads);
+            Host.Answers.Clear();
+            repair();
             return tabs;
         }
 

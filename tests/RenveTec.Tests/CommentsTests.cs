@@ -146,11 +146,9 @@ namespace RenveTec.Tests
         [Fact]
         public void AFailedFirstFetchLeavesAnEmptyListThatCreationAndSearchUse() => AppSession.Run(async session =>
         {
-            // A comment the server cannot read makes it fail the list; the retry question is answered No.
+            // A comment the server cannot read makes it fail the list; each retry question is answered No.
             session.Server.Store.Comments.Add(null);
-            session.Host.Answers.Enqueue(false);
-            tabs = await session.SignIn();
-            session.Server.Store.Comments.Remove(null);
+            tabs = await session.SignInDecliningRetries(() => session.Server.Store.Comments.Remove(null));
             tabs.CurrentPage = tabs.Children[1];
             page = (Comments)((NavigationPage)tabs.Children[1]).RootPage;
             vm = (CommentsVM)page.BindingContext;
