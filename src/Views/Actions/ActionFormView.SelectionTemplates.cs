@@ -45,10 +45,10 @@ namespace RenveTec.Views.Actions
         }
 
         /// <summary>
-        /// Builds one row per linked document. The tap sits on the whole row, so touching the pin
+        /// Builds one row per pinned sub-area. The tap sits on the whole row, so touching the pin
         /// or the text runs the same command.
         /// </summary>
-        private DataTemplate CreateDocumentItemTemplate()
+        private DataTemplate CreatePinnedAreaItemTemplate()
         {
             return new DataTemplate(() =>
             {

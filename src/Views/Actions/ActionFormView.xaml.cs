@@ -23,7 +23,7 @@ namespace RenveTec.Views.Actions
             BindableLayout.SetItemTemplate(domainLayout, CreateIconItemTemplate());
             BindableLayout.SetItemTemplate(mediaLayout, CreateMediaItemTemplate());
             BindableLayout.SetItemTemplate(linkedDocumentLayout, CreateLinkedDocumentTemplate());
-            BindableLayout.SetItemTemplate(pinnedAreaLayout, CreateDocumentItemTemplate());
+            BindableLayout.SetItemTemplate(pinnedAreaLayout, CreatePinnedAreaItemTemplate());
             CurrBindingContext = BindingContext as ActionFormVM;
             CurrBindingContext.FormCallbackCommand = formConfirmCommand;
             // SIDEEFFECT of the command is expand the required items header, that is the last one, hence the click is done at the end of initialization
@@ -54,8 +54,7 @@ namespace RenveTec.Views.Actions
         public void ToggleExpander(object sender, EventArgs args)
         {
             // The tapped FlexLayout must sit exactly two levels below its Expander.
-            Expander exp = (((sender as FlexLayout).Parent.Parent) as Expander);
-            ToggleExpanderAnimated(exp);
+            ToggleExpanderAnimated((sender as FlexLayout).Parent.Parent as Expander);
         }
 
         private void ToggleExpanderAnimated(Expander expander)
@@ -91,11 +90,11 @@ namespace RenveTec.Views.Actions
                     // this one at Y 600, the scroll target becomes 300.
                     targetScrollY = expander.Y - otherExpanderPastH;
                 }
-                Animation a = new Animation((y) =>
+                Animation scrollAnimation = new Animation((y) =>
                 {
                     scrollView.ScrollToAsync(0, y, false);
                 }, scrollView.ScrollY, targetScrollY);
-                a.Commit(this, "Scroll", 16, 700, Easing.SinIn);
+                scrollAnimation.Commit(this, "Scroll", 16, 700, Easing.SinIn);
                 OpenedExpanderWithIcon = Tuple.Create(expander, icon);
             }
             else

@@ -12,16 +12,16 @@ namespace RenveTec.Views.Actions
 {
     public partial class Actions : ContentPage
     {
-        private object LoadActionTemplate() => new cb { parentValues = new object[0], root = this }.LoadDataTemplate();
+        private object LoadActionTemplate() => new ActionItemTemplate { parentValues = new object[0], root = this }.LoadDataTemplate();
 
-        private sealed class cc
+        private sealed class ActionCardTemplate
         {
             internal object[] parentValues;
             internal Actions root;
             internal object LoadDataTemplate() => root.LoadDataTemplate();
         }
 
-        private sealed partial class cb
+        private sealed partial class ActionItemTemplate
         {
             internal object[] parentValues;
             internal Actions root;
@@ -94,19 +94,19 @@ namespace RenveTec.Views.Actions
                 bell.Padding = new Thickness(5, 0, 5, 0);
                 stack.Children.Add(bell);
 
-                var notification = new Label
+                var pin = new Label
                 {
                     Text = "\uF08D",
                     FontFamily = "FontAwesomeLight"
                 };
-                notification.SetBinding(Label.TextColorProperty, new Binding("Value.TextColor"));
-                notification.SetBinding(Label.TextDecorationsProperty, new Binding("Value.TextDecoration"));
-                notification.HorizontalTextAlignment = TextAlignment.Center;
+                pin.SetBinding(Label.TextColorProperty, new Binding("Value.TextColor"));
+                pin.SetBinding(Label.TextDecorationsProperty, new Binding("Value.TextDecoration"));
+                pin.HorizontalTextAlignment = TextAlignment.Center;
                 // This is the resting state that the multi-trigger overrides. Setting it to true
                 // would show the pin on every row.
-                notification.IsVisible = false;
-                notification.FontSize = 15;
-                notification.Padding = new Thickness(5, 0, 5, 0);
+                pin.IsVisible = false;
+                pin.FontSize = 15;
+                pin.Padding = new Thickness(5, 0, 5, 0);
 
                 // The condition values are the string "True" compared against bound values. The
                 // pin shows only while both conditions hold.
@@ -127,20 +127,20 @@ namespace RenveTec.Views.Actions
                 multitrigger.Conditions.Add(attachedCondition);
                 multitrigger.Conditions.Add(expandedCondition);
                 multitrigger.Setters.Add(new Setter { Property = VisualElement.IsVisibleProperty, Value = true });
-                notification.Triggers.Add(multitrigger);
-                stack.Children.Add(notification);
+                pin.Triggers.Add(multitrigger);
+                stack.Children.Add(pin);
 
-                var attention = new Label
+                var document = new Label
                 {
                     Text = "\uF15B",
                     FontFamily = "FontAwesomeSolid"
                 };
-                attention.TextColor = (Color)FindResource("BlueTheme");
-                attention.HorizontalTextAlignment = TextAlignment.Center;
-                attention.SetBinding(VisualElement.IsVisibleProperty, new Binding("Value.VM.HasDocument"));
-                attention.FontSize = 15;
-                attention.Padding = new Thickness(5, 0, 5, 0);
-                stack.Children.Add(attention);
+                document.TextColor = (Color)FindResource("BlueTheme");
+                document.HorizontalTextAlignment = TextAlignment.Center;
+                document.SetBinding(VisualElement.IsVisibleProperty, new Binding("Value.VM.HasDocument"));
+                document.FontSize = 15;
+                document.Padding = new Thickness(5, 0, 5, 0);
+                stack.Children.Add(document);
                 layout.Children.Add(stack);
 
                 // Only one of title and hideExpanded is visible at a time, because their
@@ -182,16 +182,16 @@ namespace RenveTec.Views.Actions
                 frm.Content = layout;
                 view.Header = frm;
 
-                var datatemplate1 = new DataTemplate();
+                var cardTemplate = new DataTemplate();
                 // The new template and this expander go in front of the inherited parentValues, so
                 // the content template sees its nearest ancestors first. Keep this order.
-                var content = new cc
+                var cardTemplateLoader = new ActionCardTemplate
                 {
-                    parentValues = new object[] { datatemplate1, view }.Concat(parentValues).ToArray(),
+                    parentValues = new object[] { cardTemplate, view }.Concat(parentValues).ToArray(),
                     root = root,
                 };
-                ((IDataTemplate)datatemplate1).LoadTemplate = content.LoadDataTemplate;
-                view.ContentTemplate = datatemplate1;
+                ((IDataTemplate)cardTemplate).LoadTemplate = cardTemplateLoader.LoadDataTemplate;
+                view.ContentTemplate = cardTemplate;
                 return view;
             }
 
