@@ -18,8 +18,8 @@ namespace RenveTec.Logic.Services
         public async Task<List<PCSAction>> GetActionsOfArea(int areaID, bool isArchivedInclude, bool isSubAreasInclude, List<string> subAreaIDs)
         {
             var api = new ActionAPICaller();
-            var tmp = !isSubAreasInclude ? new List<string>() : subAreaIDs;
-            MobileActionListVM mobileActionListVM = await api.GetActionsOfArea(areaID, isArchivedInclude, tmp);
+            var sentSubAreaIDs = !isSubAreasInclude ? new List<string>() : subAreaIDs;
+            MobileActionListVM mobileActionListVM = await api.GetActionsOfArea(areaID, isArchivedInclude, sentSubAreaIDs);
             if (mobileActionListVM != null)
             {
                 return mobileActionListVM.Actions.Select(a => { return new PCSAction(a); }).ToList();

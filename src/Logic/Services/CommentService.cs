@@ -19,8 +19,8 @@ namespace RenveTec.Logic.Services
         public async Task<List<Comment>> GetCommentsOfArea(int areaID, DateTime startDate, DateTime endDate, bool isSubAreasInclude, List<string> subAreaIDs)
         {
             var api = new CommentAPICaller();
-            var tmp = !isSubAreasInclude ? new List<string>() : subAreaIDs;
-            var ret = await api.GetCommentsOfArea(areaID, startDate, endDate, tmp);
+            var sentSubAreaIDs = !isSubAreasInclude ? new List<string>() : subAreaIDs;
+            var ret = await api.GetCommentsOfArea(areaID, startDate, endDate, sentSubAreaIDs);
             if (ret != null)
             {
                 return ret.Comments.Select(c => { return new Comment(c); }).ToList();

@@ -166,7 +166,7 @@ namespace RenveTec.ViewModels.Actions
             if (words.Length > 0 && words[words.Length - 1].Length > 0 && words[words.Length - 1][0] == '@')////commence par @
             {
                 var filter = words[words.Length - 1].Substring(1);
-                Predicate<MobileUserVM> filterPredicate = (user) => user.FullName.ToString().ToLower().Contains(filter.ToLower());
+                Predicate<MobileUserVM> filterPredicate = (user) => user.FullName.ToLower().Contains(filter.ToLower());
 
                 var filtered = taggable.Where((user) => filterPredicate(user)).ToList();
                 TaggableUsers = new ObservableCollection<MobileUserVM>(filtered);

@@ -44,7 +44,7 @@ namespace RenveTec.ViewModels.Actions
             ExpandAllCommand = new Command(() => ExpandAll());
 
             CreateConfirmCommand = new Command<PCSAction>((PCSAction actionCreated) => AddActionToList(actionCreated));
-            EditConfirmCommand = new Command<PCSAction>((PCSAction actionCreated) => EditAction(actionCreated));
+            EditConfirmCommand = new Command<PCSAction>((PCSAction actionEdited) => EditAction(actionEdited));
 
             // IsRefreshing stays true until the whole fetch, filtering included, is done.
             RefreshCommand = new Command(async () =>
@@ -117,9 +117,9 @@ namespace RenveTec.ViewModels.Actions
 
             bool isArchivedInclude = FetchFilters.IsArchivedInclude;
             bool isSubAreasInclude = FetchFilters.IsSubAreasInclude;
-            List<string> subareaRankNos = FetchFilters.SubAreaFilter.GetSelectedItems();
+            List<string> subAreaIDs = FetchFilters.SubAreaFilter.GetSelectedItems();
 
-            List<PCSAction> fetchedActions = await ActionService.GetActionsOfArea(Area.VM.ID, isArchivedInclude, isSubAreasInclude, subareaRankNos);
+            List<PCSAction> fetchedActions = await ActionService.GetActionsOfArea(Area.VM.ID, isArchivedInclude, isSubAreasInclude, subAreaIDs);
 
             // On a null result the previous StaticActions and filters stay in place, and the
             // refiltering below runs on the old data.
@@ -182,8 +182,8 @@ namespace RenveTec.ViewModels.Actions
             // With no argument the shared state is flipped and then applied to every action, so
             // entries expanded one by one all follow the new state.
             IsAllExpand = shouldExpand == null ? !IsAllExpand : (bool)shouldExpand; // switch mode or force expand/collapse
-            foreach (var nameValue in Actions)
-                nameValue.Value.IsExpanded = IsAllExpand;
+            foreach (var entry in Actions)
+                entry.Value.IsExpanded = IsAllExpand;
         }
 
         private void AddActionToList(PCSAction actionCreated)
