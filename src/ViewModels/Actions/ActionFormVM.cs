@@ -90,11 +90,11 @@ namespace RenveTec.ViewModels.Actions
 
         public bool HasLinkedDocument { get => LinkedDocuments.Count > 0; }
 
-        private bool _speedToggleRunning;
+        private bool _speechToggleRunning;
         public bool SpeechToggleRunning
         {
-            get => _speedToggleRunning;
-            set { Set(ref _speedToggleRunning, value); }
+            get => _speechToggleRunning;
+            set { Set(ref _speechToggleRunning, value); }
         }
 
         private bool _isMediaLoading;
@@ -218,7 +218,7 @@ namespace RenveTec.ViewModels.Actions
                 foreach (MediaInfo mediaInfo in medias) ActionForm.MediaInfoList.Add(mediaInfo);
                 // Storage is recomputed from the whole list, not just the new items, so earlier
                 // media still count.
-                ActionForm.StorageChecking.UpdateStorage(new List<MediaInfo>((IEnumerable<MediaInfo>)ActionForm.MediaInfoList));
+                ActionForm.StorageChecking.UpdateStorage(new List<MediaInfo>(ActionForm.MediaInfoList));
                 // Added media change the content height, so the expander is resized.
                 ActionForm.ForceExpanderHeight?.Execute(null);
             }
@@ -411,8 +411,7 @@ namespace RenveTec.ViewModels.Actions
 
         async Task<string> WaitForSpeechToText(string identifier)
         {
-            string result = await DependencyService.Get<ISpeechToText>().SpeechToTextAsync(identifier);
-            return result;
+            return await DependencyService.Get<ISpeechToText>().SpeechToTextAsync(identifier);
         }
         #endregion
 

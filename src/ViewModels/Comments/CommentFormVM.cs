@@ -54,9 +54,9 @@ namespace RenveTec.ViewModels.Comments
         public ObservableCollection<Document> LinkedDocuments { get => _LinkedDocuments; set { Set(ref _LinkedDocuments, value); OnPropertyChanged(nameof(HasLinkedDocument)); } }
         public bool HasLinkedDocument => LinkedDocuments.Count > 0;
 
-        private bool _speedToggleRunning;
+        private bool _speechToggleRunning;
 
-        public bool SpeechToggleRunning { get => _speedToggleRunning; set => Set(ref _speedToggleRunning, value); }
+        public bool SpeechToggleRunning { get => _speechToggleRunning; set => Set(ref _speechToggleRunning, value); }
 
         public CommentFormVM()
         {

@@ -56,8 +56,8 @@ namespace RenveTec.ViewModels.Dashboard
         // Services
         private IndicatorService IndicatorService = new IndicatorService();
 
-        public bool SpeechToggleRunning { get => _speedToggleRunning; set => Set(ref _speedToggleRunning, value); }
-        private bool _speedToggleRunning;
+        public bool SpeechToggleRunning { get => _speechToggleRunning; set => Set(ref _speechToggleRunning, value); }
+        private bool _speechToggleRunning;
 
         public ValuePickerVM()
         {
