@@ -35,20 +35,20 @@ namespace RenveTec.Views.Actions
                                             #region row and column definition
                                             ColumnDefinitions =
 											{
-												new ColumnDefinition { Width = new GridLengthTypeConverter().ConvertFromInvariantString("0.02*") as GridLength? ?? default(GridLength) },
-												new ColumnDefinition { Width = new GridLengthTypeConverter().ConvertFromInvariantString("0.3*") as GridLength? ?? default(GridLength) },
-												new ColumnDefinition { Width = new GridLengthTypeConverter().ConvertFromInvariantString("0.68*") as GridLength? ?? default(GridLength) },
+												new ColumnDefinition { Width = new GridLength(0.02, GridUnitType.Star) },
+												new ColumnDefinition { Width = new GridLength(0.3, GridUnitType.Star) },
+												new ColumnDefinition { Width = new GridLength(0.68, GridUnitType.Star) },
 											},
 											RowDefinitions =
 											{
-												new RowDefinition { Height = new GridLengthTypeConverter().ConvertFromInvariantString("5") as GridLength? ?? default(GridLength) },
-												new RowDefinition { Height = new GridLengthTypeConverter().ConvertFromInvariantString("20") as GridLength? ?? default(GridLength) },
-												new RowDefinition { Height = new GridLengthTypeConverter().ConvertFromInvariantString("20") as GridLength? ?? default(GridLength) },
-                                                new RowDefinition { Height = new GridLengthTypeConverter().ConvertFromInvariantString("20") as GridLength? ?? default(GridLength) },
-                                                new RowDefinition { Height = new GridLengthTypeConverter().ConvertFromInvariantString("Auto") as GridLength? ?? default(GridLength) },
-                                                new RowDefinition { Height = new GridLengthTypeConverter().ConvertFromInvariantString("Auto") as GridLength? ?? default(GridLength) },
-                                                new RowDefinition { Height = new GridLengthTypeConverter().ConvertFromInvariantString("20") as GridLength? ?? default(GridLength) },  
-                                                new RowDefinition { Height = new GridLengthTypeConverter().ConvertFromInvariantString("5") as GridLength? ?? default(GridLength) },
+												new RowDefinition { Height = new GridLength(5) },
+												new RowDefinition { Height = new GridLength(20) },
+												new RowDefinition { Height = new GridLength(20) },
+                                                new RowDefinition { Height = new GridLength(20) },
+                                                new RowDefinition { Height = GridLength.Auto },
+                                                new RowDefinition { Height = GridLength.Auto },
+                                                new RowDefinition { Height = new GridLength(20) },  
+                                                new RowDefinition { Height = new GridLength(5) },
                                             #endregion
                                             },
 											Children =
@@ -167,14 +167,14 @@ namespace RenveTec.Views.Actions
                                         {
                                             RowDefinitions =
                                             {
-                                                new RowDefinition { Height = new GridLengthTypeConverter().ConvertFromInvariantString("40") as GridLength? ?? default(GridLength) },
+                                                new RowDefinition { Height = new GridLength(40) },
                                             },
                                             ColumnDefinitions =
                                             {
-                                                new ColumnDefinition { Width = new GridLengthTypeConverter().ConvertFromInvariantString("0.02*") as GridLength? ?? default(GridLength) },
-                                                new ColumnDefinition { Width = new GridLengthTypeConverter().ConvertFromInvariantString("0.68*") as GridLength? ?? default(GridLength) },
-                                                new ColumnDefinition { Width = new GridLengthTypeConverter().ConvertFromInvariantString("0.15*") as GridLength? ?? default(GridLength) },
-                                                new ColumnDefinition { Width = new GridLengthTypeConverter().ConvertFromInvariantString("0.15*") as GridLength? ?? default(GridLength) },
+                                                new ColumnDefinition { Width = new GridLength(0.02, GridUnitType.Star) },
+                                                new ColumnDefinition { Width = new GridLength(0.68, GridUnitType.Star) },
+                                                new ColumnDefinition { Width = new GridLength(0.15, GridUnitType.Star) },
+                                                new ColumnDefinition { Width = new GridLength(0.15, GridUnitType.Star) },
                                             },
                                             Children =
                                             {
@@ -195,8 +195,8 @@ namespace RenveTec.Views.Actions
                                                     FontSize = 25,
                                                     TextColor = Color.White,
                                                     FontFamily = "FontAwesomeSolid",
-                                                    VerticalTextAlignment = new TextAlignmentConverter().ConvertFromInvariantString("Center") as TextAlignment? ?? default(TextAlignment),
-                                                    HorizontalTextAlignment = new TextAlignmentConverter().ConvertFromInvariantString("Center") as TextAlignment? ?? default(TextAlignment),
+                                                    VerticalTextAlignment = TextAlignment.Center,
+                                                    HorizontalTextAlignment = TextAlignment.Center,
                                                     GestureRecognizers =
                                                     {
                                                         new TapGestureRecognizer()
@@ -218,8 +218,8 @@ namespace RenveTec.Views.Actions
                                                     FontSize = 25,
                                                     TextColor = Color.White,
                                                     FontFamily = "FontAwesomeRegular",
-                                                    VerticalTextAlignment = new TextAlignmentConverter().ConvertFromInvariantString("Center") as TextAlignment? ?? default(TextAlignment),
-                                                    HorizontalTextAlignment = new TextAlignmentConverter().ConvertFromInvariantString("Center") as TextAlignment? ?? default(TextAlignment),
+                                                    VerticalTextAlignment = TextAlignment.Center,
+                                                    HorizontalTextAlignment = TextAlignment.Center,
                                                     GestureRecognizers =
                                                     {
                                                         new TapGestureRecognizer()

@@ -76,12 +76,12 @@ namespace RenveTec.Views.Comments
                     TextColor = Color.White,
                     FontFamily = "FontAwesomeRegular",
                     FontSize = 25,
-                    VerticalTextAlignment = ((TextAlignment)(new TextAlignmentConverter()).ConvertFromInvariantString("Center")),
-                    HorizontalTextAlignment = ((TextAlignment)(new TextAlignmentConverter()).ConvertFromInvariantString("End"))
+                    VerticalTextAlignment = TextAlignment.Center,
+                    HorizontalTextAlignment = TextAlignment.End
                 };
                 // The basis is measured along the FlexLayout, so the icon takes 10% of it.
                 // JustifyContent "End" then pushes it to the far edge.
-                FlexLayout.SetBasis(editLabel, ((FlexBasis)(new FlexBasis.FlexBasisTypeConverter()).ConvertFromInvariantString("10%")));
+                FlexLayout.SetBasis(editLabel, new FlexBasis(0.1f, true));
                 TouchEffect.SetNativeAnimation(editLabel, true);
 
                 var editTap = new TapGestureRecognizer();
@@ -93,8 +93,8 @@ namespace RenveTec.Views.Comments
                 editLabel.GestureRecognizers.Add(editTap);
 
                 var actions = new FlexLayout{
-                    JustifyContent = ((FlexJustify)(new FlexJustifyTypeConverter()).ConvertFromInvariantString("End")),
-                    AlignItems = ((FlexAlignItems)(new FlexAlignItemsTypeConverter()).ConvertFromInvariantString("End")),
+                    JustifyContent = FlexJustify.End,
+                    AlignItems = FlexAlignItems.End,
                     Children = { editLabel }
                 };
                 // The edit action is added at column 0, row 3 and spans two columns and one row
