@@ -107,13 +107,13 @@ namespace RenveTec.ViewModels.Comments
 
             string identifer = "comment";
             var contentWithSpeech = await WaitForSpeechToText(identifer);
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 // An empty transcription clears the content, so no placeholder passes for a comment.
                 CommentForm.Content = string.IsNullOrEmpty(contentWithSpeech) ? "" : contentWithSpeech;
                 SpeechToggleRunning = false;
             }
-            else if (Device.RuntimePlatform == "iOS")
+            else if (Device.RuntimePlatform == Device.iOS)
             {
                 // Each partial result replaces the content outright, so the latest part must carry
                 // the full text so far. The previous toggle's handlers go first.

@@ -300,7 +300,7 @@ namespace RenveTec.Views.Actions
             loadingIndicator.SetBinding(ActivityIndicator.IsRunningProperty, "IsLoading");
             loadingIndicator.SetBinding(VisualElement.IsVisibleProperty, "IsLoading");
             AbsoluteLayout.SetLayoutFlags(loadingIndicator, AbsoluteLayoutFlags.PositionProportional);
-            AbsoluteLayout.SetLayoutBounds(loadingIndicator, new Rectangle(0.5, 0.5, -1, -1));
+            AbsoluteLayout.SetLayoutBounds(loadingIndicator, new Rectangle(0.5, 0.5, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
             listLayout.Children.Add(loadingIndicator);
 
             mainStack.Children.Add(listLayout);

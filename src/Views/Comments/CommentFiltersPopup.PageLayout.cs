@@ -379,7 +379,7 @@ namespace RenveTec.Views.Comments
             loadingIndicator.SetBinding(ActivityIndicator.IsRunningProperty, new Binding("IsLoading"));
             loadingIndicator.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsLoading"));
             AbsoluteLayout.SetLayoutFlags(loadingIndicator, AbsoluteLayoutFlags.PositionProportional);
-            AbsoluteLayout.SetLayoutBounds(loadingIndicator, new Rectangle(0.5, 0.5, -1, -1));
+            AbsoluteLayout.SetLayoutBounds(loadingIndicator, new Rectangle(0.5, 0.5, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
             filtersRoot.Children.Add(loadingIndicator);
 
             var reloadLabel = new Label
@@ -389,7 +389,7 @@ namespace RenveTec.Views.Comments
             };
             reloadLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsWaitingForReload"));
             AbsoluteLayout.SetLayoutFlags(reloadLabel, AbsoluteLayoutFlags.PositionProportional);
-            AbsoluteLayout.SetLayoutBounds(reloadLabel, new Rectangle(0.5, 0.5, -1, -1));
+            AbsoluteLayout.SetLayoutBounds(reloadLabel, new Rectangle(0.5, 0.5, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
             filtersRoot.Children.Add(reloadLabel);
 
             scrollContent.Children.Add(filtersRoot);
