@@ -153,15 +153,15 @@ namespace RenveTec.Logic.Filter
         /// </summary>
         public void CheckUnCheckAll()
         {
-            bool pass = true;
+            bool selectAll = true;
             if (Items.Count == SelectedQuantity)
             {
-                pass = false;
+                selectAll = false;
             }
 
             foreach (var item in Items.Values)
             {
-                item.SetSelection(pass);
+                item.SetSelection(selectAll);
             }
             SetLabelAndQuantity();
         }

@@ -57,15 +57,15 @@ namespace RenveTec.ViewModels.Comments
 
 		public void GenerateFiltersFromComments(List<Comment> comments)
 		{
-			Dictionary<CommentFilterType, Dictionary<string, Logic.SelectionComponents.SelectedItemObject<string>>> tmp = new Dictionary<CommentFilterType, Dictionary<string, Logic.SelectionComponents.SelectedItemObject<string>>>();
+			Dictionary<CommentFilterType, Dictionary<string, Logic.SelectionComponents.SelectedItemObject<string>>> itemsByType = new Dictionary<CommentFilterType, Dictionary<string, Logic.SelectionComponents.SelectedItemObject<string>>>();
 			// To create all list, to make sure they are all populated
 			foreach (CommentFilterType type in FilterTypes)
 			{
-				tmp.Add(type, new Dictionary<string, Logic.SelectionComponents.SelectedItemObject<string>>());
+				itemsByType.Add(type, new Dictionary<string, Logic.SelectionComponents.SelectedItemObject<string>>());
 			}
 
 			//Filter domain only
-			Dictionary<string, Logic.SelectionComponents.SelectedItemObject<DomainObject>> tmpDomain = new Dictionary<string, Logic.SelectionComponents.SelectedItemObject<DomainObject>>();
+			Dictionary<string, Logic.SelectionComponents.SelectedItemObject<DomainObject>> domainItems = new Dictionary<string, Logic.SelectionComponents.SelectedItemObject<DomainObject>>();
 
 			foreach (Comment comment in comments)
 			{
@@ -76,27 +76,27 @@ namespace RenveTec.ViewModels.Comments
 
 					// Null values are not listed as choices, and duplicates keep the item built
 					// first.
-					if (value != null && !tmp[type].ContainsKey(value))
+					if (value != null && !itemsByType[type].ContainsKey(value))
 					{
-						tmp[type].Add(value, Filters[property].GetItemFilter(value, 0));
+						itemsByType[type].Add(value, Filters[property].GetItemFilter(value, 0));
 					}
 				}
 
 				//Filter domain
 				DomainObject domain = new DomainObject(comment.Domain.Name);
-				if (!tmpDomain.ContainsKey(domain.Name))
+				if (!domainItems.ContainsKey(domain.Name))
 				{
-					tmpDomain.Add(domain.Name, DomainFilter.GetItemDomain(domain));
+					domainItems.Add(domain.Name, DomainFilter.GetItemDomain(domain));
 				}
 			}
 
 			foreach (CommentFilterType type in FilterTypes)
 			{
-				Filters[type.ToString()].SetBaseItems(tmp[type]);
+				Filters[type.ToString()].SetBaseItems(itemsByType[type]);
 			}
 
 			//Filter domain
-			DomainFilter.Items = tmpDomain;
+			DomainFilter.Items = domainItems;
 
 			// Shows the rebuilt component for the current list; before any change, that is the
 			// enum's default member.

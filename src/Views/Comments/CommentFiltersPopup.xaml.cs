@@ -36,10 +36,10 @@ namespace RenveTec.Views.Comments
         {
             // Parameter is the CommandParameter set on the tapped gesture; a missing or
             // non-CommentFilterType value throws on the cast.
-            CommentFilterType Type = (CommentFilterType)((TappedEventArgs)args).Parameter;
+            CommentFilterType filterType = (CommentFilterType)((TappedEventArgs)args).Parameter;
             // Must run before building the popup, since CurrentChoiceList is read right after and
             // reflects the category just selected.
-            FiltersContext.ChoiceListChange(Type);
+            FiltersContext.ChoiceListChange(filterType);
             Constants.OpenPopup(new ListChoicePopup(FiltersContext.CurrentChoiceList, true, true));
         }
 
@@ -52,14 +52,14 @@ namespace RenveTec.Views.Comments
         {
             // Assumes the handler is wired to a CheckBox CheckedChanged event; any other args type
             // throws on the cast.
-            bool Value = ((CheckedChangedEventArgs)args).Value;
-            FetchFiltersContext.IsSubAreasInclude = Value;
+            bool value = ((CheckedChangedEventArgs)args).Value;
+            FetchFiltersContext.IsSubAreasInclude = value;
         }
 
         public void WithDocumentOnlyChange(object sender, EventArgs args)
         {
-            bool Value = ((CheckedChangedEventArgs)args).Value;
-            FiltersContext.WithDocumentOnly = Value;
+            bool value = ((CheckedChangedEventArgs)args).Value;
+            FiltersContext.WithDocumentOnly = value;
         }
     }
 }

@@ -302,8 +302,8 @@ namespace RenveTec.Views.Comments
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 HorizontalOptions = LayoutOptions.CenterAndExpand
             };
-            // This path is resolved against the page's CommentsVM, which the badge inherits as its
-            // BindingContext.
+            // This path is resolved against GlobalUserVM, the header's BindingContext, which the badge
+            // inherits.
             countLabel.SetBinding(Label.TextProperty, countPath);
             RelativeLayout.SetWidthConstraint(countLabel, Constraint.Constant(17));
 
