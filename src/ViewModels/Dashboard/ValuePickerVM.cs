@@ -82,10 +82,10 @@ namespace RenveTec.ViewModels.Dashboard
             List<IndicatorValue> recentValues = await IndicatorService.GetRelationValuesOfIndicator(Area.VM.ID, Indicator.VM.ID, poste, Date);
 
             int? teamLeaderID = null;
-            foreach (IndicatorValue valueVM in recentValues)
+            foreach (IndicatorValue recentValue in recentValues)
             {
                 // Checks if computed indicator concerned
-                Indicator computedIndicator = AvailableIndicators.Where(ai => ai.VM.ID == valueVM.VM.IndicatorID).FirstOrDefault();
+                Indicator computedIndicator = AvailableIndicators.Where(ai => ai.VM.ID == recentValue.VM.IndicatorID).FirstOrDefault();
                 // Only readings whose indicator is in AvailableIndicators are kept; the team
                 // leader taken is the one from the last kept reading.
                 if (computedIndicator != null)
@@ -95,15 +95,15 @@ namespace RenveTec.ViewModels.Dashboard
                     {
                         // Values arrive in seconds, so 5400 becomes 1.5 for an "h" indicator and
                         // 90 for "min"; other units are left unchanged.
-                        valueVM.VM.Value = valueVM.VM.Value / 60.0 / 60.0;
+                        recentValue.VM.Value = recentValue.VM.Value / 60.0 / 60.0;
 				    }
                     else if (computedIndicator.VM.Unit == "min")
                     {
-                        valueVM.VM.Value = valueVM.VM.Value / 60.0;
+                        recentValue.VM.Value = recentValue.VM.Value / 60.0;
                     }
 
-                    Values.Add(valueVM);
-                    teamLeaderID = valueVM.VM.TeamLeaderID;
+                    Values.Add(recentValue);
+                    teamLeaderID = recentValue.VM.TeamLeaderID;
 				}		       
             }
 
