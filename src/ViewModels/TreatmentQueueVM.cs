@@ -101,8 +101,7 @@ namespace RenveTec.ViewModels
 
                     switch(treatment)
                     {
-                        case DocumentUploadTreatment _:
-                            DocumentUploadTreatment documentUploadTreatment = (DocumentUploadTreatment)treatment;
+                        case DocumentUploadTreatment documentUploadTreatment:
 
                             // On a retry the document already exists on the server, so creation is
                             // skipped and only the fetch and upload run again.
@@ -111,16 +110,16 @@ namespace RenveTec.ViewModels
                             {
                                 MobileDocumentVM returnedDocumentVM = await documentUploadTreatment.MediaInfo.ConvertToDocumentVM(documentUploadTreatment.CommentID, documentUploadTreatment.ActionID, documentUploadTreatment.FolderID);
 
-                                HttpResponseConverted<int?> result1 = await DocumentService.CreateDocument(treatment.Area, returnedDocumentVM, documentUploadTreatment.PinnedFolderIDs);
-                                if(result1 == null || result1.Status != System.Net.HttpStatusCode.OK)
+                                HttpResponseConverted<int?> createResult = await DocumentService.CreateDocument(treatment.Area, returnedDocumentVM, documentUploadTreatment.PinnedFolderIDs);
+                                if(createResult == null || createResult.Status != System.Net.HttpStatusCode.OK)
                                 {
-                                    treatment.Logic.Error($"{result1?.Error} {result1?.Status}");
+                                    treatment.Logic.Error($"{createResult?.Error} {createResult?.Status}");
                                     break;
                                 }
 
                                 // An OK reply with no ID becomes -1, which the following fetch
                                 // then uses as the document ID.
-                                returnedDocumentID = result1.DeserializedContent ?? -1;
+                                returnedDocumentID = createResult.DeserializedContent ?? -1;
                             }
 
                             // Refresh document, for the case where the progress failed and the user wants to retry
@@ -141,10 +140,10 @@ namespace RenveTec.ViewModels
                                 // without the extension.
                                 documentUploadTreatment.MediaInfo.Name = Path.GetFileNameWithoutExtension(returnedDocument.VM.Name);
 
-                                HttpResponseConverted<bool?> httpResponse1 = await DocumentService.UploadDocument(treatment.Area, documentUploadTreatment.MediaInfo, treatment.Logic.ProgressByCallback);
-                                if (httpResponse1 == null || httpResponse1.Status != System.Net.HttpStatusCode.OK)
+                                HttpResponseConverted<bool?> uploadResult = await DocumentService.UploadDocument(treatment.Area, documentUploadTreatment.MediaInfo, treatment.Logic.ProgressByCallback);
+                                if (uploadResult == null || uploadResult.Status != System.Net.HttpStatusCode.OK)
                                 {
-                                    treatment.Logic.Error($"{httpResponse1?.Error} {httpResponse1?.Status}");
+                                    treatment.Logic.Error($"{uploadResult?.Error} {uploadResult?.Status}");
                                     break;
                                 }
                             }
@@ -162,8 +161,7 @@ namespace RenveTec.ViewModels
                             // is marked successful.
                             documentUploadTreatment.DocumentResultCommand?.Execute(returnedDocument);
                             break;
-                        case DocumentDownloadTreatment _:
-                            DocumentDownloadTreatment documentDownloadTreatment = (DocumentDownloadTreatment)treatment;
+                        case DocumentDownloadTreatment documentDownloadTreatment:
 
                             string filePath = await MediaBrowse.DownloadAndOpen(documentDownloadTreatment.Document, treatment.Logic.ProgressByCallback);
 
