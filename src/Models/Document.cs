@@ -142,7 +142,7 @@ namespace RenveTec.Models
                 this.VM.Name = lang.GetString("Comments");
                 this.IsCommentFolder = true;
             }
-            this.Icon = "\uF07B";
+            this.Icon = FileConstants.Folder_icon;
         }
     }
 }

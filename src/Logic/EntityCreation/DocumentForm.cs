@@ -76,18 +76,17 @@ namespace RenveTec.Logic.EntityCreation
             StorageChecking.PropertyChanged += (s, e) => CanCreateCallback();
         }
 
-        public List<int> GetPinnedAreas()
+        public List<int> GetPinnedFolders()
         {
-            List<int> pinnedAreaIDs = new List<int>();
+            List<int> pinnedFolderIDs = new List<int>();
             foreach (var area in FolderByAreaGroup)
             {
-                // Each group must enumerate SelectedItemObject<MobileDocumentPinVM>, or the cast
-                // throws InvalidCastException. IDs selected in more than one group are kept twice.
-                pinnedAreaIDs.AddRange(((IEnumerable<SelectionComponents.SelectedItemObject<RenveTecCommon.Models.MobileDocumentPinVM>>)area)
+                // IDs selected in more than one group are kept twice.
+                pinnedFolderIDs.AddRange(area
                                                 .Where(g => g.IsSelected)
                                                 .Select(g => g.ObjectItem.ID));
             }
-            return pinnedAreaIDs;
+            return pinnedFolderIDs;
         }
     }
 }

@@ -18,7 +18,7 @@ namespace RenveTec.Logic.Services
         /// Upload and download both work in chunks of this size, 3,145,728 bytes, so chunk counts
         /// and per-chunk progress steps are derived from it.
         /// </summary>
-        private const int MAX_BUFFER = (int)1024 * 1024 * 3; // 3 mo
+        private const int MAX_BUFFER = 1024 * 1024 * 3; // 3 mo
 
         public async Task<HttpResponseConverted<bool?>> UploadDocument(Area area, MediaInfo mediaInfo, Action<double> callback)
         {
@@ -98,7 +98,7 @@ namespace RenveTec.Logic.Services
             return sendResult;
         }
 
-        public async Task<bool> DownloadDocument(Area area, int documentID, string downloadDirectory, Action<double> callback = null)
+        public async Task<bool> DownloadDocument(Area area, int documentID, string filePath, Action<double> callback = null)
         {
             var api = new DocumentAPICaller();
             int? docSize = await api.GetDocumentSize(area.VM.ID, documentID);
@@ -128,9 +128,9 @@ namespace RenveTec.Logic.Services
                     return false;
                 }
                 var fileToDownload = downloadResult.DeserializedContent;
-                // Chunks are appended to the path in downloadDirectory, which must be a file path.
-                // A file already at that path keeps its old bytes in front of the new ones.
-                using (FileStream fileStream = new FileStream(downloadDirectory, FileMode.Append, FileAccess.Write))
+                // Chunks are appended to filePath. A file already at that path keeps its old bytes in
+                // front of the new ones.
+                using (FileStream fileStream = new FileStream(filePath, FileMode.Append, FileAccess.Write))
                 {
                     fileStream.Write(fileToDownload, 0, fileToDownload.Length);
                     fileStream.Flush();

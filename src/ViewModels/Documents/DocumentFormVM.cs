@@ -157,7 +157,7 @@ namespace RenveTec.ViewModels.Documents
             {
                 foreach (MediaInfo media in DocumentForm.MediaInfoList)
                 {
-                    DocumentUploadTreatment treatment = new(TranslateManager.GetString("Upload") + " " + media.Name + Path.GetExtension(media.Media?.FileName), Area, media, DocumentForm.FolderID, DocumentForm.GetPinnedAreas(), CreateCallbackCommand);
+                    DocumentUploadTreatment treatment = new(TranslateManager.GetString("Upload") + " " + media.Name + Path.GetExtension(media.Media?.FileName), Area, media, DocumentForm.FolderID, DocumentForm.GetPinnedFolders(), CreateCallbackCommand);
                     // Marked ready before being queued.
                     treatment.Logic.Ready();
                     TreatmentQueueVM.AddTreatment(treatment);

@@ -125,12 +125,12 @@ namespace RenveTec.ViewModels.Documents
         {
             if (documentCreated == null)
                 return;
-            var obs = new List<Document>(Documents);
-            obs.Add(documentCreated);
+            var documentList = new List<Document>(Documents);
+            documentList.Add(documentCreated);
             // Folders sort before other items; OrderBy is stable, so relative order within each
             // group is kept and the new item ends up last in its group.
-            obs = obs.OrderBy(d => d.VM.FileType != MobileFileType.Folder ? 1 : 0).ToList();
-            Documents = new(obs);
+            documentList = documentList.OrderBy(d => d.VM.FileType != MobileFileType.Folder ? 1 : 0).ToList();
+            Documents = new(documentList);
 
             // The parent folder is re-read so its own entry in the enclosing listing can be
             // refreshed. UpdateParentFolderFromParent must be assigned before this runs.

@@ -87,7 +87,7 @@ namespace RenveTec.Views.Documents
 
             string remove =
                 TranslateManager.GetString(nameof(Translate.Lang.Remove));
-            string removeForever =
+            string removeFromAllFolders =
                 TranslateManager.GetString(nameof(Translate.Lang.RemoveFromAllFolders));
             string removePCS = 
                 TranslateManager.GetString(nameof(Translate.Lang.RemoveFromPCS));
@@ -118,7 +118,7 @@ namespace RenveTec.Views.Documents
                     null,
                     new string[] {
                         remove,
-                        removeForever,
+                        removeFromAllFolders,
                         removePCS
                     }
                 );

@@ -190,10 +190,7 @@ namespace RenveTec.Views.Documents
 
         public void OpenDocumentTools(Document document)
         {
-            ICommand SubscribeDone = CurrBindingContext.SubscribeDoneCommand;
-            ICommand DeleteDone = CurrBindingContext.DeleteDoneCommand;
-
-            Constants.OpenPopup(new DocumentToolsPopup(document, SubscribeDone, DeleteDone));
+            Constants.OpenPopup(new DocumentToolsPopup(document, CurrBindingContext.SubscribeDoneCommand, CurrBindingContext.DeleteDoneCommand));
         }
 
         public void OpenDocumentCreation(object sender, EventArgs args)
