@@ -30,13 +30,13 @@ namespace RenveTec.Models
             get
             {
                 var level = 0;
-                var tmp = this;
+                var area = this;
 
                 // A cycle in the Parent chain would make this loop forever.
-                while (tmp != null)
+                while (area != null)
                 {
                     level++;
-                    tmp = tmp.Parent;
+                    area = area.Parent;
                 }
 
                 return level;

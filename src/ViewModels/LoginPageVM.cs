@@ -83,7 +83,6 @@ namespace RenveTec.ViewModels
     {
       if (isSuccess)
       {
-                GlobalUserVM global = GlobalUserVM.Instance;
                 // The popups are set before Load is awaited, and MainPage is replaced only after
                 // Load completes.
                 GlobalUserVM.Instance.SetPopup(new AreaNavigationPopup(), new NotificationsPopup(), new TreatmentQueuePopup());

@@ -53,8 +53,8 @@ namespace RenveTec.Views
                 string download = TranslateManager.GetString("Download");
                 string retryOrSkip = mobileLastVersion.Mandatory ? TranslateManager.GetString("Retry") : TranslateManager.GetString("Skip");
                 // True means the Download button was pressed.
-                bool userRetry = await Application.Current.MainPage.DisplayAlert(msgNewVersion, "", download, retryOrSkip);
-                if (userRetry)
+                bool downloadChosen = await Application.Current.MainPage.DisplayAlert(msgNewVersion, "", download, retryOrSkip);
+                if (downloadChosen)
                 {
                     await CrossLatestVersion.Current.OpenAppInStore();
                     // Restarts the whole check with a fresh server request, so the prompt returns

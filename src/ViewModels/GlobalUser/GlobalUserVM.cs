@@ -93,14 +93,14 @@ namespace RenveTec.ViewModels.GlobalUser
             set { Set(ref _localUniqueIdentifier, value); }
         }
 
-        private int _treatmentNumberLabel;
+        private int _treatmentNumber;
 
         public int TreatmentNumber
         {
-            get { return _treatmentNumberLabel; }
+            get { return _treatmentNumber; }
             set
             {
-                Set(ref _treatmentNumberLabel, value);
+                Set(ref _treatmentNumber, value);
                 OnPropertyChanged("TreatmentNumberLabel");
             }
         }
@@ -108,8 +108,8 @@ namespace RenveTec.ViewModels.GlobalUser
         {
             get
             {
-                if (this._treatmentNumberLabel <= 99)
-                    return this._treatmentNumberLabel.ToString();
+                if (this._treatmentNumber <= 99)
+                    return this._treatmentNumber.ToString();
                 else
                     return "99+";
             }

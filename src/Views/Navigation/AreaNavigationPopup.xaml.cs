@@ -147,12 +147,12 @@ namespace RenveTec.Views.Navigation
                     // The popup is dismissed before the tab switch and area change, so Parent is
                     // read after PopAsync has completed.
                     await PopupNavigation.Instance.PopAsync();
-                    if (Parent is MainTabPage mtb)
+                    if (Parent is MainTabPage mainTabPage)
                     {
                         // CurrentTab is cast to an index into the tab page's Children, so its
                         // numeric values must match the tab order.
                         int indexCurrentPage = (int) GlobalUserVM.Instance.CurrentTab;
-                        mtb.CurrentPage = ((Parent as MainTabPage)!).Children[indexCurrentPage];
+                        mainTabPage.CurrentPage = mainTabPage.Children[indexCurrentPage];
                     }
 
                     GlobalUserVM.Instance.ChangeCurrentArea(area, null);
