@@ -9,8 +9,8 @@ namespace RenveTec.Views.Dashboard
         
         #pragma warning disable CS0169
         /// <summary>
-        /// These fields are filled by name lookup in InitializeComponent; renaming an element in
-        /// the XAML leaves its field null.
+        /// Nothing assigns these fields: CreateDomainTemplate below builds the elements in code, and
+        /// Dashboard.xaml does not name them.
         /// </summary>
         private Xamarin.Forms.StackLayout DaysIconStackLayout;
         
