@@ -65,7 +65,7 @@ namespace RenveTec.Logic.API
         }
 
         /// <summary>
-        /// A generic function to request an HTGet quest and return its body deserialized
+        /// A generic function to request an HTTP get quest and return its body deserialized
         /// </summary>
         /// <typeparam name="T">The deserialized type</typeparam>
         /// <param name="url">The requested url</param>
@@ -96,7 +96,7 @@ namespace RenveTec.Logic.API
         }
 
         /// <summary>
-        /// A generic function to request an HTGet quest and return its body deserialized as async byte array
+        /// A generic function to request an HTTP get quest and return its body deserialized as async byte array
         /// </summary>
         /// <param name="url">The requested url</param>
         /// <returns>A task on the deserialized type</returns>
