@@ -44,7 +44,7 @@ namespace RenveTec.Logic.SelectionComponents
             {
                 if (OldSelected is not null)
                 {
-                    var key = GetProperty(OldSelected.ObjectItem, isEnum, propertyToUse);
+                    var key = GetKey(OldSelected.ObjectItem, isEnum, propertyToUse);
                     SetSelectedKey(key);
                 }
             });
@@ -55,9 +55,9 @@ namespace RenveTec.Logic.SelectionComponents
 
             foreach (T item in list)
             {
-                string property = GetProperty(item, isEnum, propertyToUse);
+                string key = GetKey(item, isEnum, propertyToUse);
 
-                Items.Add(property, GenerateItem(item, property));
+                Items.Add(key, GenerateItem(item, key));
             }
 
             // With no key to select, the first item is selected; an unknown keyToSelect leaves
@@ -73,30 +73,30 @@ namespace RenveTec.Logic.SelectionComponents
         /// Enums use their member name, strings or a null property name use the item itself, and
         /// any other item uses the named property, which must be a string.
         /// </summary>
-        private string GetProperty(T obj, bool isEnum, string propertyToUse)
+        private string GetKey(T item, bool isEnum, string propertyToUse)
         {
-            if (isEnum) return System.Enum.GetName(typeof(T), obj);
-            if (propertyToUse is null || obj.GetType() == typeof(string))
-                return (string)(object)obj;
-            return (string)obj.GetType().GetProperty(propertyToUse).GetValue(obj);
+            if (isEnum) return System.Enum.GetName(typeof(T), item);
+            if (propertyToUse is null || item.GetType() == typeof(string))
+                return (string)(object)item;
+            return (string)item.GetType().GetProperty(propertyToUse).GetValue(item);
         }
 
-        public SelectedItemObjectUnique<T> GenerateItem(T obj, string property)
+        public SelectedItemObjectUnique<T> GenerateItem(T obj, string key)
         {
             return new SelectedItemObjectUnique<T>(obj, Color.Black, Color.White, this.Items,
             () =>
             {
-                SetSelected(property);
+                SetSelected(key);
             }, "Name");
         }
 
         /// <summary>
         /// Selects the item and then runs Callback with its key; the key must exist in Items.
         /// </summary>
-        public void SetSelected(string property)
+        public void SetSelected(string key)
         {
-            Selected = Items[property];
-            Callback?.Invoke(property);
+            Selected = Items[key];
+            Callback?.Invoke(key);
         }
 
         /// <summary>

@@ -35,17 +35,17 @@ namespace RenveTec.Logic.SelectionComponents
         {
             SetSelection(true);
             if (DictionaryReference is  null) { Callback?.Invoke(); return; }
-            string property;
+            string key;
             var type = ObjectItem.GetType();
             if (type == typeof(string))
-                property = (string)(object)ObjectItem;
+                key = (string)(object)ObjectItem;
             else if (type.IsEnum)
-                property = System.Enum.GetName(typeof(T), ObjectItem);
+                key = System.Enum.GetName(typeof(T), ObjectItem);
             else
-                property = type.GetProperty(CompareProperty).GetValue(ObjectItem).ToString();
-            foreach (var i in DictionaryReference)
-                if (i.Key != property)
-                    i.Value.SetSelection(false);
+                key = type.GetProperty(CompareProperty).GetValue(ObjectItem).ToString();
+            foreach (var entry in DictionaryReference)
+                if (entry.Key != key)
+                    entry.Value.SetSelection(false);
             // The callback runs once the others are unselected, so it sees this item as the only selected one.
             Callback?.Invoke();
         }

@@ -37,25 +37,25 @@ namespace RenveTec.Logic.Services
             if (areas != null)
             {
                 // ToDictionary throws if two areas share an ID. The root is found through it.
-                Dictionary<int, MobileAreaVM> dic = areas.Areas.ToDictionary(a => { return a.ID; });
-                Dictionary<int, List<Area>> dicPerParent = new Dictionary<int, List<Area>>();
-                // create one Area per MobileAreaVM. Keep a dic: MobileAreaVM.ParentID -> List<areaToInsert>
+                Dictionary<int, MobileAreaVM> areasByID = areas.Areas.ToDictionary(a => { return a.ID; });
+                Dictionary<int, List<Area>> childrenByParentID = new Dictionary<int, List<Area>>();
+                // create one Area per MobileAreaVM. Keep childrenByParentID: MobileAreaVM.ParentID -> List<areaToInsert>
                 foreach(MobileAreaVM areaVM in areas.Areas)
                 {
                     Area areaToInsert = new Area(areaVM);
                     // Groups the areas by ParentID so that each node's children can be found in
                     // one lookup while the tree is built.
-                    if (!dicPerParent.TryGetValue(areaVM.ParentID, out List<Area> loadPerParent))
+                    if (!childrenByParentID.TryGetValue(areaVM.ParentID, out List<Area> siblings))
                     {
-                        loadPerParent = new List<Area>();
-                        dicPerParent.Add(areaVM.ParentID, loadPerParent);
+                        siblings = new List<Area>();
+                        childrenByParentID.Add(areaVM.ParentID, siblings);
                     }
-                    loadPerParent.Add(areaToInsert);
+                    siblings.Add(areaToInsert);
                 }
-                MobileAreaVM rootVM = areas.Areas.Where(a => a.ParentID == -1 || !dic.ContainsKey(a.ParentID)).FirstOrDefault();
+                MobileAreaVM rootVM = areas.Areas.Where(a => a.ParentID == -1 || !areasByID.ContainsKey(a.ParentID)).FirstOrDefault();
                 // The root is built again from its VM rather than taken from the grouped lists, so
                 // it gets its own Area instance.
-                return Create(null, new Area(rootVM), dicPerParent);
+                return Create(null, new Area(rootVM), childrenByParentID);
             }
             return null;
         }
@@ -64,10 +64,10 @@ namespace RenveTec.Logic.Services
         /// Attaches children recursively. A leaf is left with a null Children list rather than an
         /// empty one, and a cycle in the parent IDs would recurse without end.
         /// </summary>
-        public Area Create(Area parent, Area area, Dictionary<int, List<Area>> dicPerParent)
+        public Area Create(Area parent, Area area, Dictionary<int, List<Area>> childrenByParentID)
         {
             area.Parent = parent;
-            if (!dicPerParent.TryGetValue(area.VM.ID, out List<Area> children))
+            if (!childrenByParentID.TryGetValue(area.VM.ID, out List<Area> children))
             {
                 children = new List<Area>();
             }
@@ -77,7 +77,7 @@ namespace RenveTec.Logic.Services
                 {
                     area.Children = new List<Area>();
                 }
-                area.Children.Add(Create(area, child, dicPerParent));
+                area.Children.Add(Create(area, child, childrenByParentID));
             }
             return area;
         }
