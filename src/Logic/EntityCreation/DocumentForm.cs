@@ -11,10 +11,10 @@ namespace RenveTec.Logic.EntityCreation
     {
         public ObservableCollection<FolderByAreaGroup> FolderByAreaGroup { get; set; } = new ObservableCollection<FolderByAreaGroup>();
         public Action CanCreateCallback { get; set; }
+        public int FolderID { get; set; } = -1;
         /// <summary>
         /// ID keeps -1 until a caller assigns it.
         /// </summary>
-        public int FolderID { get; set; } = -1;
         public int ID { get; set; } = -1;
 
         /// <summary>
@@ -79,12 +79,12 @@ namespace RenveTec.Logic.EntityCreation
         public List<int> GetPinnedFolders()
         {
             List<int> pinnedFolderIDs = new List<int>();
-            foreach (var area in FolderByAreaGroup)
+            foreach (var group in FolderByAreaGroup)
             {
                 // IDs selected in more than one group are kept twice.
-                pinnedFolderIDs.AddRange(area
-                                                .Where(g => g.IsSelected)
-                                                .Select(g => g.ObjectItem.ID));
+                pinnedFolderIDs.AddRange(group
+                                                .Where(pin => pin.IsSelected)
+                                                .Select(pin => pin.ObjectItem.ID));
             }
             return pinnedFolderIDs;
         }

@@ -24,9 +24,9 @@ namespace RenveTec.Logic.Services
         {
             var api = new DocumentAPICaller();
             // With media metadatas, creates a MobileDocumentVM with the media datas to upload
-            MobileDocumentVM createdObj = await mediaInfo.ConvertToDocumentVM(null, null, -1);
+            MobileDocumentVM documentVM = await mediaInfo.ConvertToDocumentVM(null, null, -1);
             // API call for an upload request
-            HttpResponseConverted<string> uploadRequestResult = await api.RequestForUpload(area.VM.ID, createdObj);
+            HttpResponseConverted<string> uploadRequestResult = await api.RequestForUpload(area.VM.ID, documentVM);
             // A null result means no response at all, so it is reported as ServiceUnavailable with
             // no error text.
             if (uploadRequestResult == null || uploadRequestResult.Status != HttpStatusCode.OK)
@@ -41,7 +41,7 @@ namespace RenveTec.Logic.Services
             // Request result : string to format on media to upload url
             string urlToUpload = uploadRequestResult.DeserializedContent;
             // Determines the actions to do to upload the file
-            long fileSize = createdObj.FileSize;
+            long fileSize = documentVM.FileSize;
             // A file of at most one buffer is sent in one go; otherwise the count rounds up, e.g.
             // 7,000,000 bytes gives 3 sends.
             int numberOfSends = (double)fileSize / MAX_BUFFER <= 1 ? 1 : (int)Math.Ceiling((double)fileSize / MAX_BUFFER);
@@ -61,8 +61,8 @@ namespace RenveTec.Logic.Services
             int sendRemains = numberOfSends;
             using (FileStream fileStream = new FileStream(mediaInfo.Media.FullPath, FileMode.Open, FileAccess.Read))
             {
-                int readResult;
-                while ((readResult = fileStream.Read(buffer, 0, MAX_BUFFER)) != 0)
+                int bytesRead;
+                while ((bytesRead = fileStream.Read(buffer, 0, MAX_BUFFER)) != 0)
                 {
                     sendRemains--;
                     // The last chunk is counted from numberOfSends rather than from the stream
@@ -71,16 +71,16 @@ namespace RenveTec.Logic.Services
                     byte[] lastCopy = null;
                     if (isLastBuffer)
                     {
-                        lastCopy = new byte[readResult];
-                        Array.Copy(buffer, lastCopy, readResult);
+                        lastCopy = new byte[bytesRead];
+                        Array.Copy(buffer, lastCopy, bytesRead);
                     }
                     // The upload URL from the server is a format string whose placeholder receives
                     // the last-chunk flag.
                     string formattedUrl = $"https://api.example/renvetec/api/{string.Format(urlToUpload, isLastBuffer)}";
                     // A short read is only expected on the last chunk, where lastCopy holds
-                    // exactly readResult bytes; if an earlier read comes back short, lastCopy is
+                    // exactly bytesRead bytes; if an earlier read comes back short, lastCopy is
                     // null.
-                    byte[] toSend = readResult < MAX_BUFFER ? lastCopy : buffer;
+                    byte[] toSend = bytesRead < MAX_BUFFER ? lastCopy : buffer;
                     sendResult = await api.Upload(formattedUrl, toSend);
                     // A fresh buffer is allocated for every chunk, so the array already handed to
                     // Upload is never reused.
@@ -116,31 +116,31 @@ namespace RenveTec.Logic.Services
             {
                 return false;
             }
-            int fileIndex = 0;
+            int receivedBytes = 0;
             while (receptionRemains != 0)
             {
                 // The download URL from the server is a format string whose placeholder receives
-                // the byte offset already received, not the chunk number.
-                string formattedUrl = $"https://api.example/renvetec/api/{string.Format(urlForDownload, fileIndex)}";
+                // receivedBytes.
+                string formattedUrl = $"https://api.example/renvetec/api/{string.Format(urlForDownload, receivedBytes)}";
                 HttpResponseConverted<byte[]> downloadResult = await api.Download(formattedUrl);
                 if (downloadResult == null || downloadResult.Status != HttpStatusCode.OK)
                 {
                     return false;
                 }
-                var fileToDownload = downloadResult.DeserializedContent;
+                var chunk = downloadResult.DeserializedContent;
                 // Chunks are appended to filePath. A file already at that path keeps its old bytes in
                 // front of the new ones.
                 using (FileStream fileStream = new FileStream(filePath, FileMode.Append, FileAccess.Write))
                 {
-                    fileStream.Write(fileToDownload, 0, fileToDownload.Length);
+                    fileStream.Write(chunk, 0, chunk.Length);
                     fileStream.Flush();
                 }
                 callback?.Invoke(percentToAccomplishPerReceptionLocal);
                 // The offset advances by the bytes actually received, so a short chunk shifts the
                 // next request accordingly.
-                fileIndex += fileToDownload.Length;
+                receivedBytes += chunk.Length;
                 receptionRemains--;
-                fileToDownload = new byte[0];
+                chunk = new byte[0];
                 GC.Collect();
             }
             return true;

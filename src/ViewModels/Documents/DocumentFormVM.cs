@@ -82,17 +82,17 @@ namespace RenveTec.ViewModels.Documents
 
             // Folders are grouped by AreaName; a group is created the first time a name is seen,
             // so Single below always finds exactly one.
-            foreach (MobileDocumentPinVM document in folders)
+            foreach (MobileDocumentPinVM folder in folders)
             {
-                string nameOfGroup = document.AreaName;
+                string nameOfGroup = folder.AreaName;
                 if (!DocumentForm.FolderByAreaGroup.Any(f => f.AreaName == nameOfGroup))
                 {
                     DocumentForm.FolderByAreaGroup.Add(new FolderByAreaGroup(nameOfGroup));
                 }
 
                 // Falls back to the raw name when no translation exists for it.
-                document.Name = TranslateManager.GetString(document.Name) is null ? document.Name : TranslateManager.GetString(document.Name);
-                var selectedItem = new SelectedItemObject<MobileDocumentPinVM>(document, Color.Black, Color.White, null);
+                folder.Name = TranslateManager.GetString(folder.Name) is null ? folder.Name : TranslateManager.GetString(folder.Name);
+                var selectedItem = new SelectedItemObject<MobileDocumentPinVM>(folder, Color.Black, Color.White, null);
                 DocumentForm.FolderByAreaGroup.Single(f => f.AreaName == nameOfGroup).Add(selectedItem);
             }
 

@@ -99,10 +99,10 @@ namespace RenveTec.ViewModels.Documents
             {
                 // Pseudo-folders use negative IDs -1 and -2 so they cannot match a real document
                 // ID. They are listed before the server results.
-                var actions = new Document(id: -1, isActionFolder: true, isCommentFolder: false);
-                var comments = new Document(id: -2, isActionFolder: false, isCommentFolder: true);
-                documents.Add(actions);
-                documents.Add(comments);
+                var actionsFolder = new Document(id: -1, isActionFolder: true, isCommentFolder: false);
+                var commentsFolder = new Document(id: -2, isActionFolder: false, isCommentFolder: true);
+                documents.Add(actionsFolder);
+                documents.Add(commentsFolder);
             }
             else
             {

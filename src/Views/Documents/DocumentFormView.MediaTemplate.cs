@@ -22,7 +22,7 @@ namespace RenveTec.Views.Documents
             return appValue;
         }
 
-        private DataTemplate CreateDocumentItemTemplate()
+        private DataTemplate CreateMediaItemTemplate()
         {
             // The factory runs once per realized item, so every item gets its own controls and
             // gesture recognizers, and resources and RootContext are looked up again each time.

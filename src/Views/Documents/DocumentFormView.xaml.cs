@@ -18,7 +18,7 @@ namespace RenveTec.Views.Documents
         public DocumentFormView(ICommand createConfirmCommand, int folderID)
         {
             InitializeComponent();
-            BindableLayout.SetItemTemplate(MediaInfoCollection, CreateDocumentItemTemplate());
+            BindableLayout.SetItemTemplate(MediaInfoCollection, CreateMediaItemTemplate());
             SaveInExpander.ContentTemplate = new DataTemplate(CreateFolderByAreaList);
             CurrBindingContext = BindingContext as DocumentFormVM;
             CurrBindingContext.CreateCallbackCommand = createConfirmCommand;
@@ -43,8 +43,7 @@ namespace RenveTec.Views.Documents
         public void ToggleExpander(object sender, EventArgs args)
         {
             // The tapped FlexLayout sits two levels below its Expander.
-            Expander expander = ((sender as FlexLayout).Parent.Parent as Expander);
-            ToggleExpanderAnimated(expander);
+            ToggleExpanderAnimated((sender as FlexLayout).Parent.Parent as Expander);
         }
         #endregion
 
@@ -59,18 +58,18 @@ namespace RenveTec.Views.Documents
 
             expanderIcon.RotateTo(angle, 200);
 
-            double opendExpanderHeight = 0;
-            double opendExpanderY = 0;
+            double otherExpanderHeight = 0;
+            double otherExpanderY = 0;
             // Only one section stays open. Collapse the previous one unless it is the same section
             // being toggled shut.
             if (OpenedExpanderWithIcon is not null && OpenedExpanderWithIcon.Item1 != expander)
             {
-                Expander opendExpander = OpenedExpanderWithIcon.Item1;
+                Expander otherExpander = OpenedExpanderWithIcon.Item1;
                 // Read the height before collapsing, since the scroll offset below needs the size
                 // of the content that is about to disappear.
-                opendExpanderHeight = opendExpander.Content.Height;
-                opendExpander.IsExpanded = false;
-                opendExpanderY = opendExpander.Y;
+                otherExpanderHeight = otherExpander.Content.Height;
+                otherExpander.IsExpanded = false;
+                otherExpanderY = otherExpander.Y;
 
                 OpenedExpanderWithIcon.Item2.RotateTo(0, 200);
                 OpenedExpanderWithIcon = null;
@@ -83,8 +82,8 @@ namespace RenveTec.Views.Documents
                 double scrollTo = expander.Y;
                 // Example: the open section at Y 100 has content height 300 and this one sits at Y
                 // 600. After the collapse it lands at 300, so the view scrolls to 600 - 300 = 300.
-                if (expander.Y > opendExpanderY)
-                    scrollTo = expander.Y - opendExpanderHeight;
+                if (expander.Y > otherExpanderY)
+                    scrollTo = expander.Y - otherExpanderHeight;
 
                 //====Scroll to that Y position====
                 Animation animation = new(

@@ -35,14 +35,13 @@ namespace RenveTec.Views.Documents
 
             // The parent's trail length is this page's depth, used by the breadcrumb command to
             // know which pages sit above it.
-            var count = documentNavigationList.Count;
-            CommonConstruct(document, document.VM.Name, documentNavigationList, count, autoNavigationList);
+            CommonConstruct(document, document.VM.Name, documentNavigationList, documentNavigationList.Count, autoNavigationList);
 
             CurrBindingContext.UpdateParentFolderFromParent = updateParentFolder;
         }
 
 
-        public async void CommonConstruct(Document document, string folderName, List<DocumentNavigation> documentNavigationList, int count, List<Document> autoNavigationList = null)
+        public async void CommonConstruct(Document document, string folderName, List<DocumentNavigation> documentNavigationList, int depth, List<Document> autoNavigationList = null)
         {
             // The view model comes from the XAML BindingContext, which InitializeComponent has
             // already created.
@@ -60,11 +59,11 @@ namespace RenveTec.Views.Documents
             var docNavigationList = new List<DocumentNavigation>(documentNavigationList);
             var pageMovingCommand = new Command(() =>
             {
-                // Tapping a breadcrumb returns to this page, at stack index count: the pages between
+                // Tapping a breadcrumb returns to this page, at stack index depth: the pages between
                 // it and the top are removed, then the top page is popped.
-                for (var i = Navigation.NavigationStack.Count - 2; i > count; i--)
+                for (var i = Navigation.NavigationStack.Count - 2; i > depth; i--)
                     Navigation.RemovePage(Navigation.NavigationStack[i]);
-                if (Navigation.NavigationStack.Count > count + 1)
+                if (Navigation.NavigationStack.Count > depth + 1)
                     Navigation.PopAsync();
             });
             docNavigationList.Add(new DocumentNavigation(folderName, pageMovingCommand));
