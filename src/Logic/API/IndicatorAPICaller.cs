@@ -23,15 +23,7 @@ namespace RenveTec.Logic.API
 
             // Null comes back when the request fails, when the token is missing, or when the body
             // is "[]".
-            MobileIndicatorListVM mobileIndicatorList = await GetRequestAsync<MobileIndicatorListVM>(url);
-            if(mobileIndicatorList == null)
-            {
-                return null;
-            }
-            else
-            {
-                return mobileIndicatorList;
-            }
+            return await GetRequestAsync<MobileIndicatorListVM>(url);
         }
 
         /// <summary>

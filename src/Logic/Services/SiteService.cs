@@ -10,12 +10,7 @@ namespace RenveTec.Logic.Services
         public async Task<MobileSiteVM> GetSite(int id)
         {
             SiteAPICaller api = new SiteAPICaller();
-            MobileSiteVM result = await api.GetSite(id);
-            if (result is not null)
-            {
-                return result;
-            }
-            return null;
+            return await api.GetSite(id);
         }
 
         /// <summary>
@@ -25,12 +20,7 @@ namespace RenveTec.Logic.Services
         public async Task<MobileSiteVM> GetUserSite()
         {
             SiteAPICaller api = new SiteAPICaller();
-            MobileSiteVM result = await api.GetUserSite();
-            if (result is not null)
-            {
-                return result;
-            }
-            return null;
+            return await api.GetUserSite();
         }
 
         /// <summary>
@@ -56,12 +46,7 @@ namespace RenveTec.Logic.Services
         public async Task<MobileSiteDiskUsage> GetDiskUsageForSiteInMb(int siteID)
         {
             SiteAPICaller api = new SiteAPICaller();
-            MobileSiteDiskUsage result = await api.GetDiskUsageForSiteInMb(siteID);
-            if (result is not null)
-            {
-                return result;
-            }
-            return null;
+            return await api.GetDiskUsageForSiteInMb(siteID);
         }
 
         /// <summary>

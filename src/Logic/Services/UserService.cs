@@ -5,12 +5,7 @@ namespace RenveTec.Logic.Services
         public async Task<UserInfo> GetUserInfo()
         {
             UserAPICaller api = new UserAPICaller();
-            UserInfo result = await api.GetUserInfo();
-            if (result is not null)
-            {
-                return result;
-            }
-            return null;
+            return await api.GetUserInfo();
         }
 
         /// <summary>
