@@ -109,7 +109,6 @@ namespace RenveTec.Models
             {
                 if (tagMessage.IsTag)
                 {
-                    var color = (Color)Application.Current.Resources["BlueTextColor"];
                     // For a tag such as "{{due_date}}", braces are stripped and underscores become
                     // spaces, giving "due date", which is then HTML-encoded.
                     htmlMessage += "<strong><font color=\"#007bff\">" + WebUtility.HtmlEncode(tagMessage.Message.Replace("{", "").Replace("}", "").Replace('_', ' ')) + "</font></strong>";

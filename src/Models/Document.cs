@@ -101,8 +101,7 @@ namespace RenveTec.Models
         public Document(MobileDocumentVM vm)
         {
             VM = vm;
-            Type t = typeof(FileConstants);
-            FieldInfo[] fields = t.GetFields(BindingFlags.Public | BindingFlags.Static);
+            FieldInfo[] fields = typeof(FileConstants).GetFields(BindingFlags.Public | BindingFlags.Static);
             // The icon is looked up by the name "<FileType>_icon" among FileConstants' public
             // static fields; if no field has that name, GetValue is called on null and throws.
             this.Icon = (string)fields.SingleOrDefault(c => c.Name == VM.FileType.ToString() + "_icon").GetValue(null);

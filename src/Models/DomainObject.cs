@@ -23,8 +23,7 @@ namespace RenveTec.Models
             // can be null.
             this.TranslatedName = lang.GetString(name);              
 
-            Type t = typeof(DomainConstants);
-            FieldInfo[] fields = t.GetFields(BindingFlags.Public | BindingFlags.Static);
+            FieldInfo[] fields = typeof(DomainConstants).GetFields(BindingFlags.Public | BindingFlags.Static);
             // Icon and colour come from DomainConstants fields named "<name>_icon" and
             // "<name>_hex"; a missing field throws.
             this.Icon = (string)fields.SingleOrDefault(c => c.Name == Name + "_icon").GetValue(null);

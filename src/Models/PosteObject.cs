@@ -38,8 +38,7 @@ namespace RenveTec.Models
             // the plain translation.
             this.RealTranslatedName = name == "None" ? lang.GetString("Day") : lang.GetString(name);
 
-            Type t = typeof(PosteConstants);
-            FieldInfo[] fields = t.GetFields(BindingFlags.Public | BindingFlags.Static);
+            FieldInfo[] fields = typeof(PosteConstants).GetFields(BindingFlags.Public | BindingFlags.Static);
             // Fields "<name>_icon" and "<name>_hex" must exist on PosteConstants or this throws.
             this.Icon = (string)fields.SingleOrDefault(c => c.Name == Name + "_icon").GetValue(null);
             this.HexColor = (string)fields.SingleOrDefault(c => c.Name == Name + "_hex").GetValue(null);

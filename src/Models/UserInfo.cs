@@ -19,12 +19,12 @@ namespace RenveTec.Models
         /// </summary>
         public UserInfo(string json)
         {
-            JObject joRes = JObject.Parse(json);
-            this.SGID = (string)joRes["stGoSGI"];
-            this.FirstName = (string)joRes["given_name"];
-            this.LastName = (string)joRes["family_name"];
-            this.FullName = (string)joRes["name"];
-            this.Email = (string)joRes["email"];
+            JObject claims = JObject.Parse(json);
+            this.SGID = (string)claims["stGoSGI"];
+            this.FirstName = (string)claims["given_name"];
+            this.LastName = (string)claims["family_name"];
+            this.FullName = (string)claims["name"];
+            this.Email = (string)claims["email"];
         }
     }
 }
