@@ -34,7 +34,7 @@ namespace RenveTec.Models
                         return "\uF0E7";
 
                     case MobileNotificationOrigin.Document:
-                        return "\uF15B";
+                        return FileConstants.Doc_icon;
 
                     case MobileNotificationOrigin.Comment:
                         return "\uF086";

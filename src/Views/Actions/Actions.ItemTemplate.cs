@@ -28,21 +28,21 @@ namespace RenveTec.Views.Actions
 
             internal object LoadDataTemplate()
             {
-                var view = new Expander();
-                view.SetBinding(Expander.IsExpandedProperty, new Binding("Value.IsExpanded"));
+                var expander = new Expander();
+                expander.SetBinding(Expander.IsExpandedProperty, new Binding("Value.IsExpanded"));
 
-                var frm = new Frame();
+                var header = new Frame();
                 // Binding to "." hands the whole item to the converter, and the collection view
                 // goes in as the parameter. This lets the converter choose a row colour from the
                 // item's place in the list.
-                frm.SetBinding(VisualElement.BackgroundColorProperty, new Binding(
+                header.SetBinding(VisualElement.BackgroundColorProperty, new Binding(
                     ".",
                     converter: (IValueConverter)FindResource("AlternativeRowColorConverter"),
                     converterParameter: root.ActionCollection));
-                frm.CornerRadius = 5f;
-                frm.Padding = new Thickness(0);
-                frm.HeightRequest = 35;
-                frm.HasShadow = false;
+                header.CornerRadius = 5f;
+                header.Padding = new Thickness(0);
+                header.HeightRequest = 35;
+                header.HasShadow = false;
 
                 var layout = new FlexLayout
                 {
@@ -132,7 +132,7 @@ namespace RenveTec.Views.Actions
 
                 var document = new Label
                 {
-                    Text = "\uF15B",
+                    Text = FileConstants.Doc_icon,
                     FontFamily = "FontAwesomeSolid"
                 };
                 document.TextColor = (Color)FindResource("BlueTheme");
@@ -143,7 +143,7 @@ namespace RenveTec.Views.Actions
                 stack.Children.Add(document);
                 layout.Children.Add(stack);
 
-                // Only one of title and hideExpanded is visible at a time, because their
+                // Only one of title and expandedPlaceholder is visible at a time, because their
                 // IsExpanded bindings are inverses. The visible bases therefore still sum to 1.0.
                 var title = new Label();
                 FlexLayout.SetBasis(title, new FlexBasis(0.3f, true));
@@ -158,12 +158,12 @@ namespace RenveTec.Views.Actions
 
                 // This empty placeholder fills the text slot while the row is expanded. Without
                 // it, the chevron would shift left when the title hides.
-                var hideExpanded = new Label();
-                FlexLayout.SetBasis(hideExpanded, new FlexBasis(0.3f, true));
-                hideExpanded.LineBreakMode = LineBreakMode.TailTruncation;
-                hideExpanded.Text = "";
-                hideExpanded.SetBinding(VisualElement.IsVisibleProperty, new Binding("Value.IsExpanded"));
-                layout.Children.Add(hideExpanded);
+                var expandedPlaceholder = new Label();
+                FlexLayout.SetBasis(expandedPlaceholder, new FlexBasis(0.3f, true));
+                expandedPlaceholder.LineBreakMode = LineBreakMode.TailTruncation;
+                expandedPlaceholder.Text = "";
+                expandedPlaceholder.SetBinding(VisualElement.IsVisibleProperty, new Binding("Value.IsExpanded"));
+                layout.Children.Add(expandedPlaceholder);
 
                 var chevron = new Label();
                 FlexLayout.SetBasis(chevron, new FlexBasis(0.1f, true));
@@ -179,20 +179,20 @@ namespace RenveTec.Views.Actions
                 chevron.SetBinding(VisualElement.RotationProperty, new Binding("Value.ChevronRotation"));
                 layout.Children.Add(chevron);
 
-                frm.Content = layout;
-                view.Header = frm;
+                header.Content = layout;
+                expander.Header = header;
 
                 var cardTemplate = new DataTemplate();
                 // The new template and this expander go in front of the inherited parentValues, so
                 // the content template sees its nearest ancestors first. Keep this order.
                 var cardTemplateLoader = new ActionCardTemplate
                 {
-                    parentValues = new object[] { cardTemplate, view }.Concat(parentValues).ToArray(),
+                    parentValues = new object[] { cardTemplate, expander }.Concat(parentValues).ToArray(),
                     root = root,
                 };
                 ((IDataTemplate)cardTemplate).LoadTemplate = cardTemplateLoader.LoadDataTemplate;
-                view.ContentTemplate = cardTemplate;
-                return view;
+                expander.ContentTemplate = cardTemplate;
+                return expander;
             }
 
             private object FindResource(string key)

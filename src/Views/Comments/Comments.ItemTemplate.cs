@@ -85,7 +85,7 @@ namespace RenveTec.Views.Comments
 
             var documentLabel = new Label
             {
-                Text = "\uF15B",
+                Text = FileConstants.Doc_icon,
                 FontFamily = "FontAwesomeSolid",
                 TextColor = (Color)GetResource("BlueTheme"),
                 HorizontalTextAlignment = TextAlignment.Center,
