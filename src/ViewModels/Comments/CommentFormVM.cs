@@ -105,8 +105,8 @@ namespace RenveTec.ViewModels.Comments
         public async Task SpeechToggledAsync()
         {
 
-            string identifer = "comment";
-            var contentWithSpeech = await WaitForSpeechToText(identifer);
+            string identifier = "comment";
+            var contentWithSpeech = await WaitForSpeechToText(identifier);
             if (Device.RuntimePlatform == Device.Android)
             {
                 // An empty transcription clears the content, so no placeholder passes for a comment.
@@ -117,18 +117,17 @@ namespace RenveTec.ViewModels.Comments
             {
                 // Each partial result replaces the content outright, so the latest part must carry
                 // the full text so far. The previous toggle's handlers go first.
-                MessagingCenter.Unsubscribe<RenveTec.Helpers.ISpeechToText, string>(this, identifer + "_part");
-                MessagingCenter.Unsubscribe<RenveTec.Helpers.ISpeechToText>(this, identifer + "_end");
-                MessagingCenter.Subscribe<RenveTec.Helpers.ISpeechToText, string>(this, identifer + "_part", (sender, args) => { CommentForm.Content = args; });
-                MessagingCenter.Subscribe<RenveTec.Helpers.ISpeechToText>(this,identifer+ "_end", (sender) => { SpeechToggleRunning = false; });
+                MessagingCenter.Unsubscribe<RenveTec.Helpers.ISpeechToText, string>(this, identifier + "_part");
+                MessagingCenter.Unsubscribe<RenveTec.Helpers.ISpeechToText>(this, identifier + "_end");
+                MessagingCenter.Subscribe<RenveTec.Helpers.ISpeechToText, string>(this, identifier + "_part", (sender, args) => { CommentForm.Content = args; });
+                MessagingCenter.Subscribe<RenveTec.Helpers.ISpeechToText>(this,identifier+ "_end", (sender) => { SpeechToggleRunning = false; });
             }
         }
 
 
-        private async Task<string> WaitForSpeechToText(string identifer)
+        private async Task<string> WaitForSpeechToText(string identifier)
         {
-            var speechToText = DependencyService.Get<RenveTec.Helpers.ISpeechToText>();
-            return await speechToText.SpeechToTextAsync(identifer);
+            return await DependencyService.Get<RenveTec.Helpers.ISpeechToText>().SpeechToTextAsync(identifier);
         }
 
         /// <summary>
@@ -139,15 +138,15 @@ namespace RenveTec.ViewModels.Comments
         {
             IsLoading = true;
 
-            var photos = await MediaBrowse.StartProcess();
-            if (photos != null)
+            var medias = await MediaBrowse.StartProcess();
+            if (medias != null)
             {
-                foreach (var photo in photos)
+                foreach (var mediaInfo in medias)
                 {
-                    CommentForm.MediaInfoList.Add(photo);
+                    CommentForm.MediaInfoList.Add(mediaInfo);
                 }
-                // Storage is recomputed from a copy of the full list after all new photos are
-                // added, not once per photo.
+                // Storage is recomputed from a copy of the full list after all new media are
+                // added, not once per file.
                 CommentForm.StorageChecking.UpdateStorage(new(CommentForm.MediaInfoList));
             }
 
@@ -184,21 +183,21 @@ namespace RenveTec.ViewModels.Comments
             async Task<NavigateToScopeInfo> treatmentFunc(bool param)
             {
                 var commentVM = CommentForm.ConvertToMobileVM();
-                HttpResponseConverted<int?> responseCreateComment;
+                HttpResponseConverted<int?> response;
 
                 if (TreatmentType == TreatmentType.Create)
                 {
-                    responseCreateComment = await CommentService.CreateComment(Area, commentVM);
+                    response = await CommentService.CreateComment(Area, commentVM);
                 }
                 else
                 {
-                    responseCreateComment = await CommentService.UpdateComment(Area, commentVM);
+                    response = await CommentService.UpdateComment(Area, commentVM);
                 }
                 // Any non-OK status or null response ends with null, and the queued media uploads
                 // are never made ready.
-                if (responseCreateComment != null && responseCreateComment.Status == HttpStatusCode.OK)
+                if (response != null && response.Status == HttpStatusCode.OK)
                 {
-                    int commentID = responseCreateComment.DeserializedContent.Value;
+                    int commentID = response.DeserializedContent.Value;
                     // The comment is fetched again so uploads and the callback use the server's
                     // copy; if that fetch fails the uploads stay pending.
                     var comment = await CommentService.GetComment(Area, commentID);

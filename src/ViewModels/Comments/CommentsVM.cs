@@ -91,9 +91,9 @@ namespace RenveTec.ViewModels.Comments
             var startDate = FetchFilters.StartDate;
             var endDate = FetchFilters.EndDate;
             var includeSubAreas = FetchFilters.IsSubAreasInclude;
-            List<string> subAreaFilters = FetchFilters.SubAreaFilter.GetSelectedItems();
+            List<string> subAreaIDs = FetchFilters.SubAreaFilter.GetSelectedItems();
 
-            var comments = await CommentService.GetCommentsOfArea(Area.VM.ID, startDate, endDate, includeSubAreas, subAreaFilters);
+            var comments = await CommentService.GetCommentsOfArea(Area.VM.ID, startDate, endDate, includeSubAreas, subAreaIDs);
             // On a failed fetch the previous comments and filter choices are kept.
             if (comments != null)
             {
@@ -136,9 +136,9 @@ namespace RenveTec.ViewModels.Comments
         private void ExpandAll(bool? shouldExpand = null)
         {
             IsAllExpand = shouldExpand != null ? (bool)shouldExpand : !IsAllExpand;
-            foreach (var comment in Comments)
+            foreach (var entry in Comments)
             {
-                comment.Value.IsExpanded = IsAllExpand;
+                entry.Value.IsExpanded = IsAllExpand;
             }
         }
 
