@@ -44,12 +44,10 @@ namespace RenveTec.ViewModels.Dashboard
 
         public void SendAggregateSettings()
         {
-            // Selection is round-tripped through its string form. A failed parse leaves the enum's
-            // default value.
-            Enum.TryParse(CumulType.Selected.ObjectItem.ToString(), out MobileAggregationMode aggregationMode);
-            Enum.TryParse(PeriodType.Selected.ObjectItem.ToString(), out MobileAggregationScale aggregationScale);
+            var aggregationMode = CumulType.Selected.ObjectItem;
+            var aggregationScale = PeriodType.Selected.ObjectItem;
             // Any selection other than "Calendar" is treated as sliding.
-            var calendarRange = PeriodRange.Selected.ObjectItem.ToString() == "Calendar";
+            var calendarRange = PeriodRange.Selected.ObjectItem == "Calendar";
             AggregateSettings aggregateSettings = new(aggregationMode, aggregationScale, calendarRange);
 
             if (UpdateAggregateCommand.CanExecute(aggregateSettings))

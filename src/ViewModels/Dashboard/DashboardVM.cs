@@ -276,8 +276,8 @@ namespace RenveTec.ViewModels.Dashboard
             if (IndicatorByDomainGroup.TryGetValue(currentIndicatorDomain, out IndicatorByDomainGroup domainGroup))
             {
                 ObservableCollection<Indicator> indicatorList = domainGroup.AssociatedIndicators;
-                Indicator currentView = indicatorList.Where(i => i.VM.Name == VisualizedIndicator.VM.Name).FirstOrDefault();
-                int currentIndex = indicatorList.IndexOf(currentView);
+                Indicator currentIndicator = indicatorList.Where(i => i.VM.Name == VisualizedIndicator.VM.Name).FirstOrDefault();
+                int currentIndex = indicatorList.IndexOf(currentIndicator);
 
 
                 int indexToView = currentIndex;
@@ -287,12 +287,12 @@ namespace RenveTec.ViewModels.Dashboard
                     indexToView = currentIndex - 1;
                     if (indexToView < 0)
                     {
-                        int currentDomainIndex = domainList.IndexOf(currentIndicatorDomain) - 1;
-                        if (currentDomainIndex < 0)
+                        int nextDomainIndex = domainList.IndexOf(currentIndicatorDomain) - 1;
+                        if (nextDomainIndex < 0)
                         {
-                            currentDomainIndex = domainList.Count - 1;
+                            nextDomainIndex = domainList.Count - 1;
                         }
-                        string nextDomain = domainList[currentDomainIndex];
+                        string nextDomain = domainList[nextDomainIndex];
                         indicatorList = IndicatorByDomainGroup[nextDomain].AssociatedIndicators;
                         // Stepping back into a new group lands on that group's last indicator. If
                         // the group is empty this index is -1.
@@ -305,12 +305,12 @@ namespace RenveTec.ViewModels.Dashboard
                     indexToView = currentIndex + 1;
                     if (indexToView > indicatorList.Count - 1)
                     {
-                        int currentDomainIndex = domainList.IndexOf(currentIndicatorDomain) + 1;
-                        if (currentDomainIndex > domainList.Count - 1)
+                        int nextDomainIndex = domainList.IndexOf(currentIndicatorDomain) + 1;
+                        if (nextDomainIndex > domainList.Count - 1)
                         {
-                            currentDomainIndex = 0;
+                            nextDomainIndex = 0;
                         }
-                        string nextDomain = domainList[currentDomainIndex];
+                        string nextDomain = domainList[nextDomainIndex];
                         indicatorList = IndicatorByDomainGroup[nextDomain].AssociatedIndicators;
                         indexToView = 0;
                     }
@@ -404,11 +404,11 @@ namespace RenveTec.ViewModels.Dashboard
             }
             IndicatorByDomainGroup = new ObservableDictionary<string, IndicatorByDomainGroup>(indicatorByDomainGroupCopy); //Make sure to replace entire dict to refresh UI
 
-            foreach (IndicatorByDomainGroup unit in IndicatorByDomainGroup.Values)
+            foreach (IndicatorByDomainGroup domainGroup in IndicatorByDomainGroup.Values)
             {
                 // Runs after the dictionary has been replaced, so the summaries are computed on
                 // the published groups.
-                unit.CountShiftSummary();
+                domainGroup.CountShiftSummary();
             }
             // New indicator instances need the current zoom size applied.
             SetIndicatorDimensions();
@@ -432,9 +432,9 @@ namespace RenveTec.ViewModels.Dashboard
             foreach (KeyValuePair<int, Dictionary<MobilePoste, IndicatorValue>> kvp in updatedIndicatorValues)
             {
                 string domain = GroupKeyOf(AllIndicatorsOfArea.Where(i => i.VM.ID == kvp.Key).FirstOrDefault());
-                if (indicatorByDomainGroupCopy.TryGetValue(domain, out IndicatorByDomainGroup unit))
+                if (indicatorByDomainGroupCopy.TryGetValue(domain, out IndicatorByDomainGroup domainGroup))
                 {
-                    Indicator ind = unit.AssociatedIndicators.Where(i => i.VM.ID == kvp.Key).FirstOrDefault();
+                    Indicator ind = domainGroup.AssociatedIndicators.Where(i => i.VM.ID == kvp.Key).FirstOrDefault();
                     if (ind != null)
                     {
                         ind.AssociateValues(updatedIndicatorValues, IsCumulEnable, CurrentAggregateSettings);
@@ -451,9 +451,9 @@ namespace RenveTec.ViewModels.Dashboard
             // A new dictionary is published so the UI rebinds to the updated values.
             IndicatorByDomainGroup = new ObservableDictionary<string, IndicatorByDomainGroup>(indicatorByDomainGroupCopy);
             
-            foreach (IndicatorByDomainGroup unit in IndicatorByDomainGroup.Values)
+            foreach (IndicatorByDomainGroup domainGroup in IndicatorByDomainGroup.Values)
             {
-                unit.CountShiftSummary();
+                domainGroup.CountShiftSummary();
             }
             return true;
         }
@@ -465,15 +465,15 @@ namespace RenveTec.ViewModels.Dashboard
             // the values already held are re-displayed with the new settings.
             if (CurrentAggregateSettings.AggregatePeriod != aggregateSettings.AggregatePeriod || CurrentAggregateSettings.IsCalendar != aggregateSettings.IsCalendar)
             {
-                List<Indicator> ListForStrIndicators = await IndicatorService.GetIndicatorsOfArea(Area.VM.ID);
+                List<Indicator> areaIndicators = await IndicatorService.GetIndicatorsOfArea(Area.VM.ID);
                 // Without the indicators or their values, the settings and values shown stay as they were.
-                if (ListForStrIndicators == null)
+                if (areaIndicators == null)
                 {
                     IsLoading = false;
                     return;
                 }
                 // Values are requested for every indicator of the area, not only the watched ones.
-                List<string> strIndicatorIDs = ListForStrIndicators.Select(i => i.VM.ID.ToString()).ToList();
+                List<string> strIndicatorIDs = areaIndicators.Select(i => i.VM.ID.ToString()).ToList();
                 Dictionary<int, Dictionary<MobilePoste, IndicatorValue>> AllIndicatorValues = await IndicatorService.GetValuesOfIndicators(Area.VM.ID, EndDate, aggregateSettings.AggregatePeriod, aggregateSettings.IsCalendar, strIndicatorIDs);
                 if (AllIndicatorValues == null)
                 {
@@ -527,13 +527,13 @@ namespace RenveTec.ViewModels.Dashboard
             {
                 // With grouping turned off, every watched indicator goes into a single group keyed
                 // "All".
-                string unitName = GroupKeyOf(ind);
-                if (!indicatorByDomainGroupCopy.TryGetValue(unitName, out IndicatorByDomainGroup unit))
+                string groupKey = GroupKeyOf(ind);
+                if (!indicatorByDomainGroupCopy.TryGetValue(groupKey, out IndicatorByDomainGroup domainGroup))
                 {
-                    unit = new IndicatorByDomainGroup(unitName);
-                    indicatorByDomainGroupCopy.Add(unitName, unit);
+                    domainGroup = new IndicatorByDomainGroup(groupKey);
+                    indicatorByDomainGroupCopy.Add(groupKey, domainGroup);
                 }
-                unit.AssociatedIndicators.Add(ind);
+                domainGroup.AssociatedIndicators.Add(ind);
 
                 // The visualised indicator is kept pointing at the matching instance in the new
                 // grouping.
@@ -544,9 +544,9 @@ namespace RenveTec.ViewModels.Dashboard
             }
             IndicatorByDomainGroup = new ObservableDictionary<string, IndicatorByDomainGroup>(indicatorByDomainGroupCopy); //Make sure to replace entire dict to refresh UI
             
-            foreach (IndicatorByDomainGroup unit in IndicatorByDomainGroup.Values)
+            foreach (IndicatorByDomainGroup domainGroup in IndicatorByDomainGroup.Values)
             {
-                unit.CountShiftSummary();
+                domainGroup.CountShiftSummary();
             }
             IsLoading = false;
         }

@@ -14,34 +14,24 @@ namespace RenveTec.Views.Dashboard
         /// </summary>
         private Xamarin.Forms.StackLayout DaysIconStackLayout;
         
-        #line 90 "Views\Dashboard\Dashboard.xaml"
         private Xamarin.Forms.Label Indicator;
         
-        #line 99 "Views\Dashboard\Dashboard.xaml"
         private Xamarin.Forms.Label IndicatorDescription;
         
-        #line 114 "Views\Dashboard\Dashboard.xaml"
         private Xamarin.Forms.Frame ShiftSuccess;
         
-        #line 121 "Views\Dashboard\Dashboard.xaml"
         private Xamarin.Forms.Label NbGoodShift;
         
-        #line 135 "Views\Dashboard\Dashboard.xaml"
         private Xamarin.Forms.Frame ShiftAverage;
         
-        #line 142 "Views\Dashboard\Dashboard.xaml"
         private Xamarin.Forms.Label NbAverageShift;
         
-        #line 156 "Views\Dashboard\Dashboard.xaml"
         private Xamarin.Forms.Frame ShiftFail;
         
-        #line 163 "Views\Dashboard\Dashboard.xaml"
         private Xamarin.Forms.Label NbBadShift;
         
-        #line 186 "Views\Dashboard\Dashboard.xaml"
         private Xamarin.Forms.FlexLayout IndicatorsFlexLayout;
         
-        #line default
         #pragma warning restore CS0169
         
         /// <summary>

@@ -74,8 +74,7 @@ namespace RenveTec.Views.Dashboard
             // The picker calls this with the IDs of the indicators it changed, so only those are
             // reloaded.
             Func<List<int>, Task<bool>> updateIndicatorsData = async (List<int> indicatorIDs) => await CurrBindingContext.UpdateSpecificIndicators(indicatorIDs);
-            ValuePickerPopup currValuePicker = new ValuePickerPopup(visIndicator, currIndVal, indicators, endDate, updateIndicatorsData);
-            Constants.OpenPopup(currValuePicker);
+            Constants.OpenPopup(new ValuePickerPopup(visIndicator, currIndVal, indicators, endDate, updateIndicatorsData));
         }
 
         public void PinchedIndicatorVisualized(object sender, PinchGestureUpdatedEventArgs e)

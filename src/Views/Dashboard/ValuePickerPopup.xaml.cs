@@ -52,9 +52,7 @@ namespace RenveTec.Views.Dashboard
             // ClassId is bound to VM.IndicatorID in the template, so it must stay an integer
             // string or int.Parse throws.
             int indicatorID = int.Parse(entry.ClassId);
-            bool isDouble;
-
-            isDouble = double.TryParse(args.NewTextValue, out double newValue);
+            bool isDouble = double.TryParse(args.NewTextValue, out double newValue);
 
             // TextChanged can fire while InitializeComponent applies the XAML bindings, before
             // CurrBindingContext is assigned in the constructor.
@@ -95,11 +93,11 @@ namespace RenveTec.Views.Dashboard
 
         public void CommentChange(Object sender, TextChangedEventArgs args)
         {
-            string res = args.NewTextValue;
+            string comment = args.NewTextValue;
 
             if (CurrBindingContext != null)
             {
-                CurrBindingContext.Comment = res;
+                CurrBindingContext.Comment = comment;
                 CurrBindingContext.CheckSendPossible();
             }
         }
