@@ -182,8 +182,8 @@ namespace RenveTec.ViewModels
                                 MediaBrowse.Open(null, filePath);
                             };
                             break;
-                        case EntityTreatment _:
-                            NavigateToScopeInfo scopeInfo = await ((EntityTreatment)treatment).EntityCallback(true);
+                        case EntityTreatment entityTreatment:
+                            NavigateToScopeInfo scopeInfo = await entityTreatment.EntityCallback(true);
 
                             if (scopeInfo == null)
                             {

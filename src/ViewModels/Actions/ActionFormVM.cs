@@ -432,7 +432,7 @@ namespace RenveTec.ViewModels.Actions
             }
 
             string name = TreatmentType == TreatmentType.Create ? TranslateManager.GetString("CreateAction") : TranslateManager.GetString("EditAction");
-            async Task<NavigateToScopeInfo> task(bool param)
+            async Task<NavigateToScopeInfo> SaveAction(bool param)
             {
                 MobileActionVM actionVM = ActionForm.ConvertToMobileVM();
                 HttpResponseConverted<int?> response;
@@ -475,7 +475,7 @@ namespace RenveTec.ViewModels.Actions
             }
 
             // The save itself runs as a queued treatment, so Publish returns without waiting.
-            EntityTreatment entityTreatment = new(name, Area, task);
+            EntityTreatment entityTreatment = new(name, Area, SaveAction);
             entityTreatment.Logic.Ready();
             TreatmentQueueVM.AddTreatment(entityTreatment);
         }

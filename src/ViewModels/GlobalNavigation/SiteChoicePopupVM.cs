@@ -76,7 +76,7 @@ namespace RenveTec.ViewModels.GlobalNavigation
                 if (!sitesGroupInList.Any(s => s.BUName == nameOfGroup))
                     sitesGroupInList.Add(new SiteByBUGroup(nameOfGroup));
 
-                SelectedItemObjectUnique<MobileSiteVM> itemSiteSelected = new SelectedItemObjectUnique<MobileSiteVM>(
+                SelectedItemObjectUnique<MobileSiteVM> siteItem = new SelectedItemObjectUnique<MobileSiteVM>(
                     objectItem: site,
                     textColor: Color.Black,
                     backgroundColor: Color.White,
@@ -86,11 +86,11 @@ namespace RenveTec.ViewModels.GlobalNavigation
 
                 if(currentSiteID == site.ID)
                 {
-                    itemSiteSelected.IsSelected = true;
-                    this.CurrentSite = itemSiteSelected;
+                    siteItem.IsSelected = true;
+                    this.CurrentSite = siteItem;
                 }
 
-                sitesGroupInList.Single(d => d.BUName == nameOfGroup).Add(itemSiteSelected);
+                sitesGroupInList.Single(d => d.BUName == nameOfGroup).Add(siteItem);
             }
             SiteByBUGroup = new ObservableCollection<SiteByBUGroup>(sitesGroupInList);
         }

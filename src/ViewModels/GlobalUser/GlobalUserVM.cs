@@ -159,7 +159,7 @@ namespace RenveTec.ViewModels.GlobalUser
             CurrentSite = await SiteService.GetUserSite();
             Sites = await SiteService.GetSitesOfUser();
 
-            // IMPORTANT : this.ActionStatuses used in UserInfosVM, but information is not in user infos yet
+            // IMPORTANT : this.ActionStatuses is read in ActionFormVM; user infos do not provide it yet
             await this.ActualizeActionStatuses();
             // -1 is passed where ChangeCurrentSite passes a site ID.
             CurrentArea = await AreaService.GetUserAreas(-1);
@@ -180,7 +180,7 @@ namespace RenveTec.ViewModels.GlobalUser
             IsLoading = true;
 
             CurrentSite = site;
-            // IMPORTANT : this.ActionStatuses used in UserInfosVM, but information is not in user infos yet
+            // IMPORTANT : this.ActionStatuses is read in ActionFormVM; user infos do not provide it yet
             await this.ActualizeActionStatuses();
 
             CurrentArea = await AreaService.GetUserAreas(site.ID);

@@ -128,7 +128,7 @@ namespace RenveTec.ViewModels.Notifications
 				// same ID so its read state shows.
 				var notificationsList = response.DeserializedContent.Notifications.Select(n => new Notification(n)).ToList();
 
-				foreach (Notification notification in notificationsList.ToList())
+				foreach (Notification notification in notificationsList)
 				{
 					var oldNotification = this.Notifications.Where(d => d.VM.ID == notification.VM.ID).FirstOrDefault();
 					var index = this.Notifications.IndexOf(oldNotification);
@@ -173,10 +173,10 @@ namespace RenveTec.ViewModels.Notifications
 					PCSAction action = await this.ActionService.GetAction(this.Area, notifEntityId!.Value);
 					if (action != null)
 					{
-						// A task whose end date has passed is marked as cleared for the navigation
+						// A task whose end date has passed is marked as archived for the navigation
 						// target.
-						bool areaTaskDataCleared = action.VM.EndDate < DateTime.Now;
-						var navInfo = new NavigateToScopeInfo(origin, action.VM.AreaID, action.VM.ID, areaTaskDataCleared, false, false);
+						bool isArchived = action.VM.EndDate < DateTime.Now;
+						var navInfo = new NavigateToScopeInfo(origin, action.VM.AreaID, action.VM.ID, isArchived, false, false);
 
 						GlobalUserVM.Instance.NavigateToScope(navInfo);
 					}

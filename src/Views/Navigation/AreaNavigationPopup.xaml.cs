@@ -35,14 +35,14 @@ namespace RenveTec.Views.Navigation
             AreaListContainer.Children.Clear();
             // The root area is the only top-level entry; its expander is opened so the first level
             // of children is visible immediately.
-            AreaListContainer.Children.Add(CreateAndAddExpander(rootArea));
+            AreaListContainer.Children.Add(CreateExpander(rootArea));
             if (AreaListContainer.Children[0] != null)
             {
                 (AreaListContainer.Children[0] as Expander).IsExpanded = true;
             }
         }
 
-        private Expander CreateAndAddExpander(Area area)
+        private Expander CreateExpander(Area area)
         {
             Expander expander = new Expander();
             // A non-null but empty Children list counts as a leaf. It shows no chevron and the
@@ -61,7 +61,7 @@ namespace RenveTec.Views.Navigation
                 foreach (var childArea in area.Children)
                 {
                     // Recurses once per nesting level, so the whole subtree is built eagerly.
-                    flexLayout.Children.Add(CreateAndAddExpander(childArea));
+                    flexLayout.Children.Add(CreateExpander(childArea));
                 }
                 expander.Content = flexLayout;
             }
@@ -169,8 +169,7 @@ namespace RenveTec.Views.Navigation
                     // The tap lands on the header FlexLayout; its parent is the Expander's own
                     // header host and that host's parent is the Expander, so this walks two levels
                     // up.
-                    Expander expander = (flex.Parent.Parent as Expander);
-                    ToggleExpander(expander);
+                    ToggleExpander(flex.Parent.Parent as Expander);
                 }, (parameter) => true)
             });
 

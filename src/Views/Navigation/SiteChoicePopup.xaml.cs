@@ -1,6 +1,5 @@
 using System.Runtime;
 using RenveTec.Helpers;
-using RenveTec.ViewModels.GlobalNavigation;
 using Rg.Plugins.Popup.Animations;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -21,9 +20,6 @@ namespace RenveTec.Views.Navigation
         public SiteChoicePopup ()
 		{
 			InitializeComponent ();
-			
-			// Must follow InitializeComponent, which creates the view model from the XAML.
-			BindingContext = this.BindingContext as SiteChoicePopupVM;
 		}
 	}
 }
